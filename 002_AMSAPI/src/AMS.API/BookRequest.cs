@@ -1,0 +1,27 @@
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+
+using Newtonsoft.Json;
+
+namespace AMS.API
+{
+    using AMS.API.Model;
+
+    public class BookRequest : RequestMethod<BookResult>
+    {
+        protected override String Uri => "api/rm/book";
+
+        [JsonProperty("region")]
+        public String Region { get; set; }
+
+        [JsonProperty("location")]
+        public String Location { get; set; }
+
+        public BookRequest(String region, String location)
+        {
+            Region = region;
+            Location = location;
+        }
+    }
+}

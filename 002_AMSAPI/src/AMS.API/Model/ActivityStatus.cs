@@ -1,0 +1,7 @@
+namespace AMS.API.Model
+{
+    public enum ActivityStatus
+    {
+        DELETED, STOPPED, RUNNING
+    }
+}

@@ -1,0 +1,7 @@
+namespace AMS.API.Model
+{
+    public enum TaskStatus
+    {
+        TODO, INPROG, DONE, CLOSE
+    }
+}

@@ -1,0 +1,7 @@
+namespace AMS.API.Model
+{
+    public enum OwningStatus
+    {
+        FREE, CLOSED, PROVIDED, HOLDED
+    }
+}

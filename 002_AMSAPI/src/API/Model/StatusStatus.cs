@@ -1,0 +1,7 @@
+namespace AMS.API.Model
+{
+    public enum StateStatus
+    {
+        SETTINGUP, READY, NOT_READY
+    }
+}

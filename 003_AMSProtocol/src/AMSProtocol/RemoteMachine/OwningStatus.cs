@@ -1,0 +1,13 @@
+namespace AMSproto.RemoteMachine
+{
+    public class OwningStatusType
+    {
+        public enum OwningStatus
+        {
+            Free,
+            Closed,
+            Provided,
+            Holded,
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace AMSproto.RemoteMachine
+{
+    public enum ActivityStatus
+    {
+        DELETED,
+        STOPPED,
+        RUNNING,
+        Runned,
+        Unknown
+    }
+}

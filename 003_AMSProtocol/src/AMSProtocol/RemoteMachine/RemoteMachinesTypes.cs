@@ -1,0 +1,11 @@
+namespace AMSproto.RemoteMachine
+{
+    public class RemoteMachinesTypes
+    {
+        public enum MachineType
+        {
+            Server,
+            Game
+        }
+    }
+}

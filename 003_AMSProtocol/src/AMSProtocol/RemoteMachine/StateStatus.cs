@@ -1,0 +1,9 @@
+namespace AMSproto.RemoteMachine
+{
+    public enum StateStatus
+    {
+        SETTINGUP,
+        READY,
+        NOT_READY
+    }
+}

@@ -1,0 +1,10 @@
+namespace AMSprotocol.Tasks
+{
+    public enum OperationType
+    {
+        Book,
+        Unbook,
+        Other,
+        Unknown
+    }
+}

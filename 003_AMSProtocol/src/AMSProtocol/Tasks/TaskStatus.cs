@@ -1,0 +1,10 @@
+namespace AMSproto.Tasks
+{
+    public enum TaskStatus
+    {
+        TODO,
+        INPROG,
+        DONE,
+        CLOSE
+    }
+}

@@ -1,0 +1,23 @@
+using System.Threading.Tasks;
+
+namespace ControlService.Models.VariableValueProvider
+{
+    public class ClientNameValueProvider : VariableValueProviderBase<Agent>
+    {
+        public ClientNameValueProvider(Agent value) : base(value)
+        {
+        }
+
+        protected override string VariableName
+        {
+            get { return "playername"; }
+        }
+
+        public override Task<string> GetValue()
+        {
+            if (ary is null)
+                return Task.FromResult("");
+            return Task.FromResult(ary.Name);
+        }
+    }
+}

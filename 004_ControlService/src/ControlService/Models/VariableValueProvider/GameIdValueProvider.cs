@@ -1,0 +1,26 @@
+using System;
+using System.Threading.Tasks;
+
+namespace ControlService.Models.VariableValueProvider
+{
+    public class GameIdValueProvider : VariableValueProviderBase<Application>
+    {
+        protected readonly Application _app;
+
+        public GameIdValueProvider(Application value) : base(value)
+        {
+        }
+
+        protected override string VariableName
+        {
+            get { return "gameid"; }
+        }
+
+        public override Task<string> GetValue()
+        {
+            if (ary is null)
+                throw new ArgumentNullException();
+            return Task.FromResult(ary.Gid.ToString());
+        }
+    }
+}

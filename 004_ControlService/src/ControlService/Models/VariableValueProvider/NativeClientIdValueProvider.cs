@@ -1,0 +1,25 @@
+using System.Linq;
+using System.Threading.Tasks;
+using ControlService.DataBaseContext;
+
+namespace ControlService.Models.VariableValueProvider
+{
+    public class NativeClientIdValueProvider : VariableValueProviderBase<string>
+    {
+        protected readonly string _value;
+
+        public NativeClientIdValueProvider(string value) : base(value)
+        {
+            this._value = value;
+        }
+
+        protected override string VariableName => "id";
+        
+        public override Task<string> GetValue()
+        {
+            using DataContext context = Startup.dataContext;
+            HMDtoAgentBind agent = context.HMDBindList.FirstOrDefault(h => h.HMD == _value);
+            return agent == null ? Task.FromResult("-1") : Task.FromResult(agent.Id.ToString());
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ControlService.Modules.Builds
+{
+    public class ManifestMigrationException : Exception
+    {
+        public ManifestMigrationException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using ControlService.Models;
+
+namespace ControlService.Modules.Config
+{
+    public class PrepareConfig
+    {
+        public List<Agent> agents { get; set; }
+        public string SessionConfigPath { get; set; }
+        
+        public string AnchorPreset { get; set; }
+    }
+}

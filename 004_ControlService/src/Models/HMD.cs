@@ -1,0 +1,11 @@
+using System;
+
+namespace ControlService.Models
+{
+    public class HMD
+    {
+        public string Name;
+        public Guid Id;
+        public string Type;
+    }
+}

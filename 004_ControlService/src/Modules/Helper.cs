@@ -1,0 +1,19 @@
+using Sentry;
+using System;
+
+namespace ControlService.Modules;
+
+public class Helper
+{
+    public static T NotNull<T>(T obj)
+    {
+        if (obj == null)
+        {
+            var ex = new NullReferenceException();
+            SentrySdk.CaptureException(ex);
+            throw ex;
+        }
+
+        return obj;
+    }
+}

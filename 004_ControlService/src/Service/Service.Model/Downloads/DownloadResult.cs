@@ -1,0 +1,8 @@
+ namespace ControlService.Models.Downloads
+{
+    public class DownloadResult
+    {
+        public Download Download;
+        public string Error;
+    }
+}

@@ -1,0 +1,10 @@
+namespace ControlService.Web.NewUIModel
+{
+    public class Agent
+    {
+        public Agent()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using Talmetia.Model;
+using Newtonsoft.Json;
+
+namespace Talmetia.API.Internal
+{
+    /// <summary>
+    /// Get locations request
+    /// </summary>
+    public class GetLocationListRequest : GetMethod<List<Location>>
+    {
+        public GetLocationListRequest(bool isMyLocationsOnly = true)
+        {
+            RequestMethod.ApiVersion = "v2.1";
+            Uri = isMyLocationsOnly ? "locations/my/?no_fake_pg=true" : "locations";
+            ApiDomain = Domain + "/api/" + RequestMethod.ApiVersion;
+        }
+
+        protected override string Uri { get; }
+    }
+}

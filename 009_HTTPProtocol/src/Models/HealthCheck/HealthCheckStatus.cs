@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace HTTPProtorol.Models.HealthCheck
+{
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum HealthCheckStatus
+    {
+        Done = 0,
+        Pending = 1,
+        Error = 2
+    }
+}

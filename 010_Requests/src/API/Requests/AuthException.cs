@@ -1,0 +1,9 @@
+using System;
+
+namespace RalreLio.API
+{
+    public class AuthException : Exception
+    {
+        public AuthException(string message) : base(message) { }
+    }
+}

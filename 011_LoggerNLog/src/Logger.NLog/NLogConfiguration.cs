@@ -1,0 +1,9 @@
+using Core.Logger;
+
+namespace Logger.NLog
+{
+    public class NLogConfiguration : ILoggerConfiguration
+    {
+        public string Component { get; set; }
+    }
+}

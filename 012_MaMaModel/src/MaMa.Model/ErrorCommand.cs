@@ -1,0 +1,7 @@
+namespace MaMa.Model
+{
+    public class ErrorCommand : Command
+    {
+        public string error { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MaMa.Model
+{
+    public class ServerStatusCommand : Command
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace MaMa.Model.Commands
+{
+    public class StartGameMaMaCommand : Command
+    {
+        public StartGameMaMaCommand()
+        {
+            Cmd = CommandType.startGame;
+        }
+        [JsonProperty("players")]
+        public List<Player> Players { get; set; }
+
+        [JsonProperty("game")]
+        public string Game { get; set; }
+    }
+}
