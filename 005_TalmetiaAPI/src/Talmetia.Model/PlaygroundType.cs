@@ -1,0 +1,9 @@
+namespace Talmetia.Model
+{
+    public enum PlaygroundType
+    {
+        RalreLio,
+        QuakeArena,
+        Menu
+    }
+}
