@@ -9,10 +9,10 @@ namespace Talmetia.API.Internal
     /// </summary>
     public class GetLocationListRequest : GetMethod<List<Location>>
     {
-        public GetLocationListRequest(bool isMyLocationsOnly = true)
+        public GetLocationListRequest(bool isSelectedLocation = true)
         {
             RequestMethod.ApiVersion = "v2.1";
-            Uri = isMyLocationsOnly ? "locations/my/?no_fake_pg=true" : "locations";
+            Uri = isSelectedLocation ? "locations/my/?no_fake_pg=true" : "locations";
             ApiDomain = Domain + "/api/" + RequestMethod.ApiVersion;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web;
 using Microsoft.Extensions.Logging;
@@ -24,7 +25,8 @@ namespace Talmetia.API
         /// Get API call
         /// </summary>
         /// <returns></returns>
-        public virtual async Task<TResponse> GetAsync(bool addSlash = true, int maxRetries = 5, ILogger log = null)
+        public virtual async Task<TResponse> GetAsync(bool needDispose = true, int maxRetries = 5, ILogger log = null,
+            bool forceRefresh = false, bool addSlash = true)
         {
             var attemptsCount = 0;
             TResponse response = default;
@@ -47,8 +49,10 @@ namespace Talmetia.API
             {
                 attemptsCount++;
                 var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
+                if (forceRefresh) request.Headers.CacheControl = new CacheControlHeaderValue {NoCache = true};
                 var responseJsonTask = ProcessRequest(request);
                 responseJsonTask.Wait();
+                if (needDispose) request.Dispose();
                 var responseJson = responseJsonTask.Result;
                 response = ProcessResponse(responseJson);
             });

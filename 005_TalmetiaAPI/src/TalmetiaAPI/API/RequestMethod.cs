@@ -16,7 +16,7 @@ namespace Talmetia.API
     public abstract class RequestMethod
     {
         protected const string DefaultContentType = "application/json";
-        protected const string Domain = "https://talmetia.com";
+        protected static string Domain => Environment.GetEnvironmentVariable("TALMETIA_DOMAIN") ?? "https://talmetia.com";
         protected static string ApiVersion = "v2";
         protected string ApiDomain = Domain + "/api/" + ApiVersion;
         private static readonly HttpClientHandler ClientHandler;
@@ -27,8 +27,10 @@ namespace Talmetia.API
         {
             ClientHandler = new HttpClientHandler {AllowAutoRedirect = true, UseCookies = true, CookieContainer = new CookieContainer()};
             Client = new HttpClient(ClientHandler);
-            Client.DefaultRequestHeaders.AcceptLanguage.Add(StringWithQualityHeaderValue.Parse(CultureInfo.CurrentUICulture.Name));
-            Client.DefaultRequestHeaders.AcceptLanguage.Add(StringWithQualityHeaderValue.Parse(CultureInfo.CurrentCulture.Name));
+            if (StringWithQualityHeaderValue.TryParse(CultureInfo.CurrentUICulture.Name, out var uiLanguage))
+                Client.DefaultRequestHeaders.AcceptLanguage.Add(uiLanguage);
+            if (StringWithQualityHeaderValue.TryParse(CultureInfo.CurrentCulture.Name, out var language))
+                Client.DefaultRequestHeaders.AcceptLanguage.Add(language);
         }
 
         /// <summary>

@@ -18,7 +18,8 @@ namespace Talmetia.API.Internal.App
 
         protected override string Uri { get; }
 
-        public override Task<List<Language>> GetAsync(bool addSlash = true, int maxRetries = 5, Microsoft.Extensions.Logging.ILogger log = null)
+        public override Task<List<Language>> GetAsync(bool needDispose = true, int maxRetries = 5, Microsoft.Extensions.Logging.ILogger log = null,
+            bool forceRefresh = false, bool addSlash = true)
         {
             var result = new List<Language>()
             {
