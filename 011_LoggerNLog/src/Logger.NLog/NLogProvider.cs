@@ -53,9 +53,9 @@ namespace Logger.NLog
         {
             var target = new FileTarget("App" + level.Name)
             {
-                FileName = String.Format(@"{0}\{1:yyyy-MM-dd}\{2:HH-mm-ss}_{3}.log", LogFolderPath, DateTime, DateTime, level.Name),
+                FileName = String.Format(@"{0}/{1:yyyy-MM-dd}/{2:HH-mm-ss}_{3}.log", LogFolderPath, DateTime, DateTime, level.Name),
                 Layout = @"${longdate} ${message} ${newline}",
-                ArchiveFileName = String.Format(@"{0}\Archive\{1:yyyy-MM-dd}.log", LogFolderPath, DateTime),
+                ArchiveFileName = String.Format(@"{0}/Archive/{1:yyyy-MM-dd}.log", LogFolderPath, DateTime),
                 ArchiveAboveSize = ArchiveAboveSize,
                 ArchiveEvery = FileArchivePeriod.Day,
                 ArchiveNumbering = ArchiveNumberingMode.Rolling,

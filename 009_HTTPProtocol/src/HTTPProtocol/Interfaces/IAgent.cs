@@ -71,7 +71,7 @@ namespace HTTPProtocol.Interfaces
 
         Task<Dictionary<string, List<string>>> InstalledVersions(VersionsData data);
 
-        Task<string> DownloadBuild(string app, string buildUrl, string hash, string ip);
+        Task<string> DownloadBuild(string app, string buildUrl, string hash, string ip, string buildPath);
         
         Task<bool> UpdateSettings(AgentSettings settings);
         Task PlayHubTransition();

@@ -8,6 +8,7 @@ namespace HTTPProtorol.Models.HealthCheck
     {
         Done = 0,
         Pending = 1,
-        Error = 2
+        Error = 2,
+        Ready = 3
     }
 }
