@@ -10,6 +10,13 @@ namespace ControlService.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.AddColumn<int>(
+                name: "TimeBetweenGpuCheck",
+                table: "SettingsItems",
+                type: "INTEGER",
+                nullable: false,
+                defaultValue: 0);
+
             migrationBuilder.AlterColumn<int>(
                 name: "SettingsID",
                 table: "SettingsItems",
@@ -41,6 +48,10 @@ namespace ControlService.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropColumn(
+                name: "TimeBetweenGpuCheck",
+                table: "SettingsItems");
+
             migrationBuilder.AlterColumn<int>(
                 name: "SettingsID",
                 table: "SettingsItems",

@@ -15,6 +15,401 @@ namespace ControlService.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.CreateTable(
+                name: "SessionAgentsDescriptors",
+                columns: table => new
+                {
+                    Id = table.Column<int>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    AgentGuid = table.Column<Guid>(type: "TEXT", nullable: false),
+                    SessionGuid = table.Column<Guid>(type: "TEXT", nullable: false),
+                    ProcessDescriptor_AppName = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessDescriptor_AppVersion = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessDescriptor_Args = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessDescriptor_GUID = table.Column<Guid>(type: "TEXT", nullable: true),
+                    ProcessDescriptor_IsRun = table.Column<bool>(type: "INTEGER", nullable: true),
+                    ProcessDescriptor_IsSessionInstance = table.Column<bool>(type: "INTEGER", nullable: true),
+                    ProcessDescriptor_Name = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessDescriptor_PID = table.Column<int>(type: "INTEGER", nullable: true),
+                    ProcessDescriptor_Path = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessDescriptor_PlaygroundId = table.Column<int>(type: "INTEGER", nullable: true),
+                    ProcessDescriptor_PlaygroundName = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessDescriptor_SessionStarted = table.Column<string>(type: "TEXT", nullable: true),
+                    ProcessDescriptor_SessionType = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_SessionAgentsDescriptors", x => x.Id);
+                });
+
+            migrationBuilder.AddColumn<string>(
+                name: "AdminProcessDescriptor_AppName",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "AdminProcessDescriptor_AppVersion",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "AdminProcessDescriptor_Args",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<Guid>(
+                name: "AdminProcessDescriptor_GUID",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "AdminProcessDescriptor_IsRun",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "AdminProcessDescriptor_IsSessionInstance",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "AdminProcessDescriptor_Name",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "AdminProcessDescriptor_PID",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "AdminProcessDescriptor_Path",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "AdminProcessDescriptor_PlaygroundId",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "AdminProcessDescriptor_PlaygroundName",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "AdminProcessDescriptor_SessionStarted",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "AdminProcessDescriptor_SessionType",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "AgentsGuids",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ClientServerProcessDescriptor_AppName",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ClientServerProcessDescriptor_AppVersion",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ClientServerProcessDescriptor_Args",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<Guid>(
+                name: "ClientServerProcessDescriptor_GUID",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "ClientServerProcessDescriptor_IsRun",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "ClientServerProcessDescriptor_IsSessionInstance",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ClientServerProcessDescriptor_Name",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "ClientServerProcessDescriptor_PID",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ClientServerProcessDescriptor_Path",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "ClientServerProcessDescriptor_PlaygroundId",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ClientServerProcessDescriptor_PlaygroundName",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ClientServerProcessDescriptor_SessionStarted",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ClientServerProcessDescriptor_SessionType",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ObserverProcessDescriptor_AppName",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ObserverProcessDescriptor_AppVersion",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ObserverProcessDescriptor_Args",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<Guid>(
+                name: "ObserverProcessDescriptor_GUID",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "ObserverProcessDescriptor_IsRun",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "ObserverProcessDescriptor_IsSessionInstance",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ObserverProcessDescriptor_Name",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "ObserverProcessDescriptor_PID",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ObserverProcessDescriptor_Path",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "ObserverProcessDescriptor_PlaygroundId",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ObserverProcessDescriptor_PlaygroundName",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ObserverProcessDescriptor_SessionStarted",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ObserverProcessDescriptor_SessionType",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ServerProcessDescriptor_AppName",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ServerProcessDescriptor_AppVersion",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ServerProcessDescriptor_Args",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<Guid>(
+                name: "ServerProcessDescriptor_GUID",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "ServerProcessDescriptor_IsRun",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "ServerProcessDescriptor_IsSessionInstance",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ServerProcessDescriptor_Name",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "ServerProcessDescriptor_PID",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ServerProcessDescriptor_Path",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "ServerProcessDescriptor_PlaygroundId",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ServerProcessDescriptor_PlaygroundName",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ServerProcessDescriptor_SessionStarted",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ServerProcessDescriptor_SessionType",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<Guid>(
+                name: "SessionGuid",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: false,
+                defaultValue: new Guid("00000000-0000-0000-0000-000000000000"));
+
+            migrationBuilder.AddColumn<DateTime>(
+                name: "Started",
+                table: "SavedSessions",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "State",
+                table: "SavedSessions",
+                type: "INTEGER",
+                nullable: false,
+                defaultValue: 0);
+
+            migrationBuilder.AddColumn<int>(
+                name: "AmsSettings_Port",
+                table: "SettingsItems",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "AmsSettings_Protocol",
+                table: "SettingsItems",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "AmsSettings_RabbitPort",
+                table: "SettingsItems",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "AmsSettings_RmUnbookTimeoutMin",
+                table: "SettingsItems",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "AmsSettings_VirtualHost",
+                table: "SettingsItems",
+                type: "TEXT",
+                nullable: true);
+
             migrationBuilder.AlterColumn<int>(
                 name: "SettingsID",
                 table: "SettingsItems",
@@ -62,6 +457,253 @@ namespace ControlService.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropColumn(
+                name: "AmsSettings_VirtualHost",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "AmsSettings_RmUnbookTimeoutMin",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "AmsSettings_RabbitPort",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "AmsSettings_Protocol",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "AmsSettings_Port",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "State",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "Started",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "SessionGuid",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_SessionType",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_SessionStarted",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_PlaygroundName",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_PlaygroundId",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_Path",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_PID",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_Name",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_IsSessionInstance",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_IsRun",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_GUID",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_Args",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_AppVersion",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ServerProcessDescriptor_AppName",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_SessionType",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_SessionStarted",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_PlaygroundName",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_PlaygroundId",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_Path",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_PID",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_Name",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_IsSessionInstance",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_IsRun",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_GUID",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_Args",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_AppVersion",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ObserverProcessDescriptor_AppName",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_SessionType",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_SessionStarted",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_PlaygroundName",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_PlaygroundId",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_Path",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_PID",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_Name",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_IsSessionInstance",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_IsRun",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_GUID",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_Args",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_AppVersion",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "ClientServerProcessDescriptor_AppName",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AgentsGuids",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_SessionType",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_SessionStarted",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_PlaygroundName",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_PlaygroundId",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_Path",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_PID",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_Name",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_IsSessionInstance",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_IsRun",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_GUID",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_Args",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_AppVersion",
+                table: "SavedSessions");
+
+            migrationBuilder.DropColumn(
+                name: "AdminProcessDescriptor_AppName",
+                table: "SavedSessions");
+
+            migrationBuilder.DropTable(
+                name: "SessionAgentsDescriptors");
+
             migrationBuilder.DropColumn(
                 name: "CreatedAt",
                 table: "SavedSessions");

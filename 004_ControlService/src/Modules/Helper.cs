@@ -3,9 +3,9 @@ using System;
 
 namespace ControlService.Modules;
 
-public class Helper
+public static class Helper
 {
-    public static T NotNull<T>(T obj)
+    public static T NotNull<T>(this T obj)
     {
         if (obj == null)
         {

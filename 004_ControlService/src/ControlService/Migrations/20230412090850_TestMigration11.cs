@@ -14,6 +14,13 @@ public partial class TestMigration11 : Migration
             name: "MplayerPort2",
             table: "Agents");
 
+        migrationBuilder.AddColumn<int>(
+            name: "DaysToCreateBackup",
+            table: "SettingsItems",
+            type: "INTEGER",
+            nullable: false,
+            defaultValue: 0);
+
         migrationBuilder.AlterColumn<int>(
             name: "SettingsID",
             table: "SettingsItems",
@@ -45,6 +52,10 @@ public partial class TestMigration11 : Migration
     /// <inheritdoc />
     protected override void Down(MigrationBuilder migrationBuilder)
     {
+        migrationBuilder.DropColumn(
+            name: "DaysToCreateBackup",
+            table: "SettingsItems");
+
         migrationBuilder.AlterColumn<int>(
             name: "SettingsID",
             table: "SettingsItems",

@@ -69,6 +69,9 @@ namespace ControlService.Migrations
                     b.Property<string>("BuildsPath")
                         .HasColumnType("TEXT");
 
+                    b.Property<string>("BuildsPaths")
+                        .HasColumnType("TEXT");
+
                     b.Property<int>("CurrentPlaygroundGid")
                         .HasColumnType("INTEGER");
 
@@ -698,6 +701,9 @@ namespace ControlService.Migrations
                     b.Property<bool>("EnableTorrentLoading")
                         .HasColumnType("INTEGER");
 
+                    b.Property<int>("LocalMMSessionsCheckInterval")
+                        .HasColumnType("INTEGER");
+
                     b.Property<int>("LocationType")
                         .HasColumnType("INTEGER");
 
@@ -780,6 +786,63 @@ namespace ControlService.Migrations
                     b.HasKey("Id");
 
                     b.ToTable("AppBuildBindings");
+                });
+
+            modelBuilder.Entity("MMSessionService.Models.HMDArgsBind", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("Active")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Arguments")
+                        .IsRequired()
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("HMDUID")
+                        .IsRequired()
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("SessionGuid")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("HMDUID");
+
+                    b.ToTable("HMDArgsBinds");
+                });
+
+            modelBuilder.Entity("MMSessionService.Models.MaMaSessionDescription", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("Active")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("HMDs")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("LocationGid")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("PlaygroundToken")
+                        .IsRequired()
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("SessionGuid")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("ValidUntil")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Sessions");
                 });
 
             modelBuilder.Entity("QRSS.API.QRSSSettings", b =>
@@ -1503,7 +1566,13 @@ namespace ControlService.Migrations
                             b1.Property<string>("Domain")
                                 .HasColumnType("TEXT");
 
+                            b1.Property<bool>("EnableLocalMM")
+                                .HasColumnType("INTEGER");
+
                             b1.Property<string>("HubServerIp")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<string>("MMLocalUrl")
                                 .HasColumnType("TEXT");
 
                             b1.Property<string>("MMServiceUrl")

@@ -1,6 +1,5 @@
 using Talmetia.Model;
 using Microsoft.VisualBasic;
-using PackageManager.Model;
 
 namespace ControlService.Models
 {

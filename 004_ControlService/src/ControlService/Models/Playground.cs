@@ -1,7 +1,6 @@
 using Talmetia.Model;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
-using PackageManager.Model;
 
 namespace ControlService.Models
 {

@@ -3,7 +3,6 @@ using ControlService.DataBaseContext;
 using ControlService.Models.Builds;
 using ControlService.Modules;
 using ControlService.Modules.Registry;
-using ControlService.Modules.Settings;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace ControlService.Models

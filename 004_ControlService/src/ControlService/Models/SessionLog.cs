@@ -1,7 +1,6 @@
 using System;
 using Talmetia.Model;
 using ControlService.Modules;
-using ControlService.Modules.Session;
 using ControlService.DataBaseContext;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -24,7 +23,7 @@ namespace ControlService.Models
         public string BuildVersion { get; set; }
         public DateTime? Started { get; set; }
         public DateTime? Stopped { get; set; }
-        public Session BookingSession { get; set; }
+        public Talmetia.Model.Session BookingSession { get; set; }
         public int DurationMinutes { get; set; }
         public bool LaunchedByHub { get; set; }
         public string TrackingType { get; set; }

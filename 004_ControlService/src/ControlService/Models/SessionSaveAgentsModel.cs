@@ -1,4 +1,5 @@
 using System;
+using Agent.Models;
 using System.Collections.Generic;
 using ControlService.DataBaseContext;
 using ControlService.Modules.Location;

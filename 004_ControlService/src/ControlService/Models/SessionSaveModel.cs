@@ -1,4 +1,5 @@
 using System;
+using Agent.Models;
 using System.ComponentModel.DataAnnotations.Schema;
 using Talmetia.Model;
 using ControlService.Modules.Location;

@@ -1,4 +1,3 @@
-using ControlService.Services.ContentPacks;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations.Schema;
 

@@ -44,7 +44,7 @@ namespace ControlService.DataBaseContext
 
         public DbSet<VideoSurfaceSettings> VideoSurfaceSettingsList => Set<VideoSurfaceSettings>();
         public DbSet<BuildServerInfo> BuildServerInfos => Set<BuildServerInfo>();
-        public DbSet<Agent> Agents => Set<Agent>();
+        public DbSet<Models.Agent> Agents => Set<Models.Agent>();
         public DbSet<ADBHMDInfo> ADBHMDsInfo => Set<Models.ADB.ADBHMDInfo>();
 
         public DbSet<Application> Applications => Set<Models.Application>();
@@ -67,7 +67,7 @@ namespace ControlService.DataBaseContext
         {
             optionsBuilder
                 .UseSqlite(Startup.ConnectionString)
-                .EnableSensitiveDataLogging(enabled: true);
+                .EnableSensitiveDataLogging(true);
         }
 
         public override void Dispose()
@@ -87,30 +87,55 @@ namespace ControlService.DataBaseContext
                     navB.OwnsMany(stat => stat.Callbacks);
                 });
 
+            builder.Entity<Models.Settings.Settings>().OwnsOne(s => s.ZeroPose);
+            builder.Entity<Models.Settings.Settings>().OwnsOne(s => s.DownloadsSettings);
+
             builder.Entity<VideoSurfaceSettings>()
-                .OwnsOne(s => s.MplayerSettings, navB =>
+                .OwnsMany(s => s.Surfaces, navB =>
                 {
+                    navB.HasKey(m => m.Id);
+                    navB.Property<int?>("VideoSurfaceSettingsId");
                 });
 
             #endregion
 
             #region Agent
-            builder.Entity<Agent>(Ag =>
+            builder.Entity<Models.Agent>(ag =>
+            {
+                ag.OwnsOne(a => a.RemoteMachine, rm =>
+                    rm.OwnsOne(r => r.RemoteMachineCredentials, c => c.OwnsOne(r => r.Credentials)));
+                ag.OwnsOne(a => a.Bhaptics);
+                ag.OwnsOne(a => a.Oculus, o =>
+                {
+                    o.OwnsOne(h => h.Helmet1);
+                    o.OwnsOne(h => h.Helmet2);
+                });
+                ag.OwnsOne(a => a.BuildSyncSettings);
+                ag.OwnsOne(a => a.LocalSurfaceSettings);
+                ag.OwnsOne(a => a.VNCSettings);
+            });
+
+            builder.Entity<Models.Agent>(Ag =>
             {
                 Ag.Ignore(e => e.Games);
             });
 
 
-            builder.Entity<Agent>(Ag =>
+            builder.Entity<Models.Agent>(Ag =>
             {
                 Ag.Ignore(e => e.Trackers);
             });
-            builder.Entity<Agent>(ag =>
+            builder.Entity<Models.Agent>(ag =>
             {
                 ag.Property(a => a.BuildsPaths)
                   .HasConversion(
                       v => SerializeBuildsPaths(v),
                       v => DeserializeBuildsPaths(v)
+                  );
+                ag.Property(a => a.TrackersByTrackingType)
+                  .HasConversion(
+                      v => JsonConvert.SerializeObject(v),
+                      v => JsonConvert.DeserializeObject<Dictionary<TrackingType, Trackers>>(v)
                   );
             });
 
@@ -119,11 +144,66 @@ namespace ControlService.DataBaseContext
             #region LocalSettings
 
             builder.Entity<LocalPlaygroundSettings>()
-                .OwnsMany(s => s.ChildObjects, navB =>
+                .OwnsMany(s => s.Childs, navB =>
                 {
                 });
 
-            builder.Entity<LocalPlaygroundSettings>().HasData(Models.LocalPlaygroundSettings.Value);
+            builder.Entity<LocalPlaygroundSettings>().Ignore(s => s.IsNative);
+
+            #endregion
+
+            #region Playground
+
+            builder.Entity<Playground>(p =>
+            {
+                p.OwnsMany(e => e.Agents);
+                p.OwnsMany(e => e.Childs);
+            });
+
+            #endregion
+
+            #region Sessions
+
+            builder.Entity<SessionLog>().OwnsOne(l => l.BookingSession);
+            builder.Entity<SessionSaveAgentsModel>().OwnsOne(d => d.ProcessDescriptor);
+
+            #endregion
+
+            #region JSON fields
+
+            builder.Entity<HMDtoAgentBind>()
+                .Property(h => h.PlaygroundsGids)
+                .HasConversion(
+                    v => JsonConvert.SerializeObject(v),
+                    v => JsonConvert.DeserializeObject<HashSet<int>>(v));
+
+            builder.Entity<SessionSaveModel>()
+                .Property(s => s.Session)
+                .HasConversion(
+                    v => JsonConvert.SerializeObject(v),
+                    v => JsonConvert.DeserializeObject<Session>(v));
+
+            builder.Entity<MultiverseData>(m =>
+            {
+                m.Property(d => d.BaseStationCollection)
+                    .HasConversion(
+                        v => JsonConvert.SerializeObject(v),
+                        v => JsonConvert.DeserializeObject<List<LighthouseDbBaseStation>>(v));
+                m.Property(d => d.UniverseCollection)
+                    .HasConversion(
+                        v => JsonConvert.SerializeObject(v),
+                        v => JsonConvert.DeserializeObject<List<UniverseData>>(v));
+            });
+
+            #endregion
+
+            #region DefaultTrackersPresets
+
+            builder.Entity<DefaultTrackersPresets>().HasData(
+                new DefaultTrackersPresets { Id = 1, IsActive = true, PresetName = "Steam Link Quest 2", HD = "VRLINKHMDQUEST2", LH = "VRLINKQ2_Controller_Left", RH = "VRLINKQ2_Controller_Right", RT = "", RF = "", LF = "", RL = "", LL = "" },
+                new DefaultTrackersPresets { Id = 2, IsActive = true, PresetName = "Steam Link Quest 3", HD = "VRLINKHMDQUEST3", LH = "VRLINKQ3_Controller_Left", RH = "VRLINKQ3_Controller_Right", RT = "", RF = "", LF = "", RL = "", LL = "" },
+                new DefaultTrackersPresets { Id = 3, IsActive = true, PresetName = "Pico", HD = "PICO_HMD", LH = "PICO_CONTROLLER_LEFT", RH = "PICO_CONTROLLER_RIGHT", RT = "", RF = "", LF = "", RL = "", LL = "" },
+                new DefaultTrackersPresets { Id = 4, IsActive = true, PresetName = "Virtual Desktop Quest 2 / Quest 3", HD = "1PASH5D1P17365", LH = "1PASH5D1P17365_Controller_Left", RH = "1PASH5D1P17365_Controller_Right", RT = "", RF = "", LF = "", RL = "", LL = "" });
 
             #endregion
         }

@@ -36,11 +36,102 @@ namespace ControlService.Migrations
                 {
                     table.PrimaryKey("PK_GpuLoadWatcherLogs", x => x.Id);
                 });
+
+            migrationBuilder.AddColumn<bool>(
+                name: "Agents_EnableFtpLogs",
+                table: "SettingsItems",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "Agents_FtpSettings_Host",
+                table: "SettingsItems",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "Agents_FtpSettings_IncludeCrashes",
+                table: "SettingsItems",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "Agents_FtpSettings_Login",
+                table: "SettingsItems",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "Agents_FtpSettings_OnlyLatestLogs",
+                table: "SettingsItems",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "Agents_FtpSettings_Password",
+                table: "SettingsItems",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "Agents_FtpSettings_Path",
+                table: "SettingsItems",
+                type: "TEXT",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "Agents_FtpSettings_Port",
+                table: "SettingsItems",
+                type: "INTEGER",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "TimeBetweenGpuCheck",
+                table: "SettingsItems",
+                type: "INTEGER",
+                nullable: false,
+                defaultValue: 0);
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropColumn(
+                name: "Agents_EnableFtpLogs",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "Agents_FtpSettings_Host",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "Agents_FtpSettings_IncludeCrashes",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "Agents_FtpSettings_Login",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "Agents_FtpSettings_OnlyLatestLogs",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "Agents_FtpSettings_Password",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "Agents_FtpSettings_Path",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "Agents_FtpSettings_Port",
+                table: "SettingsItems");
+
+            migrationBuilder.DropColumn(
+                name: "TimeBetweenGpuCheck",
+                table: "SettingsItems");
+
             migrationBuilder.DropTable(
                 name: "GpuLoadWatcherLogs");
         }

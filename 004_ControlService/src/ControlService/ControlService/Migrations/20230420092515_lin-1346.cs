@@ -16,6 +16,13 @@ namespace ControlService.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.AddColumn<int>(
+                name: "DaysToCreateBackup",
+                table: "SettingsItems",
+                type: "INTEGER",
+                nullable: false,
+                defaultValue: 0);
+
             migrationBuilder.CreateTable(
                 name: "Multiverses",
                 columns: table => new
@@ -61,6 +68,10 @@ namespace ControlService.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropColumn(
+                name: "DaysToCreateBackup",
+                table: "SettingsItems");
+
             migrationBuilder.AlterColumn<int>(
                 name: "SettingsID",
                 table: "SettingsItems",

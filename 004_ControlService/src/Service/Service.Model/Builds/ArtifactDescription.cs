@@ -1,5 +1,4 @@
 using ControlService.Models.Apps.Builds;
-using JsonSerializable;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using System;

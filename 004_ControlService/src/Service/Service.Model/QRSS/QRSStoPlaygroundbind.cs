@@ -1,4 +1,3 @@
-using MM.Talmetia.Tech.Api.QRSS;
 using SQLite;
 using System;
 

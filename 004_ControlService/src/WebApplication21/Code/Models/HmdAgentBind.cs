@@ -1,8 +1,5 @@
 using Google.Protobuf;
 using HTTPProtocol;
-using HTTPProtocol.Configs;
-using HTTPProtocol.Models.Presets.Presets;
-using ModelsTablesDBLib;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -8,8 +8,6 @@ using ControlService.DataBaseContext;
 
 namespace ControlService.Migrations
 {
-    [DbContext(typeof(DataContext))]
-    [Migration("20240910115904_adddefaultconfigpath")]
     public partial class adddefaultconfigpath : Migration
     {
         /// <inheritdoc />

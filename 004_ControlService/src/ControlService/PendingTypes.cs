@@ -1,0 +1,57 @@
+// Placeholders, not part of the program: the few members of other parts that the database model's classes
+// name, so that the model, DataContext and the migrations build before those parts do. Each one is the real
+// class's member as its callers use it. Delete a placeholder as soon as its owner is in the build:
+// Talmetia.Model (005), SharpAdbClient (stubs/SharpAdbClient), LocationService with AgentWrapper and
+// RegistryService (004's services).
+using System;
+using System.Collections.Generic;
+using ControlService.Models.Builds;
+
+namespace Talmetia.Model
+{
+    public class User { }
+
+    public class ScheduleItem { }
+
+    public class BuildServerInfo
+    {
+        public Guid Uuid { get; set; }
+        public string Url { get; set; }
+        public string Path { get; set; }
+        public string Login { get; set; }
+        public string Password { get; set; }
+        public string Country { get; set; }
+    }
+}
+
+namespace SharpAdbClient
+{
+    public class DeviceData
+    {
+        public string Serial { get; set; }
+    }
+}
+
+namespace ControlService.Models
+{
+    public class AgentWrapper
+    {
+        public Agent Model { get; private set; }
+    }
+}
+
+namespace ControlService.Modules.Location
+{
+    public class LocationService
+    {
+        public static Dictionary<Guid, ControlService.Models.AgentWrapper> Agents { get; } = new();
+    }
+}
+
+namespace ControlService.Modules.Registry
+{
+    public class RegistryService
+    {
+        public static List<ArtifactManifest> ManifestList = new();
+    }
+}

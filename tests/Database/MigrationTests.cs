@@ -1,0 +1,90 @@
+using System.Diagnostics;
+using ControlService.DataBaseContext;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Xunit;
+
+namespace ControlService.Tests.Database;
+
+public class MigrationTests
+{
+    [Fact]
+    public void ChainMigratesAFreshDatabaseToTheModel()
+    {
+        using var db = Startup.dataContext;
+        db.Database.Migrate();
+
+        Assert.False(db.Database.HasPendingModelChanges());
+        Assert.Empty(db.Database.GetPendingMigrations());
+        var columns = Columns(db.Database.GetConnectionString());
+        foreach (var table in db.Model.GetRelationalModel().Tables)
+        {
+            Assert.True(columns.ContainsKey(table.Name), $"table {table.Name} is missing");
+            Assert.Empty(table.Columns.Select(c => c.Name).Except(columns[table.Name]));
+        }
+        Assert.Equal(4, db.DefaultTrackersPresets.Count());
+    }
+
+    [Fact]
+    public async Task BundleMigratesATempFile()
+    {
+        var file = Path.Combine(Path.GetTempPath(), $"lcs-bundle-{Guid.NewGuid():N}.db");
+        try
+        {
+            var run = Process.Start(new ProcessStartInfo("dotnet")
+            {
+                ArgumentList = { BundlePath(), "--connection", $"Data Source={file}" },
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            })!;
+            var output = run.StandardOutput.ReadToEndAsync();
+            var errors = run.StandardError.ReadToEndAsync();
+            using (var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(3)))
+                await run.WaitForExitAsync(timeout.Token);
+            Assert.True(run.ExitCode == 0, await output + await errors);
+
+            using var db = Startup.dataContext;
+            db.Database.SetConnectionString($"Data Source={file}");
+            Assert.Equal(db.Database.GetMigrations(), db.Database.GetAppliedMigrations());
+        }
+        finally
+        {
+            SqliteConnection.ClearAllPools();
+            File.Delete(file);
+        }
+    }
+
+    private static Dictionary<string, HashSet<string>> Columns(string connectionString)
+    {
+        using var connection = new SqliteConnection(connectionString);
+        connection.Open();
+        var tables = new List<string>();
+        using (var command = new SqliteCommand("select name from sqlite_master where type = 'table'", connection))
+        using (var reader = command.ExecuteReader())
+            while (reader.Read())
+                tables.Add(reader.GetString(0));
+        var result = new Dictionary<string, HashSet<string>>();
+        foreach (var table in tables)
+        {
+            using var command = new SqliteCommand($"pragma table_info('{table}')", connection);
+            using var reader = command.ExecuteReader();
+            result[table] = new HashSet<string>();
+            while (reader.Read())
+                result[table].Add(reader.GetString(1));
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// 008_part's build output, in the configuration the tests were built in.
+    /// </summary>
+    private static string BundlePath()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        var framework = dir.Name;
+        var configuration = dir.Parent!.Name;
+        while (!File.Exists(Path.Combine(dir.FullName, "LocationControlSystem.sln")))
+            dir = dir.Parent!;
+        return Path.Combine(dir.FullName, "008_part", "bin", configuration, framework, "efbundle.dll");
+    }
+}
