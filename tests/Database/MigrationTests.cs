@@ -6,6 +6,7 @@ using Xunit;
 
 namespace ControlService.Tests.Database;
 
+[Collection(nameof(ControlService.Tests.Service.RunningService))]
 public class MigrationTests
 {
     [Fact]

@@ -12,6 +12,8 @@ namespace SharpAdbClient
     public class DeviceData
     {
         public string Serial { get; set; }
+        public string Model { get; set; }
+        public object State { get; set; }
     }
 }
 

@@ -102,7 +102,7 @@ public static class Program
             app.Run($"http://*:{port}");
             Log.Information($"Service started on port {port}");
         }
-        catch (Exception e)
+        catch (Exception e) when (e is not HostAbortedException)
         {
             Log.Fatal(e, "Host terminated unexpectedly");
             SentrySdk.CaptureException(e);

@@ -11,6 +11,8 @@ using ControlService.Models.Settings;
 using ControlService.Modules.QRScanner;
 using ControlService.Web.Model;
 using HTTPProtorol.Models.HealthCheck;
+using ScheduleItem = Talmetia.Model.ScheduleItem;
+using BuildServerInfo = ControlService.Models.Downloads.BuildServerInfo;
 
 namespace ControlService.Models.State
 {

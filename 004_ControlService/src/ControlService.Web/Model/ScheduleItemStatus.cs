@@ -1,0 +1,10 @@
+namespace ControlService.Web.Model
+{
+    public enum ScheduleItemStatus
+    {
+        ongoing,
+        closed,
+        confirmed,
+        free
+    }
+}

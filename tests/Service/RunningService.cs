@@ -1,0 +1,74 @@
+using System.Net;
+using System.Net.Sockets;
+using ControlService.Models.Settings;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Xunit;
+
+namespace ControlService.Tests.Service;
+
+/// <summary>
+/// The service, started once per test process from its own Main, on free ports, with its data under the
+/// temp folder of <see cref="TestEnvironment"/>. Its database is left one migration behind first, so the start
+/// has to migrate it.
+/// </summary>
+public static class RunningService
+{
+    public const string MigrationBeforeLast = "20250429084351_buildsPaths";
+
+    private static readonly Lazy<(Uri Http, Uri WebSocket)> started = new(Start);
+
+    public static Uri Http => started.Value.Http;
+
+    public static Uri WebSocket => started.Value.WebSocket;
+
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    private static (Uri, Uri) Start()
+    {
+        int httpPort = FreePort(), wsPort = FreePort();
+        using (var db = Startup.dataContext)
+        {
+            db.Database.Migrate();
+            var settings = db.SettingsItems.FirstOrDefault() ?? db.SettingsItems.Add(Settings.Default).Entity;
+            settings.ServicePort = (uint)httpPort;
+            settings.ServiceWSPort = wsPort;
+            db.SaveChanges();
+            db.GetService<IMigrator>().Migrate(MigrationBeforeLast);
+        }
+
+        new Thread(() => Program.Main([])) { IsBackground = true }.Start();
+
+        var http = new Uri($"http://127.0.0.1:{httpPort}/");
+        using var client = new HttpClient();
+        var deadline = DateTime.UtcNow.AddMinutes(2);
+        while (true)
+        {
+            try
+            {
+                if (client.GetAsync(http).Result.IsSuccessStatusCode)
+                    return (http, new Uri($"ws://127.0.0.1:{wsPort}/"));
+            }
+            catch (AggregateException) when (DateTime.UtcNow < deadline)
+            {
+            }
+            Thread.Sleep(200);
+        }
+    }
+}
+
+/// <summary>
+/// The running service and its database are one per process: the tests that use them run alone.
+/// </summary>
+[CollectionDefinition(nameof(RunningService), DisableParallelization = true)]
+public class RunningServiceCollection
+{
+}
