@@ -1,19 +1,10 @@
 // Placeholders, not part of the program: the few members of other parts that the database model's classes
 // name, so that the model, DataContext and the migrations build before those parts do. Each one is the real
 // class's member as its callers use it. Delete a placeholder as soon as its owner is in the build:
-// SharpAdbClient (stubs/SharpAdbClient), LocationService with AgentWrapper and
-// RegistryService (004's services).
+// LocationService with AgentWrapper and RegistryService (004's services).
 using System;
 using System.Collections.Generic;
 using ControlService.Models.Builds;
-
-namespace SharpAdbClient
-{
-    public class DeviceData
-    {
-        public string Serial { get; set; }
-    }
-}
 
 namespace ControlService.Models
 {
