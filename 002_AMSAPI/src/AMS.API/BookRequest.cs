@@ -8,7 +8,7 @@ namespace AMS.API
 {
     using AMS.API.Model;
 
-    public class BookRequest : RequestMethod<BookResult>
+    public class BookRequest : RequestMethod<AMSproto.Tasks.BookResult>
     {
         protected override String Uri => "api/rm/book";
 
@@ -17,6 +17,12 @@ namespace AMS.API
 
         [JsonProperty("location")]
         public String Location { get; set; }
+
+        [JsonProperty("count")]
+        public int Count { get; set; } = 1;
+
+        [JsonProperty("force")]
+        public bool Force { get; set; }
 
         public BookRequest(String region, String location)
         {

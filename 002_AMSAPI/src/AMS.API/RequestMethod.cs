@@ -34,14 +34,21 @@ namespace AMS.API
             };
 
             Client = new HttpClient(ClientHandler);
-            Client.DefaultRequestHeaders.AcceptLanguage.Add(StringWithQualityHeaderValue.Parse(System.Globalization.CultureInfo.CurrentUICulture.Name));
-            Client.DefaultRequestHeaders.AcceptLanguage.Add(StringWithQualityHeaderValue.Parse(System.Globalization.CultureInfo.CurrentCulture.Name));
+            if (StringWithQualityHeaderValue.TryParse(System.Globalization.CultureInfo.CurrentUICulture.Name, out var uiLanguage))
+                Client.DefaultRequestHeaders.AcceptLanguage.Add(uiLanguage);
+            if (StringWithQualityHeaderValue.TryParse(System.Globalization.CultureInfo.CurrentCulture.Name, out var language))
+                Client.DefaultRequestHeaders.AcceptLanguage.Add(language);
         }
 
         public static void Init(String token, String apiDomain)
         {
             ApiDomain = apiDomain;
             Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Token", token);
+        }
+
+        public static void Init(String token, String serviceUrl, int servicePort, String serviceProtocol)
+        {
+            Init(token, $"{serviceProtocol}://{serviceUrl}:{servicePort}");
         }
 
         protected static async Task<String> ProcessRequest(HttpRequestMessage request)

@@ -6,7 +6,7 @@ namespace AMS.API
 {
     using AMS.API.Model;
 
-    public class UnbookRequest : RequestMethod<UnbookTaskResult>
+    public class UnbookRequest : RequestMethod<AMSproto.Tasks.UnbookTaskResult>
     {
         protected override String Uri => $"api/rm/unbook/{RemoteMachineId}";
 

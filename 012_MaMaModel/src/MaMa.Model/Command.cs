@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using System.Runtime.Serialization;
 
 namespace MaMa.Model
 {
@@ -12,6 +13,11 @@ namespace MaMa.Model
     [JsonConverter(typeof(StringEnumConverter))]
     public enum CommandType
     {
-        serverStatus, startGame, connectPlayers, gameFinished, error, gameState
+        [EnumMember(Value = "serverStatus")] ServerStatus,
+        [EnumMember(Value = "startGame")] StartGame,
+        [EnumMember(Value = "connectPlayers")] ConnectPlayer,
+        [EnumMember(Value = "gameFinished")] GameFinished,
+        [EnumMember(Value = "error")] PlaygroundReport,
+        gameState
     }
 }

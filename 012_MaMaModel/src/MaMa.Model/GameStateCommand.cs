@@ -18,6 +18,6 @@ namespace MaMa.Model
 
     public enum GameState
     {
-        empty, starting, fail, started, running, finished
+        empty, starting, fail, started, running, finished, undefined, tshot_game
     }
 }

@@ -7,7 +7,7 @@ namespace MaMa.Model.Commands
     {
         public StartGameMaMaCommand()
         {
-            Cmd = CommandType.startGame;
+            Cmd = CommandType.StartGame;
         }
         [JsonProperty("players")]
         public List<Player> Players { get; set; }

@@ -5,6 +5,8 @@ namespace AMSprotocol.Tasks
         Book,
         Unbook,
         Other,
-        Unknown
+        Unknown,
+        BOOK_MACHINES,
+        UNBOOK_MACHINE
     }
 }

@@ -5,6 +5,8 @@ namespace AMSproto.Tasks
         TODO,
         INPROG,
         DONE,
-        CLOSE
+        CLOSE,
+        COMPLETED,
+        CLOSED
     }
 }
