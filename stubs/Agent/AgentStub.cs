@@ -178,6 +178,11 @@ namespace Stubs.Agent
                 lock (state) state.Settings = settings;
                 return Json(settings != null);
             });
+            // What the control service last gave this agent: its settings and the Talmetia global settings.
+            app.MapGet("settings", () =>
+            {
+                lock (state) return Json(new { state.Settings, state.TalmetiaGlobalSettings });
+            });
             app.MapPost("settings/saveanvioglobalsettings", async (HttpRequest request) =>
             {
                 var settings = await Body<TalmetiaGlobalSettings>(request);

@@ -122,7 +122,7 @@ namespace Stubs.Talmetia
                 }
             }
             context.Response.ContentType = "application/json";
-            await context.Response.WriteAsync(answer.ToString());
+            await context.Response.WriteAsync(answer.ToString(Newtonsoft.Json.Formatting.None));
         }
 
         private JToken Login(JObject _, JObject body)

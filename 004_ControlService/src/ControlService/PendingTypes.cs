@@ -1,31 +1,17 @@
-// Placeholders, not part of the program: the few members of other parts that the database model's classes
-// name, so that the model, DataContext and the migrations build before those parts do. Each one is the real
-// class's member as its callers use it. Delete a placeholder as soon as its owner is in the build:
-// LocationService with AgentWrapper and RegistryService (004's services).
+// Placeholder, not part of the program: the one member of MaMaService (ServicesNew/.../MaMa/MaMaService.cs) that the
+// sessions call, so that TalmetiaSessionBehaviour builds before the matchmaking part does. It starts no matchmaking
+// session. Delete it as soon as MaMaService is in the build.
 using System;
-using System.Collections.Generic;
-using ControlService.Models.Builds;
+using System.Threading.Tasks;
+using MMSessionService.Models;
 
-namespace ControlService.Models
+namespace ControlService.Modules.MaMa
 {
-    public class AgentWrapper
+    public class MaMaService
     {
-        public Agent Model { get; private set; }
-    }
-}
-
-namespace ControlService.Modules.Location
-{
-    public class LocationService
-    {
-        public static Dictionary<Guid, ControlService.Models.AgentWrapper> Agents { get; } = new();
-    }
-}
-
-namespace ControlService.Modules.Registry
-{
-    public class RegistryService
-    {
-        public static List<ArtifactManifest> ManifestList = new();
+        public static Task<bool> StartMMSession(MaMaSessionDescription sessionDescription)
+        {
+            throw new NotSupportedException("Matchmaking is not in the build yet");
+        }
     }
 }

@@ -2,6 +2,13 @@ using System;
 using System.IO;
 using ControlService.DataBaseContext;
 using ControlService.Modules;
+using ControlService.Modules.Auth;
+using ControlService.Modules.CustomMiddleWares.Helpers;
+using ControlService.Modules.Cache;
+using ControlService.Modules.Location;
+using ControlService.Modules.Playgrounds;
+using ControlService.Modules.Registry;
+using ControlService.Modules.Sessions;
 using ControlService.Modules.State;
 using ControlService.Modules.WebSocket;
 using Microsoft.EntityFrameworkCore;
@@ -61,7 +68,7 @@ namespace ControlService
         public void ConfigureServices(IServiceCollection services)
         {
             services.AddCors();
-            services.AddControllers().AddNewtonsoftJson(options =>
+            services.AddControllers(options => options.OutputFormatters.Insert(0, new HttpResponseMessageOutputFormatter())).AddNewtonsoftJson(options =>
             {
                 options.SerializerSettings.PreserveReferencesHandling = Newtonsoft.Json.PreserveReferencesHandling.None;
                 options.SerializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
@@ -71,6 +78,21 @@ namespace ControlService
             services.AddSingleton<ConfigService>();
             services.AddSingleton<StateService>();
             services.AddSingleton<WebSocketService>();
+            services.AddSingleton<AuthService>();
+            services.AddSingleton<GameCacheService>();
+            services.AddSingleton<RegistryService>();
+            services.AddSingleton<AppConfigService>();
+            services.AddSingleton<SessionHistoryService>();
+            services.AddSingleton<BackupSessionService>();
+            services.AddSingleton<TalmetiaSite>();
+            services.AddSingleton<AccountingSessionMiddleware>();
+            services.AddSingleton<SessionService>();
+            // The default "Server" agent of a new location is this PC's own agent.
+            services.AddSingleton(sp => new LocationService(sp.GetRequiredService<ConfigService>(), sp.GetRequiredService<RegistryService>(),
+                sp.GetRequiredService<SessionService>(), sp.GetRequiredService<AuthService>(), "127.0.0.1"));
+            services.AddSingleton<PlaygroundsService>();
+            services.AddSingleton<ScheduleCacheService>();
+            services.AddSingleton<TechnicalSessionCacheService>();
         }
 
         public void Configure(WebApplication app, IWebHostEnvironment env)
@@ -89,7 +111,58 @@ namespace ControlService
             app.UseRouting();
             app.UseEndpoints(endpoints => endpoints.MapControllers());
 
-            app.Services.GetRequiredService<WebSocketService>();
+            StartServices(app.Services);
+        }
+
+        /// <summary>
+        /// Starts the services that run on their own, in the order they need each other, and joins their events:
+        /// the location's to the registry and the caches, every message for the web UI to the WebSocket.
+        /// </summary>
+        private static void StartServices(IServiceProvider services)
+        {
+            var webSocket = services.GetRequiredService<WebSocketService>();
+            var authService = services.GetRequiredService<AuthService>();
+            var registryService = services.GetRequiredService<RegistryService>();
+            var sessionService = services.GetRequiredService<SessionService>();
+            var locationService = services.GetRequiredService<LocationService>();
+            var scheduleCache = services.GetRequiredService<ScheduleCacheService>();
+            var technicalSessionCache = services.GetRequiredService<TechnicalSessionCacheService>();
+            services.GetRequiredService<BackupSessionService>();
+
+            sessionService.AddMiddleware(services.GetRequiredService<AccountingSessionMiddleware>());
+            locationService.Initialize();
+            sessionService.RestoreSessions();
+
+            locationService.LocationChanged += registryService.OnLocationChanged;
+            locationService.LocationChanged += scheduleCache.OnLocationChanged;
+            locationService.LocationChanged += technicalSessionCache.OnLocationChanged;
+
+            authService.UserChanged += webSocket.SendObject;
+            locationService.AgentsChanged += webSocket.SendObject;
+            locationService.PlaygroundsAgentsChanged += webSocket.SendObject;
+            locationService.LocationChanged += webSocket.SendObject;
+            locationService.LocationsChanged += webSocket.SendObject;
+            locationService.HealthCheckReportsChanged += webSocket.SendObject;
+            locationService.AgentsScannerInfoChanged += webSocket.SendObject;
+            locationService.AnchorPresetsChanged += webSocket.SendObject;
+            locationService.DefaultTrackersPresetsChanged += webSocket.SendObject;
+            registryService.AppsInitDone += webSocket.SendObject;
+            scheduleCache.ScheduleUpdated += webSocket.SendObject;
+            sessionService.SessionChanged += webSocket.SendObject;
+
+            // Both ask the cloud and the agents: the start does not wait for them.
+            Task.Run(async () =>
+            {
+                try
+                {
+                    await registryService.Init();
+                    await locationService.Init();
+                }
+                catch (Exception e)
+                {
+                    Log.Error(e, "Error initializing the registry and the locations");
+                }
+            });
         }
 
         /// <summary>

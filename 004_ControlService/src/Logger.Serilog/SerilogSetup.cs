@@ -17,7 +17,7 @@ namespace Logger.Serilog
         /// Sets <see cref="Log.Logger"/>: console, a daily file under <paramref name="logRoot"/>, MongoDB when it has a
         /// connection string, and Sentry when it has a DSN.
         /// </summary>
-        public static ILogger ConfigureLogger(WebApplicationBuilder builder, string logRoot, CSSentrySettings sentrySettings,
+        public static global::Serilog.ILogger ConfigureLogger(WebApplicationBuilder builder, string logRoot, CSSentrySettings sentrySettings,
             MongoDBSettings mongoDBSettings, CustomProperties properties)
         {
             var configuration = new LoggerConfiguration()

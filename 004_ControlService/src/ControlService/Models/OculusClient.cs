@@ -1,9 +1,8 @@
 using Talmetia.Model;
-using ControlService.Modules.Settings;
 using Grpc.Core;
 using Newtonsoft.Json;
 using Serilog;
-using Service.Model;
+using Talmetia.Model.Service.V1;
 using System.Net.NetworkInformation;
 using static Talmetia.Model.Service.V1.TalmetiaService;
 
@@ -73,6 +72,7 @@ namespace ControlService.Models
             {
                 _grpcCts = new CancellationTokenSource();
                 _grpcClient = new TalmetiaServiceClientEx(new Grpc.Core.Channel($"{_ip}:{_port}", ChannelCredentials.Insecure), 1000, _grpcCts.Token);
+                _ = LoopUpdateOculusQuestState(_grpcCts.Token);
             }catch (Exception ex)
             {
                 log.Error(ex.Message);

@@ -1,5 +1,5 @@
 using Grpc.Core;
-using Service.Model;
+using Talmetia.Model.Service.V1;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -55,7 +55,7 @@ namespace ControlService.Web.Model
 
     public class SessionResult
     {
-        public ControlService.Models.Session Session { get; set; }
+        public Session Session { get; set; }
         public string Error { get; set; }
     }
     public class User

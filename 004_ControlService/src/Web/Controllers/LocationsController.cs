@@ -1,17 +1,16 @@
 using ControlService.DataBaseContext;
 using ControlService.Models;
 using ControlService.Models.Anchor;
+using ControlService.Models.State;
 using ControlService.Modules;
 using ControlService.Modules.Location;
 using ControlService.Modules.State;
-using ControlService.Structures.Device;
 using ControlService.Web.Model;
 using Talmetia.Model;
 
 using MaMa;
 
 using MaMa.Model;
-using MaMa.Model.Model.Beams;
 
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -20,6 +19,7 @@ using Microsoft.Extensions.Primitives;
 
 using System.Collections.Generic;
 using System.Linq;
+using Location = ControlService.Models.Location;
 
 namespace ControlService.Web
 {

@@ -2,7 +2,6 @@ using ControlService.Models.Anchor;
 using ControlService.Models.State;
 using ControlService.Modules;
 using ControlService.Modules.Location;
-using ControlService.Structures.Device;
 using Talmetia.Model;
 
 using ControlService.Web.Model;
@@ -10,7 +9,6 @@ using ControlService.Web.Model;
 using MaMa;
 
 using MaMa.Model;
-using MaMa.Model.Model.Beams;
 
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

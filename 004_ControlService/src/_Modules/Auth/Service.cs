@@ -6,6 +6,7 @@ using Serilog;
 using System;
 using System.Linq;
 using System.Net;
+using System.Runtime.ExceptionServices;
 using Talmetia.API.Internal;
 using Talmetia.API;
 using Talmetia.Model;
@@ -116,7 +117,7 @@ namespace ControlService.Modules.Auth
                 try
                 {
                     var amsReq = new AuthRequest(email, password);
-                    user = amsReq.PostAsync().Result;
+                    try { user = amsReq.PostAsync().Result; } catch (AggregateException e) { ExceptionDispatchInfo.Throw(e.GetBaseException()); }
                 
                     var tmp = dataContext.SettingsItems.FirstOrDefault();
                     if (user != null)

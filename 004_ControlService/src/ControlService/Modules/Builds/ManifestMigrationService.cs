@@ -5,7 +5,6 @@ using ControlService.Models;
 using ControlService.Models.Builds;
 using Newtonsoft.Json;
 using System.IO;
-using Talmetia.Model.Apps;
 using ControlService;
 using ControlService.Modules.Builds.Migrations;
 using Serilog;
@@ -14,7 +13,6 @@ using ControlService.Modules.Location;
 using Newtonsoft.Json.Linq;
 using ILogger = Serilog.ILogger;
 using ControlService.DataBaseContext;
-using ControlService.Modules.Agents;
 using System.Security.Cryptography;
 using HTTPProtocol.Models.Connector;
 using HTTPProtocol.Models.Settings;
@@ -129,7 +127,7 @@ namespace ControlService.Modules.Builds
             else
             {
                 var application =
-                    dataContext.Applications.FirstOrDefault(a => a.GroupID == artifactManifest.Description.Aid);
+                    dataContext.Applications.FirstOrDefault(a => a.Gid == artifactManifest.Description.Aid);
                 if (application == null) return null;
                 appPath = application.Path;
 

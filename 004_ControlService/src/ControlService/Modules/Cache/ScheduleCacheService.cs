@@ -62,10 +62,7 @@ namespace ControlService.Modules.Cache
         using DataContext dataContext = Startup.dataContext; 
         var dict = new Dictionary<int, List<Talmetia.Model.ScheduleItem>>();
 
-        dataContext.OrganizationItems.Local.Clear();
-        dataContext.LocationItems.Local.Clear();
-        dataContext.PlaygroundItems.Local.Clear();
-        var playgrounds = dataContext.Playgrounds.Include(p=>p.LocationItem.Organization).Include(p=>p.LocationItem).Where(p => p.LocationItem.Gid == Startup.CurrentLocationGid).ToList();
+        var playgrounds = dataContext.Playgrounds.Include(p=>p.LocationItem).Where(p => p.LocationItem.Gid == Startup.CurrentLocationGid).ToList();
         if (playgrounds == null) return new Dictionary<int, List<Talmetia.Model.ScheduleItem>>();
         foreach (var p in playgrounds)
         {

@@ -6,7 +6,6 @@ using ControlService.Modules.Auth;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions;
 using ControlService.Modules.WebSocket;
-using ControlService.Modules.WebSocket.Messages;
 using ControlService.Models;
 using ControlService.Models.AgentsScanner;
 using ControlService.Models.Anchor;
@@ -24,8 +23,6 @@ using Microsoft.AspNetCore.Rewrite;
 using TalmetiaLocation = Talmetia.Model.Location;
 using TalmetiaPlayground = Talmetia.Model.Playground;
 using Settings = ControlService.Models.Settings.Settings;
-using ControlService.Models.NNR;
-using ControlService.Models.APRA;
 using System.Net.Mail;
 using ControlService.Models.QRSS;
 using Microsoft.Extensions.Logging;
@@ -36,6 +33,7 @@ using Playground = ControlService.Models.Playground;
 namespace ControlService.Modules.Location
 {
     using Location = ControlService.Models.Location;
+    using Agent = ControlService.Models.Agent;
 
     public class LocationService
     {

@@ -13,6 +13,7 @@ using System.IO;
 using System.Linq;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
+using Session = ControlService.Models.Session;
 
 namespace ControlService.Modules.Registry
 {

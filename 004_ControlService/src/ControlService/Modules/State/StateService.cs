@@ -1,5 +1,9 @@
 using ControlService.Models;
 using ControlService.Models.State;
+using ControlService.Modules.Cache;
+using ControlService.Modules.Location;
+using ControlService.Modules.Registry;
+using ControlService.Modules.Sessions;
 using Microsoft.EntityFrameworkCore;
 
 namespace ControlService.Modules.State
@@ -9,6 +13,15 @@ namespace ControlService.Modules.State
     /// </summary>
     public class StateService
     {
+        private readonly SessionService _sessionService;
+        private readonly ScheduleCacheService _scheduleCacheService;
+
+        public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService)
+        {
+            _sessionService = sessionService;
+            _scheduleCacheService = scheduleCacheService;
+        }
+
         public Task<FullState> GetFullState()
         {
             using var db = Startup.dataContext;
@@ -27,6 +40,13 @@ namespace ControlService.Modules.State
                 HMDBindList = db.HMDBindList.ToList(),
                 VideoSurfaceSettings = db.VideoSurfaceSettingsList.Include(v => v.Surfaces).FirstOrDefault() ?? new(),
                 BuildServerInfos = db.BuildServerInfos.ToList(),
+                CurrentSessions = _sessionService.CurrentSessions(),
+                Schedule = _scheduleCacheService.GetAllSchedule(),
+                Builds = RegistryService.ManifestList.ToList().GroupBy(m => m.Description.Aid)
+                    .ToDictionary(g => g.Key, g => g.AsEnumerable()),
+                Agents = db.Playgrounds.Where(p => p.LocationItem.Gid == Startup.CurrentLocationGid).ToList()
+                    .ToDictionary(p => p.Gid, p => (LocationService.Agents?.Values ?? Enumerable.Empty<AgentWrapper>())
+                        .Where(a => a.IsBelongToPlayground(p.Gid)).Select(a => a.Model).ToList()),
                 TimeStamp = DateTime.Now
             };
             return Task.FromResult(state);

@@ -14,7 +14,6 @@ namespace ControlService.Modules.Builds.Migrations
 
         public MigrationV1()
         {
-            InitBuilds();
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using ControlService.Modules.Cache;
 using ControlService.Modules.WebSocket;
 using HTTPProtocol.Helpers;
 using Microsoft.EntityFrameworkCore;
-using MMSessionService.Services;
 using Newtonsoft.Json;
 using Serilog;
 using System.Timers;

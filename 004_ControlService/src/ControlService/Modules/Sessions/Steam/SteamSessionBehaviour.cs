@@ -13,7 +13,6 @@ using ControlService.Models.Settings;
 using ControlService.Modules.Location;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions.Talmetia;
-using ControlService.Modules.Sessions.QVR;
 using ControlService.Web.Model;
 using Serilog;
 using Agent.Models;

@@ -6,7 +6,7 @@ using ControlService.Modules.Sessions;
 using HTTPProtocol;
 using HTTPProtocol.Models.SteamVR;
 using Logger;
-using Service.Model;
+using Talmetia.Model.Service.V1;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
