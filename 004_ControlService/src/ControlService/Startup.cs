@@ -68,7 +68,8 @@ namespace ControlService
         public void ConfigureServices(IServiceCollection services)
         {
             services.AddCors();
-            services.AddControllers(options => options.OutputFormatters.Insert(0, new HttpResponseMessageOutputFormatter())).AddNewtonsoftJson(options =>
+            services.AddControllers(options => options.OutputFormatters.Insert(0, new HttpResponseMessageOutputFormatter()))
+                .AddApplicationPart(typeof(Startup).Assembly).AddNewtonsoftJson(options =>
             {
                 options.SerializerSettings.PreserveReferencesHandling = Newtonsoft.Json.PreserveReferencesHandling.None;
                 options.SerializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();

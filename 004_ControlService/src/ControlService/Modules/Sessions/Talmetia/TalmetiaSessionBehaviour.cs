@@ -148,6 +148,7 @@ public class TalmetiaSessionBehaviour : ISessionBehaviour
             }
 
             StartAgentsByPriority(sessionConfig, crashError).Wait();
+            crashError = sessionConfig.Error;
 
             session.Started = startTime;
             session.State = SessionState.Started;
