@@ -118,6 +118,7 @@ public class SessionsTests
             });
             Assert.Equal(guid, session.BookingSession.Id);
             Assert.Equal(1, session.BookingSession.PlayersCount);
+            Assert.Equal(SessionState.Started, BackupSessionService.RestoreSessions().Single(s => s.SessionGuid == guid).SessionState);
 
             var finished = sessions.Finish(guid);
             Assert.Equal("", finished.Error);

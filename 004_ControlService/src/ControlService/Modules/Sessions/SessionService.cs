@@ -118,6 +118,8 @@ namespace ControlService.Modules.Sessions
             using var dataContext = Startup.dataContext;
             var playAudio = dataContext.SettingsItems.FirstOrDefault().Agents.PlayAudio;
             var result = Behaviours[session.App.Type].Launch(session, session.App, CancellationToken.None, playAudio, runServer, runAdmin);
+            if (session.State == SessionState.Started)
+                RunHooks(m => m.PostLaunchHook(session));
             RaiseSessionChanged();
             return result;
         }
@@ -213,7 +215,6 @@ namespace ControlService.Modules.Sessions
         private void Behaviour_SessionStarted(object sender, Session session)
         {
             session.Timeout += (_, _) => RunHooks(m => m.OnEndOfSessionDurationHook(session));
-            RunHooks(m => m.PostLaunchHook(session));
             if (session == ServerSession)
                 OnServerStatus?.Invoke(this, GameState.started);
             RaiseSessionChanged();
