@@ -3,6 +3,8 @@ using ControlService.Models;
 
 namespace ControlService.Modules.Config
 {
+    using Agent = ControlService.Models.Agent;
+
     public class PrepareConfig
     {
         public List<Agent> agents { get; set; }
