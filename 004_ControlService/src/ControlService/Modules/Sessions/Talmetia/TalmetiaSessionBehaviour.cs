@@ -19,9 +19,7 @@ using ControlService.Models.VariableValueProvider;
 using ControlService.Modules.Location;
 using ControlService.Modules.MaMa;
 using ControlService.Modules.Registry;
-using ControlService.Modules.Sessions.Exceptions;
 using ControlService.Modules.WebSocket;
-using ControlService.Repositories;
 using ControlService.Web.Model;
 using HTTPProtocol.Models;
 using Microsoft.EntityFrameworkCore;
@@ -150,6 +148,7 @@ public class TalmetiaSessionBehaviour : ISessionBehaviour
             }
 
             StartAgentsByPriority(sessionConfig, crashError).Wait();
+            crashError = sessionConfig.Error;
 
             session.Started = startTime;
             session.State = SessionState.Started;
