@@ -1,8 +1,8 @@
 // Stand-in for the agent program that runs on every VR PC (it starts the games, SteamVR,
 // Virtual Desktop and ALVR, and reports the PC's state). That program cannot be had here: this
 // one serves the routes AgentClient calls for the control service's jobs, keeps the processes,
-// installed builds (their manifests), settings and health reports in memory and answers from
-// that state. It starts no real process. Every answer is JSON, strings too, as AgentClient
+// installed builds (their manifests), the build downloads it is told of, settings and health
+// reports in memory and answers from that state. It starts no real process. Every answer is JSON, strings too, as AgentClient
 // parses each body with Newtonsoft.Json.
 using Agent.Models;
 using HTTPProtocol.Models.HealthCheck;
@@ -56,6 +56,7 @@ namespace Stubs.Agent
             public readonly Dictionary<string, string> ManifestBackups = new Dictionary<string, string>();
             public readonly Dictionary<string, string> TrackingIniMd5 = new Dictionary<string, string>();
             public readonly HashSet<string> Folders = new HashSet<string>();
+            public readonly List<Dictionary<string, string>> Downloads = new List<Dictionary<string, string>>();
             public AgentSettings Settings;
             public TalmetiaGlobalSettings TalmetiaGlobalSettings;
             public SystemComponents HealthReport;
@@ -230,6 +231,28 @@ namespace Stubs.Agent
                     state.ManifestBackups[key] = manifest;
                     return Json(key + "/manifest.backup");
                 }
+            });
+            // Downloads of builds from the control service: kept as told (read back at GET /downloads), nothing is fetched.
+            app.MapGet("echo/downloadbuild/{app}/{url}/{hash}/{ip}/{buildPath}", (string app, string url, string hash, string ip, string buildPath) =>
+            {
+                var download = new Dictionary<string, string> { ["app"] = app, ["url"] = url, ["hash"] = hash, ["ip"] = ip, ["buildPath"] = buildPath };
+                foreach (var key in download.Keys.ToList())
+                    download[key] = Uri.UnescapeDataString(download[key]);
+                lock (state) state.Downloads.Add(download);
+                return Json("downloading " + download["url"]);
+            });
+            app.MapGet("echo/downloadbuild/stop", () =>
+            {
+                lock (state) state.Downloads.Clear();
+                return Json(true);
+            });
+            app.MapGet("downloads", () =>
+            {
+                lock (state) return Json(state.Downloads);
+            });
+            app.MapGet("echo/removebuild/{app}/{version}", (string app, string version) =>
+            {
+                lock (state) return Json(state.Manifests.Remove(BuildKey(app, version)));
             });
             app.MapGet("echo/gettrackingini/{app}/{build}", (string app, string build) =>
             {

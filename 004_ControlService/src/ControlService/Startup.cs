@@ -1,14 +1,17 @@
 using System;
 using System.IO;
 using ControlService.DataBaseContext;
+using ControlService.Models.Builds;
 using ControlService.Modules;
 using ControlService.Modules.Auth;
 using ControlService.Modules.CustomMiddleWares.Helpers;
 using ControlService.Modules.Cache;
+using ControlService.Modules.Download;
 using ControlService.Modules.Location;
 using ControlService.Modules.Playgrounds;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions;
+using ControlService.Modules.Sftp;
 using ControlService.Modules.State;
 using ControlService.Modules.WebSocket;
 using Microsoft.EntityFrameworkCore;
@@ -94,6 +97,9 @@ namespace ControlService
             services.AddSingleton<PlaygroundsService>();
             services.AddSingleton<ScheduleCacheService>();
             services.AddSingleton<TechnicalSessionCacheService>();
+            services.AddSingleton<IDownloader, SftpDownloader>();
+            services.AddSingleton<DownloadService>();
+            services.AddSingleton<BuildSyncSessionMiddleware>();
         }
 
         public void Configure(WebApplication app, IWebHostEnvironment env)
@@ -129,14 +135,17 @@ namespace ControlService
             var scheduleCache = services.GetRequiredService<ScheduleCacheService>();
             var technicalSessionCache = services.GetRequiredService<TechnicalSessionCacheService>();
             services.GetRequiredService<BackupSessionService>();
+            var downloadService = services.GetRequiredService<DownloadService>();
 
             sessionService.AddMiddleware(services.GetRequiredService<AccountingSessionMiddleware>());
+            sessionService.AddMiddleware(services.GetRequiredService<BuildSyncSessionMiddleware>());
             locationService.Initialize();
             sessionService.RestoreSessions();
 
             locationService.LocationChanged += registryService.OnLocationChanged;
             locationService.LocationChanged += scheduleCache.OnLocationChanged;
             locationService.LocationChanged += technicalSessionCache.OnLocationChanged;
+            locationService.LocationChanged += downloadService.OnLocationChanged;
 
             authService.UserChanged += webSocket.SendObject;
             locationService.AgentsChanged += webSocket.SendObject;
@@ -150,6 +159,16 @@ namespace ControlService
             registryService.AppsInitDone += webSocket.SendObject;
             scheduleCache.ScheduleUpdated += webSocket.SendObject;
             sessionService.SessionChanged += webSocket.SendObject;
+            EventHandler sendBuilds = (sender, _) => webSocket.SendObject(sender,
+                new WebSocketMessage<Dictionary<int, IEnumerable<ArtifactManifest>>> { Type = MessageType.Builds, Body = StateService.GetBuilds() });
+            registryService.BuildsInit += sendBuilds;
+            registryService.BuildsInitDone += sendBuilds;
+            downloadService.DownloadsChange += webSocket.SendObject;
+            downloadService.DownloadDone += webSocket.SendObject;
+            downloadService.DownloadError += webSocket.SendObject;
+            downloadService.AvailableDownloadsChange += webSocket.SendObject;
+            downloadService.AgentsDownloadsChange += webSocket.SendObject;
+            downloadService.NativeInstallationsChange += webSocket.SendObject;
 
             // Both ask the cloud and the agents: the start does not wait for them.
             Task.Run(async () =>

@@ -1,11 +1,7 @@
 using ControlService.DataBaseContext;
 using ControlService.Models;
 using ControlService.Models.Builds;
-using ControlService.Models.DispatchModel;
-using ControlService.Modules.HMDDispatch;
-using ControlService.Modules.ADB;
 using ControlService.Modules.Download;
-using ControlService.Modules.Master;
 using ControlService.Modules.Registry;
 using Microsoft.AspNetCore.Mvc;
 using System.Collections.Generic;
@@ -19,6 +15,8 @@ using System;
 
 namespace ControlService.Web
 {
+    using Agent = ControlService.Web.Model.Agent;
+
     [ApiController]
     [Route("api/[controller]")]
     public class BuildsController : ControllerBase

@@ -15,9 +15,12 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Timers;
 using Timer = System.Timers.Timer;
+using ConnectionInfo = Renci.SshNet.ConnectionInfo;
 
 namespace ControlService.Modules.Sftp
 {
+    using Download = ControlService.Models.Download;
+
     public class SftpDownloader : IDownloader
     {
         private readonly DataContext _dataContext;
@@ -255,6 +258,7 @@ namespace ControlService.Modules.Sftp
                 {
                     string filePath = remoteDirectory + "/" + remoteFileName;
                     sftp.DownloadFile(filePath, fileStream);
+                    fileStream.Flush();
                     var remoteSize = GetRemoteBuildSize(appPath, remoteFileName).Result;
                     var localFileSize = new System.IO.FileInfo(localFileName).Length;
                     if (localFileSize < remoteSize)
@@ -267,6 +271,8 @@ namespace ControlService.Modules.Sftp
                 }
                 catch (Exception e)
                 {
+                    if (!_downloads.Contains(load))
+                        return; // stopped
                     DownloadError.Invoke(null, new DownloadResult
                     {
                         Download = load,
@@ -419,10 +425,10 @@ namespace ControlService.Modules.Sftp
             if (client == null)
                 return;
 
-            client.Disconnect();
-            client.Dispose();
             _clients.Remove(client);
             _downloads.Remove(load);
+            client.Disconnect();
+            client.Dispose();
 
             foreach (var st in _streams.Where(s => s.Value.Filename == build).ToList())
             {

@@ -1,6 +1,8 @@
 using ControlService.Models;
 using ControlService.Models.State;
+using ControlService.Models.Builds;
 using ControlService.Modules.Cache;
+using ControlService.Modules.Download;
 using ControlService.Modules.Location;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions;
@@ -15,12 +17,20 @@ namespace ControlService.Modules.State
     {
         private readonly SessionService _sessionService;
         private readonly ScheduleCacheService _scheduleCacheService;
+        private readonly DownloadService _downloadService;
 
-        public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService)
+        public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService, DownloadService downloadService)
         {
             _sessionService = sessionService;
             _scheduleCacheService = scheduleCacheService;
+            _downloadService = downloadService;
         }
+
+        /// <summary>
+        /// The builds the registry knows, by application.
+        /// </summary>
+        public static Dictionary<int, IEnumerable<ArtifactManifest>> GetBuilds() =>
+            RegistryService.ManifestList.ToList().GroupBy(m => m.Description.Aid).ToDictionary(g => g.Key, g => g.AsEnumerable());
 
         public Task<FullState> GetFullState()
         {
@@ -40,10 +50,14 @@ namespace ControlService.Modules.State
                 HMDBindList = db.HMDBindList.ToList(),
                 VideoSurfaceSettings = db.VideoSurfaceSettingsList.Include(v => v.Surfaces).FirstOrDefault() ?? new(),
                 BuildServerInfos = db.BuildServerInfos.ToList(),
+                Downloads = _downloadService.GetDownloads(),
+                AvailableDownloads = _downloadService.AvailableDownloads,
+                DownloadedBuilds = _downloadService.GetDownloadedBuilds().Result,
+                AgentsDownload = _downloadService.AgentsDownload,
+                NativeInstallations = _downloadService.NativeInstallations,
                 CurrentSessions = _sessionService.CurrentSessions(),
                 Schedule = _scheduleCacheService.GetAllSchedule(),
-                Builds = RegistryService.ManifestList.ToList().GroupBy(m => m.Description.Aid)
-                    .ToDictionary(g => g.Key, g => g.AsEnumerable()),
+                Builds = GetBuilds(),
                 Agents = db.Playgrounds.Where(p => p.LocationItem.Gid == Startup.CurrentLocationGid).ToList()
                     .ToDictionary(p => p.Gid, p => (LocationService.Agents?.Values ?? Enumerable.Empty<AgentWrapper>())
                         .Where(a => a.IsBelongToPlayground(p.Gid)).Select(a => a.Model).ToList()),
