@@ -41,6 +41,7 @@ public static class RunningService
             var settings = db.SettingsItems.FirstOrDefault() ?? db.SettingsItems.Add(Settings.Default).Entity;
             settings.ServicePort = (uint)httpPort;
             settings.ServiceWSPort = wsPort;
+            settings.DownloadsSettings.SecondsBtwCheckLoadings = 1;
             db.SaveChanges();
             db.GetService<IMigrator>().Migrate(MigrationBeforeLast);
         }
