@@ -1,6 +1,6 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
+using ControlService.Tests.Service;
 using SharpAdbClient;
 using SharpAdbClient.DeviceCommands;
 using Stubs.Headset;
@@ -9,17 +9,13 @@ using Xunit;
 namespace ControlService.Tests.ADB
 {
     /// <summary>The SharpAdbClient replacement's ADB host protocol against the headset stand-in hosted in this process.</summary>
+    [Collection(nameof(RunningService))]
     public class SharpAdbClientTests
     {
         [Fact]
         public void PushesAFileAndInstallsAPackageOnTheHeadset()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var headset = AdbServerStub.Start(port);
-            AdbClient.DefaultEndPoint = new IPEndPoint(IPAddress.Loopback, port);
+            var headset = TestHeadset.Server;
             var apk = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "com.example.game.apk");
             Directory.CreateDirectory(Path.GetDirectoryName(apk));
             File.WriteAllBytes(apk, new byte[100_000]);
@@ -43,7 +39,6 @@ namespace ControlService.Tests.ADB
             }
             finally
             {
-                headset.Stop();
                 Directory.Delete(Path.GetDirectoryName(apk), true);
             }
         }

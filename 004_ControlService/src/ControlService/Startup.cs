@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using ControlService.DataBaseContext;
 using ControlService.Modules;
+using ControlService.Modules.ADB;
 using ControlService.Modules.Auth;
 using ControlService.Modules.CustomMiddleWares.Helpers;
 using ControlService.Modules.Cache;
+using ControlService.Modules.HMDDispatch;
 using ControlService.Modules.Location;
 using ControlService.Modules.Playgrounds;
 using ControlService.Modules.Registry;
@@ -94,6 +96,8 @@ namespace ControlService
             services.AddSingleton<PlaygroundsService>();
             services.AddSingleton<ScheduleCacheService>();
             services.AddSingleton<TechnicalSessionCacheService>();
+            services.AddSingleton<DispatchService>();
+            services.AddSingleton<ADBService>();
         }
 
         public void Configure(WebApplication app, IWebHostEnvironment env)
@@ -128,6 +132,7 @@ namespace ControlService
             var locationService = services.GetRequiredService<LocationService>();
             var scheduleCache = services.GetRequiredService<ScheduleCacheService>();
             var technicalSessionCache = services.GetRequiredService<TechnicalSessionCacheService>();
+            var adbService = services.GetRequiredService<ADBService>();
             services.GetRequiredService<BackupSessionService>();
 
             sessionService.AddMiddleware(services.GetRequiredService<AccountingSessionMiddleware>());
@@ -150,6 +155,13 @@ namespace ControlService
             registryService.AppsInitDone += webSocket.SendObject;
             scheduleCache.ScheduleUpdated += webSocket.SendObject;
             sessionService.SessionChanged += webSocket.SendObject;
+            adbService.DeviceConnected += webSocket.SendObject;
+            adbService.DeviceDisconnected += webSocket.SendObject;
+            adbService.DeviceUpdated += webSocket.SendObject;
+            adbService.ADBOperationCompleted += webSocket.SendObject;
+
+            // The headsets: the adb server (started from the settings' AndroidDebugToolPath unless one answers) and its device monitor.
+            adbService.StartADBServer();
 
             // Both ask the cloud and the agents: the start does not wait for them.
             Task.Run(async () =>

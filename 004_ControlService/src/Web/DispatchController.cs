@@ -1,8 +1,5 @@
-using ControlService.Models.DispatchModel;
 using ControlService.Modules.HMDDispatch;
 using ControlService.Modules.ADB;
-using ControlService.Modules.Master;
-using ControlService.Modules.Download;
 using HTTPProtocol;
 using Microsoft.AspNetCore.Mvc;
 using System;

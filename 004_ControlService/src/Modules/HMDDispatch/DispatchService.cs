@@ -33,7 +33,7 @@ namespace ControlService.Modules.HMDDispatch
             return dataContext.HMDBindList.ToList();
         }
        
-        public void Add(string name, string hmdGuid, string agentGuid, string serial, HashSet<int> playgrounds, int teamId)
+        public void Add(string name, string hmdGuid, string agentGuid, string serial, HashSet<int> playgrounds, int teamId = 0)
         {
             using var dataContext = Startup.dataContext;
             var bind = dataContext.HMDBindList.FirstOrDefault(b => b.HMD == hmdGuid || b.HMDSerial == serial);
@@ -79,7 +79,7 @@ namespace ControlService.Modules.HMDDispatch
             string? agentGuid;
             using var dataContext = Startup.dataContext;
             agentGuid = dataContext.HMDBindList.FirstOrDefault(h => h.HMD == HMDGuid)?.IP;
-            string? agentAddress = LocationService.Agents.Values.FirstOrDefault(ag => ag.Model.Guid.ToString().ToLower() == agentGuid.ToLower())?.Model.Addr;
+            string? agentAddress = LocationService.Agents.Values.FirstOrDefault(ag => ag.Model.Guid.ToString().ToLower() == agentGuid?.ToLower())?.Model.Addr;
             return agentAddress;
         }
     }

@@ -1,5 +1,6 @@
 using ControlService.Models;
 using ControlService.Models.State;
+using ControlService.Modules.ADB;
 using ControlService.Modules.Cache;
 using ControlService.Modules.Location;
 using ControlService.Modules.Registry;
@@ -15,11 +16,13 @@ namespace ControlService.Modules.State
     {
         private readonly SessionService _sessionService;
         private readonly ScheduleCacheService _scheduleCacheService;
+        private readonly ADBService _adbService;
 
-        public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService)
+        public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService, ADBService adbService)
         {
             _sessionService = sessionService;
             _scheduleCacheService = scheduleCacheService;
+            _adbService = adbService;
         }
 
         public Task<FullState> GetFullState()
@@ -47,6 +50,8 @@ namespace ControlService.Modules.State
                 Agents = db.Playgrounds.Where(p => p.LocationItem.Gid == Startup.CurrentLocationGid).ToList()
                     .ToDictionary(p => p.Gid, p => (LocationService.Agents?.Values ?? Enumerable.Empty<AgentWrapper>())
                         .Where(a => a.IsBelongToPlayground(p.Gid)).Select(a => a.Model).ToList()),
+                ConnectedADBDevice = _adbService.GetDeviceInfo(),
+                ADBOperaions = _adbService.ADBOperations,
                 TimeStamp = DateTime.Now
             };
             return Task.FromResult(state);
