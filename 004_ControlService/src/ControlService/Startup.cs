@@ -6,6 +6,7 @@ using ControlService.Modules.ADB;
 using ControlService.Modules.Auth;
 using ControlService.Modules.CustomMiddleWares.Helpers;
 using ControlService.Modules.Cache;
+using ControlService.Modules.HealthCheck;
 using ControlService.Modules.HMDDispatch;
 using ControlService.Modules.Location;
 using ControlService.Modules.Playgrounds;
@@ -98,6 +99,14 @@ namespace ControlService
             services.AddSingleton<TechnicalSessionCacheService>();
             services.AddSingleton<DispatchService>();
             services.AddSingleton<ADBService>();
+            services.AddSingleton<HealthCheckService>();
+            // The GPU load watcher of the current location, every TimeBetweenGpuCheck seconds.
+            services.AddSingleton(sp =>
+            {
+                using var db = dataContext;
+                return new GpuLoadWatcherService(CurrentLocationGid, db.Locations.FirstOrDefault(l => l.Gid == CurrentLocationGid)?.Name,
+                    db.SettingsItems.First().TimeBetweenGpuCheck);
+            });
         }
 
         public void Configure(WebApplication app, IWebHostEnvironment env)
@@ -137,6 +146,7 @@ namespace ControlService
 
             sessionService.AddMiddleware(services.GetRequiredService<AccountingSessionMiddleware>());
             locationService.Initialize();
+            services.GetRequiredService<GpuLoadWatcherService>();
             sessionService.RestoreSessions();
 
             locationService.LocationChanged += registryService.OnLocationChanged;

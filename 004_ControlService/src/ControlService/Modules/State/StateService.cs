@@ -2,6 +2,7 @@ using ControlService.Models;
 using ControlService.Models.State;
 using ControlService.Modules.ADB;
 using ControlService.Modules.Cache;
+using ControlService.Modules.HealthCheck;
 using ControlService.Modules.Location;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions;
@@ -17,12 +18,15 @@ namespace ControlService.Modules.State
         private readonly SessionService _sessionService;
         private readonly ScheduleCacheService _scheduleCacheService;
         private readonly ADBService _adbService;
+        private readonly HealthCheckService _healthCheckService;
 
-        public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService, ADBService adbService)
+        public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService, ADBService adbService,
+            HealthCheckService healthCheckService)
         {
             _sessionService = sessionService;
             _scheduleCacheService = scheduleCacheService;
             _adbService = adbService;
+            _healthCheckService = healthCheckService;
         }
 
         public Task<FullState> GetFullState()
@@ -52,6 +56,7 @@ namespace ControlService.Modules.State
                         .Where(a => a.IsBelongToPlayground(p.Gid)).Select(a => a.Model).ToList()),
                 ConnectedADBDevice = _adbService.GetDeviceInfo(),
                 ADBOperaions = _adbService.ADBOperations,
+                HealthCheckReports = _healthCheckService.GetHealthCheckReports(),
                 TimeStamp = DateTime.Now
             };
             return Task.FromResult(state);
