@@ -10,6 +10,7 @@ using ControlService.Modules.HealthCheck;
 using ControlService.Modules.HMDDispatch;
 using ControlService.Modules.Location;
 using ControlService.Modules.Playgrounds;
+using ControlService.Modules.QRScanner;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions;
 using ControlService.Modules.State;
@@ -100,6 +101,8 @@ namespace ControlService
             services.AddSingleton<DispatchService>();
             services.AddSingleton<ADBService>();
             services.AddSingleton<HealthCheckService>();
+            services.AddSingleton<QRScannerService>();
+            services.AddSingleton<AccessService>();
             // The GPU load watcher of the current location, every TimeBetweenGpuCheck seconds.
             services.AddSingleton(sp =>
             {
@@ -142,6 +145,7 @@ namespace ControlService
             var scheduleCache = services.GetRequiredService<ScheduleCacheService>();
             var technicalSessionCache = services.GetRequiredService<TechnicalSessionCacheService>();
             var adbService = services.GetRequiredService<ADBService>();
+            var qrScannerService = services.GetRequiredService<QRScannerService>();
             services.GetRequiredService<BackupSessionService>();
 
             sessionService.AddMiddleware(services.GetRequiredService<AccountingSessionMiddleware>());
@@ -169,6 +173,7 @@ namespace ControlService
             adbService.DeviceDisconnected += webSocket.SendObject;
             adbService.DeviceUpdated += webSocket.SendObject;
             adbService.ADBOperationCompleted += webSocket.SendObject;
+            qrScannerService.QRssChanged += webSocket.SendObject;
 
             // The headsets: the adb server (started from the settings' AndroidDebugToolPath unless one answers) and its device monitor.
             adbService.StartADBServer();

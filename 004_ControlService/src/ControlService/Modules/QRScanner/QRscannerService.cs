@@ -1,6 +1,5 @@
 using ControlService.DataBaseContext;
 using ControlService.Modules.WebSocket;
-using ControlService.Properties;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.Configuration;
 using QRSS.API;

@@ -3,6 +3,7 @@ using ControlService.Models.State;
 using ControlService.Modules.ADB;
 using ControlService.Modules.Cache;
 using ControlService.Modules.HealthCheck;
+using ControlService.Modules.QRScanner;
 using ControlService.Modules.Location;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions;
@@ -19,14 +20,16 @@ namespace ControlService.Modules.State
         private readonly ScheduleCacheService _scheduleCacheService;
         private readonly ADBService _adbService;
         private readonly HealthCheckService _healthCheckService;
+        private readonly QRScannerService _qrScannerService;
 
         public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService, ADBService adbService,
-            HealthCheckService healthCheckService)
+            HealthCheckService healthCheckService, QRScannerService qrScannerService)
         {
             _sessionService = sessionService;
             _scheduleCacheService = scheduleCacheService;
             _adbService = adbService;
             _healthCheckService = healthCheckService;
+            _qrScannerService = qrScannerService;
         }
 
         public Task<FullState> GetFullState()
@@ -57,6 +60,7 @@ namespace ControlService.Modules.State
                 ConnectedADBDevice = _adbService.GetDeviceInfo(),
                 ADBOperaions = _adbService.ADBOperations,
                 HealthCheckReports = _healthCheckService.GetHealthCheckReports(),
+                QRSSList = _qrScannerService.QRSSClients,
                 TimeStamp = DateTime.Now
             };
             return Task.FromResult(state);
