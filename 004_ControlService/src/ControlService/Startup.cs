@@ -9,6 +9,7 @@ using ControlService.Modules.Cache;
 using ControlService.Modules.HealthCheck;
 using ControlService.Modules.HMDDispatch;
 using ControlService.Modules.Location;
+using ControlService.Modules.MplayerService;
 using ControlService.Modules.Playgrounds;
 using ControlService.Modules.QRScanner;
 using ControlService.Modules.Registry;
@@ -103,6 +104,7 @@ namespace ControlService
             services.AddSingleton<HealthCheckService>();
             services.AddSingleton<QRScannerService>();
             services.AddSingleton<AccessService>();
+            services.AddSingleton<VideoSurfaceService>();
             // The GPU load watcher of the current location, every TimeBetweenGpuCheck seconds.
             services.AddSingleton(sp =>
             {
@@ -146,6 +148,7 @@ namespace ControlService
             var technicalSessionCache = services.GetRequiredService<TechnicalSessionCacheService>();
             var adbService = services.GetRequiredService<ADBService>();
             var qrScannerService = services.GetRequiredService<QRScannerService>();
+            var videoSurfaceService = services.GetRequiredService<VideoSurfaceService>();
             services.GetRequiredService<BackupSessionService>();
 
             sessionService.AddMiddleware(services.GetRequiredService<AccountingSessionMiddleware>());
@@ -174,6 +177,7 @@ namespace ControlService
             adbService.DeviceUpdated += webSocket.SendObject;
             adbService.ADBOperationCompleted += webSocket.SendObject;
             qrScannerService.QRssChanged += webSocket.SendObject;
+            videoSurfaceService.VideoSurfaceChanged += webSocket.SendObject;
 
             // The headsets: the adb server (started from the settings' AndroidDebugToolPath unless one answers) and its device monitor.
             adbService.StartADBServer();
