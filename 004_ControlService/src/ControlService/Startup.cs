@@ -7,9 +7,11 @@ using ControlService.Modules.Auth;
 using ControlService.Modules.CustomMiddleWares.Helpers;
 using ControlService.Modules.Cache;
 using ControlService.Modules.HealthCheck;
+using ControlService.Modules.Helpers;
 using ControlService.Modules.HMDDispatch;
 using ControlService.Modules.Location;
 using ControlService.Modules.MplayerService;
+using ControlService.Modules.Multiverse;
 using ControlService.Modules.Playgrounds;
 using ControlService.Modules.QRScanner;
 using ControlService.Modules.Registry;
@@ -105,6 +107,8 @@ namespace ControlService
             services.AddSingleton<QRScannerService>();
             services.AddSingleton<AccessService>();
             services.AddSingleton<VideoSurfaceService>();
+            services.AddSingleton<MultiverseService>();
+            services.AddSingleton<SteamVrHelper>();
             // The GPU load watcher of the current location, every TimeBetweenGpuCheck seconds.
             services.AddSingleton(sp =>
             {
