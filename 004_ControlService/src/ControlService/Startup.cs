@@ -4,6 +4,7 @@ using ControlService.DataBaseContext;
 using ControlService.Modules;
 using ControlService.Modules.ADB;
 using ControlService.Modules.Auth;
+using ControlService.Modules.BackUpService;
 using ControlService.Modules.CustomMiddleWares.Helpers;
 using ControlService.Modules.Cache;
 using ControlService.Modules.HealthCheck;
@@ -109,6 +110,7 @@ namespace ControlService
             services.AddSingleton<VideoSurfaceService>();
             services.AddSingleton<MultiverseService>();
             services.AddSingleton<SteamVrHelper>();
+            services.AddSingleton<BackUpService>();
             // The GPU load watcher of the current location, every TimeBetweenGpuCheck seconds.
             services.AddSingleton(sp =>
             {
@@ -143,6 +145,14 @@ namespace ControlService
         /// </summary>
         private static void StartServices(IServiceProvider services)
         {
+            // The database's backup, when DaysToCreateBackup days have passed since the last; those older than DaysBeforeDeleteBackup go.
+            var backUpService = services.GetRequiredService<BackUpService>();
+            if (backUpService.IsBackupNecessary())
+            {
+                backUpService.CreateDBBackup();
+            }
+            backUpService.DeleteOldFiles();
+
             var webSocket = services.GetRequiredService<WebSocketService>();
             var authService = services.GetRequiredService<AuthService>();
             var registryService = services.GetRequiredService<RegistryService>();

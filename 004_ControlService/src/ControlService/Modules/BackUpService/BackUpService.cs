@@ -43,7 +43,7 @@ namespace ControlService.Modules.BackUpService
         {
             log.Information("Getting path to last database backup");
             var pathToBackup = Path.Combine(BuildConfigRoot(), _backupFolder);
-            var pathToLastDBBackup = Directory.GetFiles(pathToBackup, "*.db").LastOrDefault();
+            var pathToLastDBBackup = Directory.Exists(pathToBackup) ? Directory.GetFiles(pathToBackup, "*.db").LastOrDefault() : null;
             log.Information("Path to database backup is " + pathToLastDBBackup);
             return pathToLastDBBackup;
         }
