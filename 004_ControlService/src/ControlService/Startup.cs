@@ -3,6 +3,7 @@ using System.IO;
 using ControlService.DataBaseContext;
 using ControlService.Modules;
 using ControlService.Modules.ADB;
+using ControlService.Modules.AgentsScanner;
 using ControlService.Modules.Auth;
 using ControlService.Modules.BackUpService;
 using ControlService.Modules.CustomMiddleWares.Helpers;
@@ -111,6 +112,7 @@ namespace ControlService
             services.AddSingleton<MultiverseService>();
             services.AddSingleton<SteamVrHelper>();
             services.AddSingleton<BackUpService>();
+            services.AddSingleton<AgentsScannerService>();
             // The GPU load watcher of the current location, every TimeBetweenGpuCheck seconds.
             services.AddSingleton(sp =>
             {

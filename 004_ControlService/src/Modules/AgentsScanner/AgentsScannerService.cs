@@ -1,4 +1,3 @@
-using ControlService.Controllers.IncomingContract;
 using ControlService.Models;
 using ControlService.Models.AgentsScanner;
 using ControlService.Modules.Location;
@@ -14,6 +13,8 @@ using System.Threading.Tasks;
 
 namespace ControlService.Modules.AgentsScanner
 {
+    using Agent = ControlService.Models.Agent;
+
     public class AgentsScannerService
     {
         private readonly LocationService _locationService;

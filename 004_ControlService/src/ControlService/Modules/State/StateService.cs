@@ -1,6 +1,7 @@
 using ControlService.Models;
 using ControlService.Models.State;
 using ControlService.Modules.ADB;
+using ControlService.Modules.AgentsScanner;
 using ControlService.Modules.Cache;
 using ControlService.Modules.HealthCheck;
 using ControlService.Modules.QRScanner;
@@ -21,15 +22,17 @@ namespace ControlService.Modules.State
         private readonly ADBService _adbService;
         private readonly HealthCheckService _healthCheckService;
         private readonly QRScannerService _qrScannerService;
+        private readonly AgentsScannerService _agentsScannerService;
 
         public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService, ADBService adbService,
-            HealthCheckService healthCheckService, QRScannerService qrScannerService)
+            HealthCheckService healthCheckService, QRScannerService qrScannerService, AgentsScannerService agentsScannerService)
         {
             _sessionService = sessionService;
             _scheduleCacheService = scheduleCacheService;
             _adbService = adbService;
             _healthCheckService = healthCheckService;
             _qrScannerService = qrScannerService;
+            _agentsScannerService = agentsScannerService;
         }
 
         public Task<FullState> GetFullState()
@@ -61,6 +64,7 @@ namespace ControlService.Modules.State
                 ADBOperaions = _adbService.ADBOperations,
                 HealthCheckReports = _healthCheckService.GetHealthCheckReports(),
                 QRSSList = _qrScannerService.QRSSClients,
+                AgentsScannerInfo = _agentsScannerService.GetAgentsScannerInfo(),
                 TimeStamp = DateTime.Now
             };
             return Task.FromResult(state);
