@@ -3,12 +3,21 @@ using System.IO;
 using ControlService.DataBaseContext;
 using ControlService.Models.Builds;
 using ControlService.Modules;
+using ControlService.Modules.ADB;
+using ControlService.Modules.AgentsScanner;
 using ControlService.Modules.Auth;
+using ControlService.Modules.BackUpService;
 using ControlService.Modules.CustomMiddleWares.Helpers;
 using ControlService.Modules.Cache;
 using ControlService.Modules.Download;
+using ControlService.Modules.HealthCheck;
+using ControlService.Modules.Helpers;
+using ControlService.Modules.HMDDispatch;
 using ControlService.Modules.Location;
+using ControlService.Modules.MplayerService;
+using ControlService.Modules.Multiverse;
 using ControlService.Modules.Playgrounds;
+using ControlService.Modules.QRScanner;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions;
 using ControlService.Modules.Sftp;
@@ -100,6 +109,23 @@ namespace ControlService
             services.AddSingleton<IDownloader, SftpDownloader>();
             services.AddSingleton<DownloadService>();
             services.AddSingleton<BuildSyncSessionMiddleware>();
+            services.AddSingleton<DispatchService>();
+            services.AddSingleton<ADBService>();
+            services.AddSingleton<HealthCheckService>();
+            services.AddSingleton<QRScannerService>();
+            services.AddSingleton<AccessService>();
+            services.AddSingleton<VideoSurfaceService>();
+            services.AddSingleton<MultiverseService>();
+            services.AddSingleton<SteamVrHelper>();
+            services.AddSingleton<BackUpService>();
+            services.AddSingleton<AgentsScannerService>();
+            // The GPU load watcher of the current location, every TimeBetweenGpuCheck seconds.
+            services.AddSingleton(sp =>
+            {
+                using var db = dataContext;
+                return new GpuLoadWatcherService(CurrentLocationGid, db.Locations.FirstOrDefault(l => l.Gid == CurrentLocationGid)?.Name,
+                    db.SettingsItems.First().TimeBetweenGpuCheck);
+            });
         }
 
         public void Configure(WebApplication app, IWebHostEnvironment env)
@@ -127,6 +153,14 @@ namespace ControlService
         /// </summary>
         private static void StartServices(IServiceProvider services)
         {
+            // The database's backup, when DaysToCreateBackup days have passed since the last; those older than DaysBeforeDeleteBackup go.
+            var backUpService = services.GetRequiredService<BackUpService>();
+            if (backUpService.IsBackupNecessary())
+            {
+                backUpService.CreateDBBackup();
+            }
+            backUpService.DeleteOldFiles();
+
             var webSocket = services.GetRequiredService<WebSocketService>();
             var authService = services.GetRequiredService<AuthService>();
             var registryService = services.GetRequiredService<RegistryService>();
@@ -134,12 +168,16 @@ namespace ControlService
             var locationService = services.GetRequiredService<LocationService>();
             var scheduleCache = services.GetRequiredService<ScheduleCacheService>();
             var technicalSessionCache = services.GetRequiredService<TechnicalSessionCacheService>();
+            var adbService = services.GetRequiredService<ADBService>();
+            var qrScannerService = services.GetRequiredService<QRScannerService>();
+            var videoSurfaceService = services.GetRequiredService<VideoSurfaceService>();
             services.GetRequiredService<BackupSessionService>();
             var downloadService = services.GetRequiredService<DownloadService>();
 
             sessionService.AddMiddleware(services.GetRequiredService<AccountingSessionMiddleware>());
             sessionService.AddMiddleware(services.GetRequiredService<BuildSyncSessionMiddleware>());
             locationService.Initialize();
+            services.GetRequiredService<GpuLoadWatcherService>();
             sessionService.RestoreSessions();
 
             locationService.LocationChanged += registryService.OnLocationChanged;
@@ -169,6 +207,15 @@ namespace ControlService
             downloadService.AvailableDownloadsChange += webSocket.SendObject;
             downloadService.AgentsDownloadsChange += webSocket.SendObject;
             downloadService.NativeInstallationsChange += webSocket.SendObject;
+            adbService.DeviceConnected += webSocket.SendObject;
+            adbService.DeviceDisconnected += webSocket.SendObject;
+            adbService.DeviceUpdated += webSocket.SendObject;
+            adbService.ADBOperationCompleted += webSocket.SendObject;
+            qrScannerService.QRssChanged += webSocket.SendObject;
+            videoSurfaceService.VideoSurfaceChanged += webSocket.SendObject;
+
+            // The headsets: the adb server (started from the settings' AndroidDebugToolPath unless one answers) and its device monitor.
+            adbService.StartADBServer();
 
             // Both ask the cloud and the agents: the start does not wait for them.
             Task.Run(async () =>

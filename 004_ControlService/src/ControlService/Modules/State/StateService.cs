@@ -1,8 +1,12 @@
 using ControlService.Models;
 using ControlService.Models.State;
 using ControlService.Models.Builds;
+using ControlService.Modules.ADB;
+using ControlService.Modules.AgentsScanner;
 using ControlService.Modules.Cache;
 using ControlService.Modules.Download;
+using ControlService.Modules.HealthCheck;
+using ControlService.Modules.QRScanner;
 using ControlService.Modules.Location;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions;
@@ -18,12 +22,21 @@ namespace ControlService.Modules.State
         private readonly SessionService _sessionService;
         private readonly ScheduleCacheService _scheduleCacheService;
         private readonly DownloadService _downloadService;
+        private readonly ADBService _adbService;
+        private readonly HealthCheckService _healthCheckService;
+        private readonly QRScannerService _qrScannerService;
+        private readonly AgentsScannerService _agentsScannerService;
 
-        public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService, DownloadService downloadService)
+        public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService, DownloadService downloadService,
+            ADBService adbService, HealthCheckService healthCheckService, QRScannerService qrScannerService, AgentsScannerService agentsScannerService)
         {
             _sessionService = sessionService;
             _scheduleCacheService = scheduleCacheService;
             _downloadService = downloadService;
+            _adbService = adbService;
+            _healthCheckService = healthCheckService;
+            _qrScannerService = qrScannerService;
+            _agentsScannerService = agentsScannerService;
         }
 
         /// <summary>
@@ -61,6 +74,11 @@ namespace ControlService.Modules.State
                 Agents = db.Playgrounds.Where(p => p.LocationItem.Gid == Startup.CurrentLocationGid).ToList()
                     .ToDictionary(p => p.Gid, p => (LocationService.Agents?.Values ?? Enumerable.Empty<AgentWrapper>())
                         .Where(a => a.IsBelongToPlayground(p.Gid)).Select(a => a.Model).ToList()),
+                ConnectedADBDevice = _adbService.GetDeviceInfo(),
+                ADBOperaions = _adbService.ADBOperations,
+                HealthCheckReports = _healthCheckService.GetHealthCheckReports(),
+                QRSSList = _qrScannerService.QRSSClients,
+                AgentsScannerInfo = _agentsScannerService.GetAgentsScannerInfo(),
                 TimeStamp = DateTime.Now
             };
             return Task.FromResult(state);
