@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json;
 using RabbitMQ.Client;
 using RabbitMQ.Client.Events;
+using ControlService.Tests.Service;
 using Stubs.AMS;
 using Xunit;
 
@@ -19,6 +20,7 @@ namespace ControlService.Tests.AMS;
 /// 002's requests against the AMS stand-in, with the task results read from the broker that .ci/run starts
 /// (127.0.0.1:5672, user lcs). The token is one header of 002's shared client: these tests run one by one.
 /// </summary>
+[Collection(nameof(RunningService))]
 public class AmsRequestTests : IDisposable
 {
     private readonly int _locationGid = Random.Shared.Next(100000, 999999);

@@ -23,6 +23,11 @@ public static class RunningService
 
     public static Uri WebSocket => started.Value.WebSocket;
 
+    /// <summary>
+    /// The AMS stand-in's port, where the service's AMS settings point (tests/AMS starts the stand-in there).
+    /// </summary>
+    public static readonly int AmsPort = FreePort();
+
     public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -41,6 +46,12 @@ public static class RunningService
             var settings = db.SettingsItems.FirstOrDefault() ?? db.SettingsItems.Add(Settings.Default).Entity;
             settings.ServicePort = (uint)httpPort;
             settings.ServiceWSPort = wsPort;
+            // AMS at its stand-in and the broker of .ci/run; a finished session frees the booked machines.
+            settings.AmsSettings.ServiceUrl = "127.0.0.1";
+            settings.AmsSettings.ServicePort = AmsPort;
+            settings.AmsSettings.Token = "ams-token";
+            settings.AmsSettings.Login = settings.AmsSettings.Password = "lcs";
+            settings.AmsSettings.ProlongateAfterSession = false;
             db.SaveChanges();
             db.GetService<IMigrator>().Migrate(MigrationBeforeLast);
         }

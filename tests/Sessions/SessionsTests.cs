@@ -19,7 +19,7 @@ using Agent = ControlService.Models.Agent;
 [Collection(nameof(RunningService))]
 public class SessionsTests
 {
-    private static Agent AddAgent(int port, int playgroundGid, params string[] roles)
+    internal static Agent AddAgent(int port, int playgroundGid, params string[] roles)
     {
         var locations = ServiceHost.Get<LocationService>();
         var agent = locations.CreateAgent();
@@ -31,7 +31,7 @@ public class SessionsTests
         return agent;
     }
 
-    private static Application CityZ(int buildGid, params string[] artifacts)
+    internal static Application CityZ(int buildGid, params string[] artifacts)
     {
         using var db = Startup.dataContext;
         var app = db.Applications.Single(a => a.Path == "CityZ");
@@ -51,7 +51,7 @@ public class SessionsTests
         return app;
     }
 
-    private static SessionConfiguration Configuration(int playgroundGid, int buildGid, Application app, Agent agent) => new()
+    internal static SessionConfiguration Configuration(int playgroundGid, int buildGid, Application app, Agent agent) => new()
     {
         PlaygroundId = playgroundGid,
         BuildId = buildGid,

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using ControlService.DataBaseContext;
 using ControlService.Modules;
+using ControlService.Modules.AMS;
 using ControlService.Modules.Auth;
 using ControlService.Modules.CustomMiddleWares.Helpers;
 using ControlService.Modules.Cache;
@@ -94,6 +95,8 @@ namespace ControlService
             services.AddSingleton<PlaygroundsService>();
             services.AddSingleton<ScheduleCacheService>();
             services.AddSingleton<TechnicalSessionCacheService>();
+            services.AddSingleton<Service>();
+            services.AddSingleton<AMSSesionMiddleware>();
         }
 
         public void Configure(WebApplication app, IWebHostEnvironment env)
@@ -129,10 +132,13 @@ namespace ControlService
             var scheduleCache = services.GetRequiredService<ScheduleCacheService>();
             var technicalSessionCache = services.GetRequiredService<TechnicalSessionCacheService>();
             services.GetRequiredService<BackupSessionService>();
+            var amsService = services.GetRequiredService<Service>();
 
             sessionService.AddMiddleware(services.GetRequiredService<AccountingSessionMiddleware>());
             locationService.Initialize();
             sessionService.RestoreSessions();
+            sessionService.AddMiddleware(services.GetRequiredService<AMSSesionMiddleware>());
+            amsService.Init();
 
             locationService.LocationChanged += registryService.OnLocationChanged;
             locationService.LocationChanged += scheduleCache.OnLocationChanged;
@@ -150,6 +156,17 @@ namespace ControlService
             registryService.AppsInitDone += webSocket.SendObject;
             scheduleCache.ScheduleUpdated += webSocket.SendObject;
             sessionService.SessionChanged += webSocket.SendObject;
+            amsService.AMSTasksChanged += webSocket.SendObject;
+            amsService.RMsChanged += webSocket.SendObject;
+
+            // A booked machine's agent: a known one is saved with its machine's address, a new one joins the location;
+            // when the AMS server frees the machine, the agent is unbound from it.
+            amsService.OnCatchAgent += (_, agent) =>
+            {
+                if (!locationService.UpdateAgent(agent))
+                    locationService.InsertAgent(agent);
+            };
+            amsService.OnDisposeAgent += (_, agent) => amsService.UnbindRMFromAgent(agent.Id);
 
             // Both ask the cloud and the agents: the start does not wait for them.
             Task.Run(async () =>

@@ -10,6 +10,8 @@ using Serilog;
 
 namespace ControlService.Web.Controllers
 {
+    using Agent = ControlService.Web.Model.Agent;
+
     [ApiController]
     [Route("api/[controller]")]
     public class AmsController : ControllerBase

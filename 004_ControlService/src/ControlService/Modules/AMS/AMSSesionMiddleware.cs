@@ -2,7 +2,6 @@ using AMS.API;
 using ControlService.DataBaseContext;
 using ControlService.Models;
 using ControlService.Modules.Sessions;
-using ControlService.Services;
 using Serilog;
 using System;
 using System.Linq;

@@ -9,6 +9,8 @@ using AgentWrapper = ControlService.Models.AgentWrapper;
 
 namespace ControlService.Modules.AMS;
 
+using Agent = ControlService.Models.Agent;
+
 internal class Registry : IDisposable
 {
     public Dictionary<int, DateTime> BookedTo { get; private set; }

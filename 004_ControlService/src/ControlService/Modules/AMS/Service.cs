@@ -9,7 +9,6 @@ using ControlService.Web.Model;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using RabbitMQ.Client.Events;
-using TaskStatus = AMSprotocol.Tasks.TaskStatus;
 
 namespace ControlService.Modules.AMS
 {
@@ -55,6 +54,7 @@ namespace ControlService.Modules.AMS
             {
                 log.Information($"RemoteMachine {rm.Name} booked");
                 _registry.Add(rm, DateTime.Now.AddMinutes(5));
+                _registry.BookedFor[rm.Id] = playgroundGid;
                 if (agent != null)
                 {
                     OnCatchAgent?.Invoke(this, BindRMToAgent(rm, agent));

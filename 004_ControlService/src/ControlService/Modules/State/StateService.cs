@@ -1,5 +1,6 @@
 using ControlService.Models;
 using ControlService.Models.State;
+using ControlService.Modules.AMS;
 using ControlService.Modules.Cache;
 using ControlService.Modules.Location;
 using ControlService.Modules.Registry;
@@ -15,9 +16,11 @@ namespace ControlService.Modules.State
     {
         private readonly SessionService _sessionService;
         private readonly ScheduleCacheService _scheduleCacheService;
+        private readonly Service _amsService;
 
-        public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService)
+        public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService, Service amsService)
         {
+            _amsService = amsService;
             _sessionService = sessionService;
             _scheduleCacheService = scheduleCacheService;
         }
@@ -47,6 +50,8 @@ namespace ControlService.Modules.State
                 Agents = db.Playgrounds.Where(p => p.LocationItem.Gid == Startup.CurrentLocationGid).ToList()
                     .ToDictionary(p => p.Gid, p => (LocationService.Agents?.Values ?? Enumerable.Empty<AgentWrapper>())
                         .Where(a => a.IsBelongToPlayground(p.Gid)).Select(a => a.Model).ToList()),
+                AMSTasks = _amsService.GetAMSTasks(),
+                BookedMachines = _amsService.GetBookedRMs(),
                 TimeStamp = DateTime.Now
             };
             return Task.FromResult(state);
