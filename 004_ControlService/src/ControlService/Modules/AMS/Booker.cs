@@ -179,7 +179,7 @@ namespace ControlService.Modules.AMS
                 Rollback(task);
             }
 
-            while (_unbookings.Count > 0)
+            while (_unbookings.Any(task => DateTime.Now.Subtract(task.CreationTime) < TimeSpan.FromMinutes(_tasktimeout)))
             {
                 System.Threading.Thread.Sleep(200);
             }

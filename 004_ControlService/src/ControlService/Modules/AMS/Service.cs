@@ -248,9 +248,8 @@ namespace ControlService.Modules.AMS
                 foreach (var rm in operation.FinalResult)
                 {
                     var agent = LocationService.Agents.Values.FirstOrDefault(a => a.Model.AmsId == rm.Id && a.Model.IsAmsAgent);
-                    if (agent == null)
-                        return;
-                    OnDisposeAgent?.Invoke(this, agent.Model);
+                    if (agent != null)
+                        OnDisposeAgent?.Invoke(this, agent.Model);
                     _booker.Task_OnUnbook(this, rm.Id);
                     var rmToRemove = _bookedRemoteMachines.FirstOrDefault(r => r.Key.Id == rm.Id).Key;
                     if (rmToRemove != null)
