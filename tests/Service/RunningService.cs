@@ -28,6 +28,16 @@ public static class RunningService
     /// </summary>
     public static readonly int AmsPort = FreePort();
 
+    /// <summary>
+    /// The matchmaking stand-in's port, where the service's MaMa settings point (tests/MaMa starts the stand-in there).
+    /// </summary>
+    public static readonly int MaMaPort = FreePort();
+
+    /// <summary>
+    /// The location the service started with: its matchmaking commands come on this location's queue.
+    /// </summary>
+    public static int LocationGidAtStart { get; private set; }
+
     public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -52,6 +62,15 @@ public static class RunningService
             settings.AmsSettings.Token = "ams-token";
             settings.AmsSettings.Login = settings.AmsSettings.Password = "lcs";
             settings.AmsSettings.ProlongateAfterSession = false;
+            // A server location of the matchmaking stand-in, with the local MM service.
+            settings.LocationType = LocationType.ServerLCS;
+            settings.MaMaSettings.Domain = settings.MaMaSettings.MMServiceUrl = $"http://127.0.0.1:{MaMaPort}";
+            settings.MaMaSettings.Secret = "mama-secret";
+            settings.MaMaSettings.RabbitMQEnabled = settings.MaMaSettings.EnableLocalMM = true;
+            settings.MaMaSettings.RabbitMQSettings.Host = "127.0.0.1";
+            settings.MaMaSettings.RabbitMQSettings.Port = 5672;
+            settings.MaMaSettings.RabbitMQSettings.Login = settings.MaMaSettings.RabbitMQSettings.Password = "lcs";
+            LocationGidAtStart = settings.CurrentlocationGid;
             db.SaveChanges();
             db.GetService<IMigrator>().Migrate(MigrationBeforeLast);
         }

@@ -7,6 +7,7 @@ using ControlService.Modules.Auth;
 using ControlService.Modules.CustomMiddleWares.Helpers;
 using ControlService.Modules.Cache;
 using ControlService.Modules.Location;
+using ControlService.Modules.MaMa;
 using ControlService.Modules.Playgrounds;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions;
@@ -14,6 +15,7 @@ using ControlService.Modules.State;
 using ControlService.Modules.WebSocket;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.FileProviders;
+using MMSessionService;
 using Newtonsoft.Json.Serialization;
 using Serilog;
 
@@ -97,6 +99,8 @@ namespace ControlService
             services.AddSingleton<TechnicalSessionCacheService>();
             services.AddSingleton<Service>();
             services.AddSingleton<AMSSesionMiddleware>();
+            services.AddSingleton<MMSessionsService>();
+            services.AddSingleton<MaMaService>();
         }
 
         public void Configure(WebApplication app, IWebHostEnvironment env)
@@ -133,12 +137,16 @@ namespace ControlService
             var technicalSessionCache = services.GetRequiredService<TechnicalSessionCacheService>();
             services.GetRequiredService<BackupSessionService>();
             var amsService = services.GetRequiredService<Service>();
+            var mamaService = services.GetRequiredService<MaMaService>();
 
             sessionService.AddMiddleware(services.GetRequiredService<AccountingSessionMiddleware>());
             locationService.Initialize();
             sessionService.RestoreSessions();
             sessionService.AddMiddleware(services.GetRequiredService<AMSSesionMiddleware>());
             amsService.Init();
+            MaMaService.InitMMApi();
+            mamaService.Init();
+            mamaService.InitServerStat();
 
             locationService.LocationChanged += registryService.OnLocationChanged;
             locationService.LocationChanged += scheduleCache.OnLocationChanged;

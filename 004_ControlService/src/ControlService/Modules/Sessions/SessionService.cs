@@ -182,6 +182,7 @@ namespace ControlService.Modules.Sessions
                 AppId = application.Id,
                 Type = SessionType.ShowMode,
                 Language = Language.Languages.First(),
+                TType = Enum.Parse<TrackingType>(dataContext.SettingsItems.First().DefaultTrackingType, true),
                 Agents = LocationService.Agents.Values
                     .Where(a => a.Model.Roles.Contains(AgentRole.Server) && a.IsBelongToPlayground(playground.Gid))
                     .Select(a => a.Model).ToList()

@@ -1,9 +1,6 @@
-using ControlService.API.Controllers;
 using ControlService.Modules.RabbitMQ;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions;
-using ControlService.Modules.Sessions.Behaviours;
-using ControlService.Helpers;
 using ControlService.Models.Builds;
 using ControlService.DataBaseContext;
 using ControlService.Models;
@@ -26,6 +23,11 @@ using System.Timers;
 
 namespace ControlService.Modules.MaMa
 {
+    using Agent = ControlService.Models.Agent;
+    using Language = ControlService.Models.Language;
+    using Playground = ControlService.Models.Playground;
+    using Session = ControlService.Models.Session;
+
     public class MaMaService: IDisposable
     {
         private readonly ILogger log = Log.ForContext<MaMaService>().ForContext("Location", Startup.CurrentLocationGid);
