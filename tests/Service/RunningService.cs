@@ -23,6 +23,21 @@ public static class RunningService
 
     public static Uri WebSocket => started.Value.WebSocket;
 
+    /// <summary>
+    /// The AMS stand-in's port, where the service's AMS settings point (tests/AMS starts the stand-in there).
+    /// </summary>
+    public static readonly int AmsPort = FreePort();
+
+    /// <summary>
+    /// The matchmaking stand-in's port, where the service's MaMa settings point (tests/MaMa starts the stand-in there).
+    /// </summary>
+    public static readonly int MaMaPort = FreePort();
+
+    /// <summary>
+    /// The location the service started with: its matchmaking commands come on this location's queue.
+    /// </summary>
+    public static int LocationGidAtStart { get; private set; }
+
     public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -42,6 +57,21 @@ public static class RunningService
             settings.ServicePort = (uint)httpPort;
             settings.ServiceWSPort = wsPort;
             settings.DownloadsSettings.SecondsBtwCheckLoadings = 1;
+            // AMS at its stand-in and the broker of .ci/run; a finished session frees the booked machines.
+            settings.AmsSettings.ServiceUrl = "127.0.0.1";
+            settings.AmsSettings.ServicePort = AmsPort;
+            settings.AmsSettings.Token = "ams-token";
+            settings.AmsSettings.Login = settings.AmsSettings.Password = "lcs";
+            settings.AmsSettings.ProlongateAfterSession = false;
+            // A server location of the matchmaking stand-in, with the local MM service.
+            settings.LocationType = LocationType.ServerLCS;
+            settings.MaMaSettings.Domain = settings.MaMaSettings.MMServiceUrl = $"http://127.0.0.1:{MaMaPort}";
+            settings.MaMaSettings.Secret = "mama-secret";
+            settings.MaMaSettings.RabbitMQEnabled = settings.MaMaSettings.EnableLocalMM = true;
+            settings.MaMaSettings.RabbitMQSettings.Host = "127.0.0.1";
+            settings.MaMaSettings.RabbitMQSettings.Port = 5672;
+            settings.MaMaSettings.RabbitMQSettings.Login = settings.MaMaSettings.RabbitMQSettings.Password = "lcs";
+            LocationGidAtStart = settings.CurrentlocationGid;
             db.SaveChanges();
             db.GetService<IMigrator>().Migrate(MigrationBeforeLast);
         }

@@ -5,6 +5,7 @@ using ControlService.Models.Builds;
 using ControlService.Modules;
 using ControlService.Modules.ADB;
 using ControlService.Modules.AgentsScanner;
+using ControlService.Modules.AMS;
 using ControlService.Modules.Auth;
 using ControlService.Modules.BackUpService;
 using ControlService.Modules.CustomMiddleWares.Helpers;
@@ -16,6 +17,7 @@ using ControlService.Modules.HMDDispatch;
 using ControlService.Modules.Location;
 using ControlService.Modules.MplayerService;
 using ControlService.Modules.Multiverse;
+using ControlService.Modules.MaMa;
 using ControlService.Modules.Playgrounds;
 using ControlService.Modules.QRScanner;
 using ControlService.Modules.Registry;
@@ -25,6 +27,7 @@ using ControlService.Modules.State;
 using ControlService.Modules.WebSocket;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.FileProviders;
+using MMSessionService;
 using Newtonsoft.Json.Serialization;
 using Serilog;
 
@@ -126,6 +129,10 @@ namespace ControlService
                 return new GpuLoadWatcherService(CurrentLocationGid, db.Locations.FirstOrDefault(l => l.Gid == CurrentLocationGid)?.Name,
                     db.SettingsItems.First().TimeBetweenGpuCheck);
             });
+            services.AddSingleton<Service>();
+            services.AddSingleton<AMSSesionMiddleware>();
+            services.AddSingleton<MMSessionsService>();
+            services.AddSingleton<MaMaService>();
         }
 
         public void Configure(WebApplication app, IWebHostEnvironment env)
@@ -173,12 +180,19 @@ namespace ControlService
             var videoSurfaceService = services.GetRequiredService<VideoSurfaceService>();
             services.GetRequiredService<BackupSessionService>();
             var downloadService = services.GetRequiredService<DownloadService>();
+            var amsService = services.GetRequiredService<Service>();
+            var mamaService = services.GetRequiredService<MaMaService>();
 
             sessionService.AddMiddleware(services.GetRequiredService<AccountingSessionMiddleware>());
             sessionService.AddMiddleware(services.GetRequiredService<BuildSyncSessionMiddleware>());
             locationService.Initialize();
             services.GetRequiredService<GpuLoadWatcherService>();
             sessionService.RestoreSessions();
+            sessionService.AddMiddleware(services.GetRequiredService<AMSSesionMiddleware>());
+            amsService.Init();
+            MaMaService.InitMMApi();
+            mamaService.Init();
+            mamaService.InitServerStat();
 
             locationService.LocationChanged += registryService.OnLocationChanged;
             locationService.LocationChanged += scheduleCache.OnLocationChanged;
@@ -216,6 +230,17 @@ namespace ControlService
 
             // The headsets: the adb server (started from the settings' AndroidDebugToolPath unless one answers) and its device monitor.
             adbService.StartADBServer();
+            amsService.AMSTasksChanged += webSocket.SendObject;
+            amsService.RMsChanged += webSocket.SendObject;
+
+            // A booked machine's agent: a known one is saved with its machine's address, a new one joins the location;
+            // when the AMS server frees the machine, the agent is unbound from it.
+            amsService.OnCatchAgent += (_, agent) =>
+            {
+                if (!locationService.UpdateAgent(agent))
+                    locationService.InsertAgent(agent);
+            };
+            amsService.OnDisposeAgent += (_, agent) => amsService.UnbindRMFromAgent(agent.Id);
 
             // Both ask the cloud and the agents: the start does not wait for them.
             Task.Run(async () =>

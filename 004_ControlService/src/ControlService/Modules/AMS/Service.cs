@@ -9,7 +9,6 @@ using ControlService.Web.Model;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using RabbitMQ.Client.Events;
-using TaskStatus = AMSprotocol.Tasks.TaskStatus;
 
 namespace ControlService.Modules.AMS
 {
@@ -55,6 +54,7 @@ namespace ControlService.Modules.AMS
             {
                 log.Information($"RemoteMachine {rm.Name} booked");
                 _registry.Add(rm, DateTime.Now.AddMinutes(5));
+                _registry.BookedFor[rm.Id] = playgroundGid;
                 if (agent != null)
                 {
                     OnCatchAgent?.Invoke(this, BindRMToAgent(rm, agent));
@@ -248,9 +248,8 @@ namespace ControlService.Modules.AMS
                 foreach (var rm in operation.FinalResult)
                 {
                     var agent = LocationService.Agents.Values.FirstOrDefault(a => a.Model.AmsId == rm.Id && a.Model.IsAmsAgent);
-                    if (agent == null)
-                        return;
-                    OnDisposeAgent?.Invoke(this, agent.Model);
+                    if (agent != null)
+                        OnDisposeAgent?.Invoke(this, agent.Model);
                     _booker.Task_OnUnbook(this, rm.Id);
                     var rmToRemove = _bookedRemoteMachines.FirstOrDefault(r => r.Key.Id == rm.Id).Key;
                     if (rmToRemove != null)

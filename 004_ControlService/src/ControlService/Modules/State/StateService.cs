@@ -3,6 +3,7 @@ using ControlService.Models.State;
 using ControlService.Models.Builds;
 using ControlService.Modules.ADB;
 using ControlService.Modules.AgentsScanner;
+using ControlService.Modules.AMS;
 using ControlService.Modules.Cache;
 using ControlService.Modules.Download;
 using ControlService.Modules.HealthCheck;
@@ -26,10 +27,13 @@ namespace ControlService.Modules.State
         private readonly HealthCheckService _healthCheckService;
         private readonly QRScannerService _qrScannerService;
         private readonly AgentsScannerService _agentsScannerService;
+        private readonly Service _amsService;
 
         public StateService(SessionService sessionService, ScheduleCacheService scheduleCacheService, DownloadService downloadService,
-            ADBService adbService, HealthCheckService healthCheckService, QRScannerService qrScannerService, AgentsScannerService agentsScannerService)
+            ADBService adbService, HealthCheckService healthCheckService, QRScannerService qrScannerService, AgentsScannerService agentsScannerService,
+            Service amsService)
         {
+            _amsService = amsService;
             _sessionService = sessionService;
             _scheduleCacheService = scheduleCacheService;
             _downloadService = downloadService;
@@ -79,6 +83,8 @@ namespace ControlService.Modules.State
                 HealthCheckReports = _healthCheckService.GetHealthCheckReports(),
                 QRSSList = _qrScannerService.QRSSClients,
                 AgentsScannerInfo = _agentsScannerService.GetAgentsScannerInfo(),
+                AMSTasks = _amsService.GetAMSTasks(),
+                BookedMachines = _amsService.GetBookedRMs(),
                 TimeStamp = DateTime.Now
             };
             return Task.FromResult(state);
