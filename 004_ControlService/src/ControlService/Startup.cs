@@ -227,9 +227,6 @@ namespace ControlService
             adbService.ADBOperationCompleted += webSocket.SendObject;
             qrScannerService.QRssChanged += webSocket.SendObject;
             videoSurfaceService.VideoSurfaceChanged += webSocket.SendObject;
-
-            // The headsets: the adb server (started from the settings' AndroidDebugToolPath unless one answers) and its device monitor.
-            adbService.StartADBServer();
             amsService.AMSTasksChanged += webSocket.SendObject;
             amsService.RMsChanged += webSocket.SendObject;
 
@@ -241,6 +238,9 @@ namespace ControlService
                     locationService.InsertAgent(agent);
             };
             amsService.OnDisposeAgent += (_, agent) => amsService.UnbindRMFromAgent(agent.Id);
+
+            // The headsets: the adb server (started from the settings' AndroidDebugToolPath unless one answers) and its device monitor.
+            adbService.StartADBServer();
 
             // Both ask the cloud and the agents: the start does not wait for them.
             Task.Run(async () =>

@@ -33,6 +33,11 @@ namespace ControlService.Modules.Sessions
         public IDictionary<string, ISessionBehaviour> Behaviours { get; }
 
         /// <summary>
+        /// Each behaviour once: one serves several application types.
+        /// </summary>
+        private IEnumerable<ISessionBehaviour> AllBehaviours => Behaviours.Values.Distinct();
+
+        /// <summary>
         /// The session this server location runs for the matchmaking server.
         /// </summary>
         public Session ServerSession { get; private set; }
@@ -52,7 +57,7 @@ namespace ControlService.Modules.Sessions
                 [RegistryService.HubClientOnlyGameType] = talmetia,
                 [RegistryService.SteamGameType] = new SteamSessionBehaviour(registryService, appConfigService)
             };
-            foreach (var behaviour in Behaviours.Values.Distinct())
+            foreach (var behaviour in AllBehaviours)
             {
                 behaviour.SessionStarted += Behaviour_SessionStarted;
                 behaviour.SessionFinished += Behaviour_SessionFinished;
@@ -68,7 +73,7 @@ namespace ControlService.Modules.Sessions
 
         public IEnumerable<Session> List()
         {
-            return Behaviours.Values.Distinct().SelectMany(b => b.List()).ToList();
+            return AllBehaviours.SelectMany(b => b.List()).ToList();
         }
 
         public IEnumerable<Session> GetSessions() => List();
@@ -84,12 +89,12 @@ namespace ControlService.Modules.Sessions
 
         public Session GetSession(Guid guid)
         {
-            return Behaviours.Values.Distinct().Select(b => b.Get(guid)).FirstOrDefault(s => s != null);
+            return AllBehaviours.Select(b => b.Get(guid)).FirstOrDefault(s => s != null);
         }
 
         public Session GetCurrentSession(int playgroundGid)
         {
-            return Behaviours.Values.Distinct().Select(b => b.GetCurrentSession(playgroundGid)).FirstOrDefault(s => s != null);
+            return AllBehaviours.Select(b => b.GetCurrentSession(playgroundGid)).FirstOrDefault(s => s != null);
         }
 
         /// <summary>
