@@ -97,6 +97,57 @@ public class LocationsTests
     }
 
     [Fact]
+    public async Task Parsejson_to_DB_imports_the_older_versions_config_of_agents_playgrounds_settings_and_video_surfaces()
+    {
+        using var http = await Operator.LogIn();
+        var config = ServiceHost.Get<Modules.ConfigService>().ConfigRoot;
+        var agentGuid = Guid.NewGuid();
+        using (var db = Startup.dataContext)
+        {
+            // The older version kept the settings, its HMD binds and video surfaces among them, in settings.json.
+            var settings = JObject.FromObject(db.SettingsItems.First());
+            settings["HMDBindList"] = JArray.FromObject(new[] { new { Name = "Quest 7", HMD = "hmd-imported", PlaygroundsGids = new[] { 11 } } });
+            settings["VideoSurfaceSettings"] = JObject.FromObject(new { EnableVideoSurfaceStreaming = true });
+            File.WriteAllText(Path.Combine(config, "settings.json"), settings.ToString());
+        }
+        File.WriteAllText(Path.Combine(config, "agents.json"), JsonConvert.SerializeObject(new[] { new { Id = 5, Guid = agentGuid, Name = "PC imported" } }));
+        File.WriteAllText(Path.Combine(config, "location.json"), JsonConvert.SerializeObject(new
+        {
+            Id = 101,
+            Gid = 101,
+            Name = "Arena One",
+            Playgrounds = new object[]
+            {
+                new { Id = 11, Gid = 11, Name = "Hall A", CustomName = "Main hall", UseCustomName = true, Agents = new[] { agentGuid } },
+                new { Id = 12, Gid = 12, Name = "Hall B", Type = 1, Agents = Array.Empty<Guid>() }
+            }
+        }));
+        try
+        {
+            (await http.GetAsync("api/Locations/parsejsonToDB")).EnsureSuccessStatusCode();
+            using var db = Startup.dataContext;
+            Assert.Single(db.Agents, a => a.Guid == agentGuid);
+            var halls = db.Playgrounds.Where(p => p.LocationItem.Gid == 101).OrderBy(p => p.Gid).ToList();
+            Assert.Equal(("Main hall", true), (halls[0].CustomName, halls[0].UseCustomName));
+            Assert.Equal(agentGuid, Assert.Single(halls[0].Agents).Guid);
+            Assert.Empty(halls[1].Agents);
+            Assert.All(halls, p => Assert.NotNull(db.LocalPlaygroundSettings.Single(l => l.Gid == p.Gid).DefaultTrackingType));
+            Assert.Single(db.HMDBindList, h => h.HMD == "hmd-imported");
+            Assert.True(db.VideoSurfaceSettingsList.Single().EnableVideoSurfaceStreaming);
+        }
+        finally
+        {
+            using var db = Startup.dataContext;
+            db.Agents.RemoveRange(db.Agents.Where(a => a.Guid == agentGuid));
+            db.HMDBindList.RemoveRange(db.HMDBindList.Where(h => h.HMD == "hmd-imported"));
+            db.VideoSurfaceSettingsList.Single().EnableVideoSurfaceStreaming = false;
+            db.SaveChanges();
+            foreach (var file in new[] { "settings.json", "agents.json", "location.json" })
+                File.Delete(Path.Combine(config, file));
+        }
+    }
+
+    [Fact]
     public async Task An_anchor_preset_binding_is_added_renamed_and_removed()
     {
         using var http = new HttpClient { BaseAddress = RunningService.Http };

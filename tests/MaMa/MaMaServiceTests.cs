@@ -1,16 +1,21 @@
 using ControlService.Models;
+using ControlService.Modules;
 using ControlService.Modules.Location;
+using ControlService.Modules.MaMa;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions;
 using ControlService.Tests.Locations;
 using ControlService.Tests.Service;
 using ControlService.Tests.Sessions;
+using MaMa.Model;
 using Newtonsoft.Json.Linq;
 using Stubs.Agent;
 using Stubs.MaMa;
 using Xunit;
 
 namespace ControlService.Tests.MaMa;
+
+using Agent = ControlService.Models.Agent;
 
 /// <summary>
 /// Matchmaking in the running service: commands that the matchmaking stand-in (on <see cref="RunningService.MaMaPort"/>,
@@ -50,8 +55,10 @@ public class MaMaServiceTests
         return app;
     }
 
-    [Fact]
-    public async Task A_start_game_command_starts_a_server_session_on_the_server_agent_and_game_finished_ends_it()
+    /// <summary>
+    /// Runs a test with the location's "Server" agent at an agent stand-in (with more roles when given), online.
+    /// </summary>
+    private static async Task WithServerAgent(Func<Agent, Task> test, params string[] moreRoles)
     {
         await Operator.LogIn();
         var port = RunningService.FreePort();
@@ -59,31 +66,88 @@ public class MaMaServiceTests
         var locations = ServiceHost.Get<LocationService>();
         var server = LocationService.Agents.Values.Single(a => a.Model.Name == "Server").Model;
         server.Port = port;
+        server.Roles.AddRange(moreRoles);
         locations.UpdateAgent(server);
-        var sessions = ServiceHost.Get<SessionService>();
         try
         {
-            var client = LocationService.Agents[server.Guid].Client;
-            await Operator.WaitFor(() => client.Online);
-            DefaultCityZ(9201);
-
-            await Send(new { cmd = "startGame", sid = 7, game = "CityZ", players = 2 });
-            await Operator.WaitFor(() => sessions.ServerSession?.Sid == 7 && sessions.ServerSession.State == SessionState.Started);
-            Assert.Contains("Server", (await client.AgentInfo()).GameProcesses.Select(p => p.Name));
-            await Operator.WaitFor(() => PostedStates(7).Result.Contains("starting"));
-            Assert.Equal(new[] { "started", "starting", "tshot_game" }, (await PostedStates(7)).Order());
-
-            await Send(new { cmd = "gameFinished", sid = 7 });
-            await Operator.WaitFor(() => sessions.ServerSession.State == SessionState.Finished);
-            Assert.Empty((await client.AgentInfo()).GameProcesses);
-            await Operator.WaitFor(() => PostedStates(7).Result.Contains("finished"));
+            await Operator.WaitFor(() => LocationService.Agents[server.Guid].Client.Online);
+            await test(server);
         }
         finally
         {
             server.Port = 8080;
+            server.Roles.RemoveAll(moreRoles.Contains);
             locations.UpdateAgent(server);
         }
     }
+
+    [Fact]
+    public Task A_start_game_command_starts_a_server_session_on_the_server_agent_and_game_finished_ends_it() => WithServerAgent(async server =>
+    {
+        var client = LocationService.Agents[server.Guid].Client;
+        var sessions = ServiceHost.Get<SessionService>();
+        DefaultCityZ(9201);
+
+        await Send(new { cmd = "startGame", sid = 7, game = "CityZ", players = 2 });
+        await Operator.WaitFor(() => sessions.ServerSession?.Sid == 7 && sessions.ServerSession.State == SessionState.Started);
+        Assert.Contains("Server", (await client.AgentInfo()).GameProcesses.Select(p => p.Name));
+        await Operator.WaitFor(() => PostedStates(7).Result.Contains("starting"));
+        Assert.Equal(new[] { "started", "starting", "tshot_game" }, (await PostedStates(7)).Order());
+
+        await Send(new { cmd = "gameFinished", sid = 7 });
+        await Operator.WaitFor(() => sessions.ServerSession.State == SessionState.Finished);
+        Assert.Empty((await client.AgentInfo()).GameProcesses);
+        await Operator.WaitFor(() => PostedStates(7).Result.Contains("finished"));
+    });
+
+    [Fact]
+    public Task A_server_session_restored_at_a_new_start_is_still_the_matchmaking_servers_and_game_finished_ends_it() => WithServerAgent(async server =>
+    {
+        var sessions = ServiceHost.Get<SessionService>();
+        DefaultCityZ(9203);
+        await Send(new { cmd = "startGame", sid = 8, game = "CityZ", players = 2 });
+        try
+        {
+            await Operator.WaitFor(() =>
+            {
+                using var db = Startup.dataContext;
+                return sessions.ServerSession?.Sid == 8 && db.SavedSessions.Any(s => s.SessionGuid == sessions.ServerSession.Guid);
+            });
+
+            // The sessions as the next start restores them.
+            var restarted = new SessionService(ServiceHost.Get<RegistryService>(), ServiceHost.Get<AppConfigService>(), ServiceHost.Get<SessionHistoryService>());
+            restarted.RestoreSessions();
+            Assert.Equal(sessions.ServerSession.Guid, restarted.ServerSession?.Guid);
+            new MaMaService(restarted, ServiceHost.Get<RegistryService>(), ServiceHost.Get<MMSessionService.MMSessionsService>())
+                .OnGameFinished(new GameFinishedCommand { sid = 8 });
+            Assert.Equal(SessionState.Finished, restarted.ServerSession.State);
+            Assert.Empty((await LocationService.Agents[server.Guid].Client.AgentInfo()).GameProcesses);
+        }
+        finally
+        {
+            sessions.OnGameFinished(8);
+        }
+    });
+
+    [Fact]
+    public Task Connect_players_launches_the_players_playground_session_on_its_client_agent_with_the_servers_ip() => WithServerAgent(async server =>
+    {
+        var sessions = ServiceHost.Get<SessionService>();
+        var app = DefaultCityZ(9204);
+        RegistryService.ManifestList.Single(m => m.Description.Gid == 9204).Artifacts.Single(a => a.Name == AgentRole.Client).Args = "-server=($ServerIp)";
+        var lobby = sessions.Prepare(SessionsTests.Configuration(11, 9204, app, server)).Session.Guid;
+
+        // A player's uid is its playground's gid * 10 + its agent's id.
+        Assert.InRange(server.Id, 1, 9);
+        await Send(new { cmd = "connectPlayers", uids = new[] { 110 + server.Id }, sid = 9, ip = "10.20.30.40", game = "CityZ" });
+        await Operator.WaitFor(() => sessions.GetCurrentSession(11) is { } current && current.Guid != lobby);
+        var session = sessions.GetCurrentSession(11);
+        Assert.Equal(SessionState.Started, session.State);
+        Assert.True(session.Sid == 9 && session.IsClientMatchmakingSession == true);
+        var processes = (await LocationService.Agents[server.Guid].Client.AgentInfo()).GameProcesses;
+        Assert.Contains(processes, p => (p.Name, p.Args) == ("Client", "-server=10.20.30.40"));
+        sessions.Finish(session.Guid);
+    }, AgentRole.Client);
 
     [Fact]
     public async Task A_launched_session_gives_its_launch_parameters_at_the_local_MM_route_for_a_valid_playground_token_only()
@@ -114,6 +178,7 @@ public class MaMaServiceTests
             Assert.Equal("Authorization error", (string)(await LaunchParams(null))["message"]);
             Assert.Equal("Validation error", (string)(await LaunchParams("wrong-token"))["message"]);
             sessions.Finish(guid);
+            Assert.Equal($"No active session for HMD {agent.Guid}", (string)(await LaunchParams("hall-a-token"))["message"]);
         }
         finally
         {

@@ -4,6 +4,7 @@ using ControlService.Models.Settings;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
+using ControlService.Tests.TalmetiaApi;
 using Xunit;
 
 namespace ControlService.Tests.Service;
@@ -49,6 +50,8 @@ public static class RunningService
 
     private static (Uri, Uri) Start()
     {
+        // The cloud's requests of the start (the registry's app list, the locations) go to its stand-in.
+        _ = TalmetiaCloud.Domain;
         int httpPort = FreePort(), wsPort = FreePort();
         using (var db = Startup.dataContext)
         {

@@ -1,4 +1,3 @@
-using ControlService.Models.Settings;
 using ControlService.Modules.MplayerService;
 using ControlService.Tests.Service;
 using Microsoft.EntityFrameworkCore;
@@ -20,7 +19,7 @@ public class VideoSurfaceTests
         var surface = new MplayerSettings { Guid = Guid.NewGuid(), Ip = "127.0.0.1", Port = port, Name = "Lobby wall" };
         using (var db = Startup.dataContext)
         {
-            var settings = db.VideoSurfaceSettingsList.Include(v => v.Surfaces).FirstOrDefault() ?? db.VideoSurfaceSettingsList.Add(new VideoSurfaceSettings()).Entity;
+            var settings = db.VideoSurfaceSettingsList.Include(v => v.Surfaces).First();
             settings.Surfaces.Add(surface);
             db.SaveChanges();
         }

@@ -258,7 +258,8 @@ namespace ControlService
         }
 
         /// <summary>
-        /// Brings the database to the last migration, makes sure it has its settings row and takes the current location from it.
+        /// Brings the database to the last migration, makes sure it has its settings row and its video-surface settings row
+        /// (Id 1), and takes the current location from the settings.
         /// </summary>
         private static void PrepareDatabase()
         {
@@ -267,6 +268,11 @@ namespace ControlService
             if (!db.SettingsItems.Any())
             {
                 db.SettingsItems.Add(Models.Settings.Settings.Default);
+                db.SaveChanges();
+            }
+            if (!db.VideoSurfaceSettingsList.Any(s => s.Id == 1))
+            {
+                db.VideoSurfaceSettingsList.Add(new Models.Settings.VideoSurfaceSettings { Id = 1 });
                 db.SaveChanges();
             }
             CurrentLocationGid = db.SettingsItems.First().CurrentlocationGid;

@@ -55,7 +55,8 @@ namespace ControlService.Models
                 Type = this.Type,
                 TechSessionControl = this.TechSessionControl,
                 UseCustomIcon = this.UseCustomIcon,
-                UseCustomName = this.UseCustomName
+                UseCustomName = this.UseCustomName,
+                Agents = new List<AgentsGuid>()
             };
 
             foreach (var chlid in this.Childs)
@@ -70,6 +71,7 @@ namespace ControlService.Models
             {
                 p.Agents.Add(new AgentsGuid()
                 {
+                    Id = p.Agents.Count + 1,
                     Guid = agent
                 });
             }

@@ -275,7 +275,7 @@ namespace ControlService.Modules.Location
                 pgrnd.TechSessionControl = newPlg.TechSessionControl;
                 pgrnd.UseCustomIcon = newPlg.UseCustomIcon;
                 pgrnd.UseCustomName = newPlg.UseCustomName;
-                pgrnd.DefaultTrackingType = newPlg.DefaultTrackingType;
+                pgrnd.DefaultTrackingType = newPlg.DefaultTrackingType ?? pgrnd.DefaultTrackingType;
                 pgrnd.IsPromoAvaliable = newPlg.IsPromoAvaliable;
                 pgrnd.AnchorPresetID = newPlg.AnchorPresetID;
                 _dataBaseContext.SaveChanges();

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using ControlService.Models;
 using ControlService.Modules.Location;
+using ControlService.Modules.MaMa;
 using ControlService.Modules.Registry;
 using ControlService.Modules.Sessions.Steam;
 using ControlService.Modules.Sessions.Talmetia;
@@ -163,6 +164,8 @@ namespace ControlService.Modules.Sessions
                     continue;
                 behaviour.SetCurrentSession(saved.Session);
                 behaviour.StartSessionTimer(saved.Session);
+                if (saved.Session.IsServerMatchmakingSession == true)
+                    ServerSession = saved.Session;
                 log.Information($"Session {saved.SessionGuid} restored");
             }
         }
@@ -233,6 +236,7 @@ namespace ControlService.Modules.Sessions
             {
                 BackupSessionService.ChangeSavedSessionState(session, session.State);
                 _sessionHistoryService.LogSession(session);
+                MaMaService.FinishMMSession(session.Playground.Token, session.Guid).Wait();
             }
             catch (Exception e)
             {

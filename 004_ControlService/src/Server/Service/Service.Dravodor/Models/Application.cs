@@ -32,6 +32,7 @@ namespace ControlService.Models
        
     }
     public class AgentsGuid{
+        public int Id { get; set; }
         public Guid Guid { get; set; }
     }
 }

@@ -8,6 +8,7 @@ using MaMa.API;
 using MaMa.Model;
 using MaMa.Model.Commands;
 using MM.Talmetia.Tech.Api;
+using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Serilog;
 using System.Collections.Generic;
@@ -412,7 +413,7 @@ namespace ControlService.Modules.MaMa
             {
                 log.Information($"Prepare to start game {app.Title} on {playgroundGid}");
                 int currentLocationGid = Startup.CurrentLocationGid;
-                Playground playground = (_dataBaseContext.Locations.FirstOrDefault(l => l.Gid == currentLocationGid)?.Playgrounds?.FirstOrDefault(p => p.Gid == playgroundGid)).NotNull();
+                Playground playground = (_dataBaseContext.Locations.Include(l => l.Playgrounds).FirstOrDefault(l => l.Gid == currentLocationGid)?.Playgrounds?.FirstOrDefault(p => p.Gid == playgroundGid)).NotNull();
                 Session session = _sessionService.GetCurrentSession(playgroundGid).NotNull();
                 var agents = session.Agents.Values.Where(x => players_data[playgroundGid].Contains(x.Id));
                 Talmetia.Model.SessionType type = session.Type;
