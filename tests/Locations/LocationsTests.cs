@@ -18,7 +18,6 @@ internal static class Operator
 {
     public static async Task<HttpClient> LogIn()
     {
-        _ = TalmetiaCloud.Domain;
         var http = new HttpClient { BaseAddress = RunningService.Http, Timeout = TimeSpan.FromMinutes(3) };
         (await LogInWith(http, TalmetiaCloud.Password)).EnsureSuccessStatusCode();
         return http;

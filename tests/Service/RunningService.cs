@@ -1,10 +1,10 @@
 using System.Net;
 using System.Net.Sockets;
 using ControlService.Models.Settings;
+using ControlService.Tests.TalmetiaApi;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using ControlService.Tests.TalmetiaApi;
 using Xunit;
 
 namespace ControlService.Tests.Service;
