@@ -57,7 +57,7 @@ namespace ControlService.Modules.Download
             _downloader.DownloadDone += (_, result) =>
             {
                 log.Information($"{result.Download.Filename} downloaded");
-                DownloadDone?.Invoke(this, new() { Type = MessageType.DownloadedBuilds, Body = GetDownloadedBuilds().Result });
+                OnDownloadedBuildsChange();
             };
             _downloader.DownloadError += (_, result) => OnDownloadError(result.Download, result.Error);
 
@@ -160,7 +160,7 @@ namespace ControlService.Modules.Download
             if (!File.Exists(file))
                 return $"Build {appPath}/{buildName} not found";
             File.Delete(file);
-            DownloadDone?.Invoke(this, new() { Type = MessageType.DownloadedBuilds, Body = await GetDownloadedBuilds() });
+            OnDownloadedBuildsChange();
             return string.Empty;
         }
 
@@ -299,6 +299,11 @@ namespace ControlService.Modules.Download
         private void OnDownloadsChange()
         {
             DownloadsChange?.Invoke(this, new() { Type = MessageType.Downloads, Body = GetDownloads() });
+        }
+
+        private void OnDownloadedBuildsChange()
+        {
+            DownloadDone?.Invoke(this, new() { Type = MessageType.DownloadedBuilds, Body = GetDownloadedBuilds().Result });
         }
 
         private string OnDownloadError(Download download, string error)
