@@ -532,8 +532,8 @@ namespace AgentClient
         public async Task<double> GetFreeSpaceOnDrive()
         {
             var buildsDiskRoot = System.IO.Path.GetPathRoot(_currentSettings.BuildsPaths.FirstOrDefault());
-            var diskInfo = CurrentAgentInfo.HardwareInfo.HddInfo.FirstOrDefault(d => d.Name == buildsDiskRoot);
-            return diskInfo.Value / _bytesInGb;
+            var diskInfo = CurrentAgentInfo?.HardwareInfo?.HddInfo?.FirstOrDefault(d => d.Name == buildsDiskRoot);
+            return (diskInfo?.Value ?? 0) / _bytesInGb;
         }
 
         public async Task<bool> RemoveBuild(string appPath, string buildVersion)
