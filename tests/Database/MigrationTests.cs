@@ -2,6 +2,8 @@ using System.Diagnostics;
 using ControlService.DataBaseContext;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
 using Xunit;
 
 namespace ControlService.Tests.Database;
@@ -47,6 +49,48 @@ public class MigrationTests
             using var db = Startup.dataContext;
             db.Database.SetConnectionString($"Data Source={file}");
             Assert.Equal(db.Database.GetMigrations(), db.Database.GetAppliedMigrations());
+        }
+        finally
+        {
+            SqliteConnection.ClearAllPools();
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void An_upgraded_database_keeps_its_AMS_settings_and_its_build_server()
+    {
+        var file = Path.Combine(Path.GetTempPath(), $"lcs-upgrade-{Guid.NewGuid():N}.db");
+        try
+        {
+            using var db = Startup.dataContext;
+            db.Database.SetConnectionString($"Data Source={file}");
+            var migrator = db.GetService<IMigrator>();
+            migrator.Migrate("20231229091524_testfix");
+            using (var connection = new SqliteConnection($"Data Source={file}"))
+            {
+                connection.Open();
+                // A settings row of that version: its AMS settings set, its other numbers and required columns zero.
+                var given = new Dictionary<string, object> { ["AmsSettings_Url"] = "ams.example", ["AmsSettings_Port"] = 8443, ["AmsSettings_RabbitPort"] = 5673 };
+                var columns = new List<string>();
+                using (var command = new SqliteCommand("pragma table_info('SettingsItems')", connection))
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        if (given.ContainsKey(reader.GetString(1)) || (reader.GetInt32(5) == 0 && (reader.GetString(2) == "INTEGER" || (reader.GetInt32(3) == 1 && reader.IsDBNull(4)))))
+                            columns.Add(reader.GetString(1));
+                using var insert = new SqliteCommand($"insert into SettingsItems ({string.Join(", ", columns)}) values ({string.Join(", ", columns.Select(c => "@" + c))})", connection);
+                foreach (var column in columns)
+                    insert.Parameters.AddWithValue("@" + column, given.GetValueOrDefault(column, 0));
+                insert.ExecuteNonQuery();
+            }
+            migrator.Migrate("20241024122802_anchorpresetID");
+            db.Database.ExecuteSqlRaw("update SettingsItems set DownloadsSettings_BuildsServerHost = 'sftp.example', DownloadsSettings_BuildServerLogin = 'builds'");
+            migrator.Migrate();
+
+            var ams = db.SettingsItems.AsNoTracking().Single().AmsSettings;
+            Assert.Equal(("ams.example", 8443, 5673), (ams.ServiceUrl, ams.ServicePort, ams.RabbitServicePort));
+            var server = db.BuildServerInfos.Single();
+            Assert.Equal(("sftp.example", "builds", true), (server.BuildsServerHost, server.BuildServerLogin, server.IsDefault));
         }
         finally
         {

@@ -22,71 +22,41 @@ namespace ControlService.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropColumn(
+            migrationBuilder.RenameColumn(
                 name: "AmsSettings_VirtualHost",
-                table: "SettingsItems");
+                table: "SettingsItems",
+                newName: "AmsSettings_VirtualServiceHost");
 
-            migrationBuilder.DropColumn(
+            migrationBuilder.RenameColumn(
                 name: "AmsSettings_Url",
-                table: "SettingsItems");
+                table: "SettingsItems",
+                newName: "AmsSettings_ServiceUrl");
 
-            migrationBuilder.DropColumn(
+            migrationBuilder.RenameColumn(
                 name: "AmsSettings_RabbitPort",
-                table: "SettingsItems");
+                table: "SettingsItems",
+                newName: "AmsSettings_RabbitServicePort");
 
-            migrationBuilder.DropColumn(
+            migrationBuilder.RenameColumn(
                 name: "AmsSettings_Protocol",
-                table: "SettingsItems");
+                table: "SettingsItems",
+                newName: "AmsSettings_ServiceProtocol");
 
-            migrationBuilder.DropColumn(
+            migrationBuilder.RenameColumn(
                 name: "AmsSettings_Port",
-                table: "SettingsItems");
-
-            migrationBuilder.DropColumn(
-                name: "AmsSettings_RmUnbookTimeoutMin",
-                table: "SettingsItems");
-
-            migrationBuilder.AddColumn<string>(
-                name: "AmsSettings_VirtualServiceHost",
                 table: "SettingsItems",
-                type: "TEXT",
-                nullable: false,
-                defaultValue: "/");
+                newName: "AmsSettings_ServicePort");
 
-            migrationBuilder.AddColumn<string>(
-                name: "AmsSettings_ServiceUrl",
-                table: "SettingsItems",
-                type: "TEXT",
-                nullable: false,
-                defaultValue: string.Empty);
-
-            migrationBuilder.AddColumn<int>(
-                name: "AmsSettings_RabbitServicePort",
-                table: "SettingsItems",
-                type: "INTEGER",
-                nullable: false,
-                defaultValue: 5672);
-
-            migrationBuilder.AddColumn<string>(
-                name: "AmsSettings_ServiceProtocol",
-                table: "SettingsItems",
-                type: "TEXT",
-                nullable: false,
-                defaultValue: "http");
-
-            migrationBuilder.AddColumn<int>(
-                name: "AmsSettings_ServicePort",
-                table: "SettingsItems",
-                type: "INTEGER",
-                nullable: false,
-                defaultValue: 8586);
-
-            migrationBuilder.AddColumn<int>(
-                name: "AmsSettings_RmUnbookTimeoutMin",
-                table: "SettingsItems",
-                type: "INTEGER",
-                nullable: false,
-                defaultValue: 2);
+            // The old columns were added nullable without a default (newAmsMigration2/3); a NULL in an int column hides the
+            // whole AmsSettings from EF. Same defaults as the AddColumn calls this migration had before.
+            migrationBuilder.Sql(
+                "UPDATE \"SettingsItems\" SET " +
+                "\"AmsSettings_VirtualServiceHost\" = COALESCE(\"AmsSettings_VirtualServiceHost\", '/'), " +
+                "\"AmsSettings_ServiceUrl\" = COALESCE(\"AmsSettings_ServiceUrl\", ''), " +
+                "\"AmsSettings_RabbitServicePort\" = COALESCE(\"AmsSettings_RabbitServicePort\", 5672), " +
+                "\"AmsSettings_ServiceProtocol\" = COALESCE(\"AmsSettings_ServiceProtocol\", 'http'), " +
+                "\"AmsSettings_ServicePort\" = COALESCE(\"AmsSettings_ServicePort\", 8586), " +
+                "\"AmsSettings_RmUnbookTimeoutMin\" = COALESCE(\"AmsSettings_RmUnbookTimeoutMin\", 2);");
 
             migrationBuilder.AlterColumn<int>(
                 name: "SettingsID",
@@ -146,12 +116,12 @@ namespace ControlService.Migrations
             migrationBuilder.RenameColumn(
                 name: "AmsSettings_ServicePort",
                 table: "SettingsItems",
-                newName: "AmsSettings_RabbitPort");
+                newName: "AmsSettings_Port");
 
             migrationBuilder.RenameColumn(
                 name: "AmsSettings_RabbitServicePort",
                 table: "SettingsItems",
-                newName: "AmsSettings_Port");
+                newName: "AmsSettings_RabbitPort");
 
             migrationBuilder.AlterColumn<int>(
                 name: "SettingsID",
