@@ -14,9 +14,6 @@ namespace ControlService.Migrations
                 name: "FK_Agents_AgentOculusSettings_OculusId",
                 table: "Agents");
 
-            migrationBuilder.DropTable(
-                name: "AgentOculusSettings");
-
             migrationBuilder.DropIndex(
                 name: "IX_Agents_OculusId",
                 table: "Agents");
@@ -118,6 +115,24 @@ namespace ControlService.Migrations
                 column: "Oculus_Helmet2Id",
                 principalTable: "OculusHelmet",
                 principalColumn: "Id");
+
+            // The old FK (FK_Agents_AgentOculusSettings_OculusId, now on Oculus_UseVirtualDesktop) is only removed by
+            // the table rebuild at the end of this migration; until then it rejects the copied bools and the DROP TABLE.
+            migrationBuilder.Sql("PRAGMA foreign_keys = 0;", suppressTransaction: true);
+
+            migrationBuilder.Sql(
+                "UPDATE \"Agents\" SET " +
+                "\"Oculus_Id\" = (SELECT s.\"Id\" FROM \"AgentOculusSettings\" AS s WHERE s.\"Id\" = \"Agents\".\"Oculus_UseVirtualDesktop\"), " +
+                "\"Oculus_Helmet1Id\" = (SELECT s.\"Helmet1Id\" FROM \"AgentOculusSettings\" AS s WHERE s.\"Id\" = \"Agents\".\"Oculus_UseVirtualDesktop\"), " +
+                "\"Oculus_Helmet2Id\" = (SELECT s.\"Helmet2Id\" FROM \"AgentOculusSettings\" AS s WHERE s.\"Id\" = \"Agents\".\"Oculus_UseVirtualDesktop\"), " +
+                "\"Oculus_UseALVR\" = (SELECT s.\"UseALVR\" FROM \"AgentOculusSettings\" AS s WHERE s.\"Id\" = \"Agents\".\"Oculus_UseVirtualDesktop\"), " +
+                "\"Oculus_UseOculusQuest\" = (SELECT s.\"UseOculusQuest\" FROM \"AgentOculusSettings\" AS s WHERE s.\"Id\" = \"Agents\".\"Oculus_UseVirtualDesktop\"), " +
+                "\"Oculus_UseSecondOculus\" = (SELECT s.\"UseSecondOculus\" FROM \"AgentOculusSettings\" AS s WHERE s.\"Id\" = \"Agents\".\"Oculus_UseVirtualDesktop\"), " +
+                "\"Oculus_UseTwoHelmets\" = (SELECT s.\"UseTwoHelmets\" FROM \"AgentOculusSettings\" AS s WHERE s.\"Id\" = \"Agents\".\"Oculus_UseVirtualDesktop\"), " +
+                "\"Oculus_UseVirtualDesktop\" = (SELECT s.\"UseVirtualDesktop\" FROM \"AgentOculusSettings\" AS s WHERE s.\"Id\" = \"Agents\".\"Oculus_UseVirtualDesktop\");");
+
+            migrationBuilder.DropTable(
+                name: "AgentOculusSettings");
         }
 
         /// <inheritdoc />

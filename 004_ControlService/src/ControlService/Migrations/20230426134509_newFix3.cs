@@ -20,9 +20,6 @@ namespace ControlService.Migrations
                 name: "FK_Agents_OculusHelmet_Oculus_Helmet2Id",
                 table: "Agents");
 
-            migrationBuilder.DropTable(
-                name: "OculusHelmet");
-
             migrationBuilder.DropIndex(
                 name: "IX_Agents_Oculus_Helmet1Id",
                 table: "Agents");
@@ -103,6 +100,24 @@ namespace ControlService.Migrations
                 table: "Agents",
                 type: "TEXT",
                 nullable: true);
+
+            // Oculus_Helmet1Id/Oculus_Helmet2Id (renamed above to Oculus_Helmet2_Id/Oculus_Helmet2_OculusQuestPort) still hold
+            // the OculusHelmet ids and their old FKs live until the rebuild at the end of this migration.
+            migrationBuilder.Sql("PRAGMA foreign_keys = 0;", suppressTransaction: true);
+
+            migrationBuilder.Sql(
+                "UPDATE \"Agents\" SET " +
+                "\"Oculus_Helmet1_Id\" = (SELECT h.\"Id\" FROM \"OculusHelmet\" AS h WHERE h.\"Id\" = \"Agents\".\"Oculus_Helmet2_Id\"), " +
+                "\"Oculus_Helmet1_OculusQuestIp\" = (SELECT h.\"OculusQuestIp\" FROM \"OculusHelmet\" AS h WHERE h.\"Id\" = \"Agents\".\"Oculus_Helmet2_Id\"), " +
+                "\"Oculus_Helmet1_OculusQuestPort\" = (SELECT h.\"OculusQuestPort\" FROM \"OculusHelmet\" AS h WHERE h.\"Id\" = \"Agents\".\"Oculus_Helmet2_Id\"), " +
+                "\"Oculus_Helmet1_OculusQuestSerial\" = (SELECT h.\"OculusQuestSerial\" FROM \"OculusHelmet\" AS h WHERE h.\"Id\" = \"Agents\".\"Oculus_Helmet2_Id\"), " +
+                "\"Oculus_Helmet2_Id\" = (SELECT h.\"Id\" FROM \"OculusHelmet\" AS h WHERE h.\"Id\" = \"Agents\".\"Oculus_Helmet2_OculusQuestPort\"), " +
+                "\"Oculus_Helmet2_OculusQuestIp\" = (SELECT h.\"OculusQuestIp\" FROM \"OculusHelmet\" AS h WHERE h.\"Id\" = \"Agents\".\"Oculus_Helmet2_OculusQuestPort\"), " +
+                "\"Oculus_Helmet2_OculusQuestSerial\" = (SELECT h.\"OculusQuestSerial\" FROM \"OculusHelmet\" AS h WHERE h.\"Id\" = \"Agents\".\"Oculus_Helmet2_OculusQuestPort\"), " +
+                "\"Oculus_Helmet2_OculusQuestPort\" = (SELECT h.\"OculusQuestPort\" FROM \"OculusHelmet\" AS h WHERE h.\"Id\" = \"Agents\".\"Oculus_Helmet2_OculusQuestPort\");");
+
+            migrationBuilder.DropTable(
+                name: "OculusHelmet");
         }
 
         /// <inheritdoc />
