@@ -11,6 +11,41 @@ namespace ControlService.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.CreateTable(
+                name: "BuildServerInfo",
+                columns: table => new
+                {
+                    DownloadsSettingsSettingsID = table.Column<int>(type: "INTEGER", nullable: false),
+                    Id = table.Column<int>(type: "INTEGER", nullable: false),
+                    Guid = table.Column<Guid>(type: "TEXT", nullable: false),
+                    IsDefault = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsDisabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    BuildsServerHost = table.Column<string>(type: "TEXT", nullable: true),
+                    BuildsServerDirectory = table.Column<string>(type: "TEXT", nullable: true),
+                    BuildServerLogin = table.Column<string>(type: "TEXT", nullable: true),
+                    BuildServerPassword = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_BuildServerInfo", x => new { x.DownloadsSettingsSettingsID, x.Id });
+                    table.ForeignKey(
+                        name: "FK_BuildServerInfo_SettingsItems_DownloadsSettingsSettingsID",
+                        column: x => x.DownloadsSettingsSettingsID,
+                        principalTable: "SettingsItems",
+                        principalColumn: "SettingsID",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.Sql(
+                "INSERT INTO \"BuildServerInfo\" (\"DownloadsSettingsSettingsID\", \"Id\", \"Guid\", \"IsDefault\", \"IsDisabled\", " +
+                "\"BuildsServerHost\", \"BuildsServerDirectory\", \"BuildServerLogin\", \"BuildServerPassword\") " +
+                "SELECT \"SettingsID\", 1, " +
+                "upper(hex(randomblob(4))) || '-' || upper(hex(randomblob(2))) || '-' || upper(hex(randomblob(2))) || '-' || " +
+                "upper(hex(randomblob(2))) || '-' || upper(hex(randomblob(6))), 1, 0, " +
+                "\"DownloadsSettings_BuildsServerHost\", \"DownloadsSettings_BuildsServerDirectory\", " +
+                "\"DownloadsSettings_BuildServerLogin\", \"DownloadsSettings_BuildServerPassword\" " +
+                "FROM \"SettingsItems\" WHERE \"DownloadsSettings_BuildsServerHost\" IS NOT NULL;");
+
             migrationBuilder.DropColumn(
                 name: "DownloadsSettings_BuildServerLogin",
                 table: "SettingsItems");
@@ -62,31 +97,6 @@ namespace ControlService.Migrations
                 oldClrType: typeof(int),
                 oldType: "INTEGER")
                 .OldAnnotation("Sqlite:Autoincrement", true);
-
-            migrationBuilder.CreateTable(
-                name: "BuildServerInfo",
-                columns: table => new
-                {
-                    DownloadsSettingsSettingsID = table.Column<int>(type: "INTEGER", nullable: false),
-                    Id = table.Column<int>(type: "INTEGER", nullable: false),
-                    Guid = table.Column<Guid>(type: "TEXT", nullable: false),
-                    IsDefault = table.Column<bool>(type: "INTEGER", nullable: false),
-                    IsDisabled = table.Column<bool>(type: "INTEGER", nullable: false),
-                    BuildsServerHost = table.Column<string>(type: "TEXT", nullable: true),
-                    BuildsServerDirectory = table.Column<string>(type: "TEXT", nullable: true),
-                    BuildServerLogin = table.Column<string>(type: "TEXT", nullable: true),
-                    BuildServerPassword = table.Column<string>(type: "TEXT", nullable: true)
-                },
-                constraints: table =>
-                {
-                    table.PrimaryKey("PK_BuildServerInfo", x => new { x.DownloadsSettingsSettingsID, x.Id });
-                    table.ForeignKey(
-                        name: "FK_BuildServerInfo_SettingsItems_DownloadsSettingsSettingsID",
-                        column: x => x.DownloadsSettingsSettingsID,
-                        principalTable: "SettingsItems",
-                        principalColumn: "SettingsID",
-                        onDelete: ReferentialAction.Cascade);
-                });
         }
 
         /// <inheritdoc />
