@@ -22,15 +22,6 @@ namespace ControlService.Migrations
                 name: "FK_Agents_VNCSettings_VNCSettingsVNCId",
                 table: "Agents");
 
-            migrationBuilder.DropTable(
-                name: "AgentBhapticsSettings");
-
-            migrationBuilder.DropTable(
-                name: "Trackers");
-
-            migrationBuilder.DropTable(
-                name: "VNCSettings");
-
             migrationBuilder.DropIndex(
                 name: "IX_Agents_BhapticsId",
                 table: "Agents");
@@ -126,6 +117,33 @@ namespace ControlService.Migrations
                 table: "Agents",
                 type: "TEXT",
                 nullable: true);
+
+            migrationBuilder.Sql("PRAGMA foreign_keys = 0;", suppressTransaction: true);
+
+            migrationBuilder.Sql(
+                "UPDATE Agents SET " +
+                "Bhaptics_Id = (SELECT Id FROM AgentBhapticsSettings WHERE Id = Agents.VNCSettings_VNCPort), " +
+                "Bhaptics_Enabled = (SELECT Enabled FROM AgentBhapticsSettings WHERE Id = Agents.VNCSettings_VNCPort), " +
+                "Bhaptics_Endpoint = (SELECT Endpoint FROM AgentBhapticsSettings WHERE Id = Agents.VNCSettings_VNCPort), " +
+                "Bhaptics_Port = (SELECT Port FROM AgentBhapticsSettings WHERE Id = Agents.VNCSettings_VNCPort);");
+
+            migrationBuilder.Sql(
+                "UPDATE Agents SET " +
+                "VNCSettings_EnableVNC = (SELECT EnableVNC FROM VNCSettings WHERE VNCId = Agents.VNCSettings_VNCWebSocketPortTemporary), " +
+                "VNCSettings_VNCPassword = (SELECT VNCPassword FROM VNCSettings WHERE VNCId = Agents.VNCSettings_VNCWebSocketPortTemporary), " +
+                "VNCSettings_WebsockifyPath = (SELECT WebsockifyPath FROM VNCSettings WHERE VNCId = Agents.VNCSettings_VNCWebSocketPortTemporary), " +
+                "VNCSettings_VNCPort = (SELECT VNCPort FROM VNCSettings WHERE VNCId = Agents.VNCSettings_VNCWebSocketPortTemporary), " +
+                "VNCSettings_VNCWebSocketPortPermanent = (SELECT VNCWebSocketPortPermanent FROM VNCSettings WHERE VNCId = Agents.VNCSettings_VNCWebSocketPortTemporary), " +
+                "VNCSettings_VNCWebSocketPortTemporary = (SELECT VNCWebSocketPortTemporary FROM VNCSettings WHERE VNCId = Agents.VNCSettings_VNCWebSocketPortTemporary);");
+
+            migrationBuilder.DropTable(
+                name: "AgentBhapticsSettings");
+
+            migrationBuilder.DropTable(
+                name: "Trackers");
+
+            migrationBuilder.DropTable(
+                name: "VNCSettings");
         }
 
         /// <inheritdoc />
