@@ -62,17 +62,17 @@ namespace ControlService.Web.Controllers
 
         public async Task StartVideoOnScreen(int screenNumber,Guid guid)
         {
-            Get(string.Format("mplayercontrollernew/startvideo?screennum={0}", screenNumber), guid);
+            await Get(string.Format("mplayercontrollernew/startvideo?screennum={0}", screenNumber), guid);
         }
 
         public async Task StartStreamOnScreen(int port, int screenNumber,Guid guid)
         {
-            Get(string.Format("mplayercontrollernew/startstream?port={0}&screennum={1}", port, screenNumber), guid);
+            await Get(string.Format("mplayercontrollernew/startstream?port={0}&screennum={1}", port, screenNumber), guid);
         }
 
         public async Task ClosePlayerOnScreen(int screenNum,Guid guid)
         {
-            Get(string.Format("mplayercontrollernew/stopvideo?screennum={0}", screenNum), guid);
+            await Get(string.Format("mplayercontrollernew/stopvideo?screennum={0}", screenNum), guid);
         }
 
         public async Task<string> StartVideoOnAllScreens(Guid guid)
