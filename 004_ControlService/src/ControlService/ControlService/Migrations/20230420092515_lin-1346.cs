@@ -68,6 +68,9 @@ namespace ControlService.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropTable(
+                name: "Multiverses");
+
             migrationBuilder.DropColumn(
                 name: "DaysToCreateBackup",
                 table: "SettingsItems");
