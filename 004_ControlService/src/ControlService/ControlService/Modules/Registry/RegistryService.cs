@@ -151,7 +151,9 @@ namespace ControlService.Modules.Registry
 
                             if (dbApp.Logo == null || dbApp.Image == null)
                             {
-                                dbApp = GetAppFromInfo(appInfo);
+                                Models.Application infoApp = GetAppFromInfo(appInfo);
+                                dbApp.Logo = infoApp.Logo;
+                                dbApp.Image = infoApp.Image;
                                 UpdateApp(dbApp);
                             }
 
@@ -228,7 +230,8 @@ namespace ControlService.Modules.Registry
         }
         private async Task GetManifestList()
         {
-            ManifestList.Clear();
+            lock (ManifestList)
+                ManifestList.Clear();
             if (LocationService.Agents != null)
             {
                 foreach (var agent in LocationService.Agents?.Values.Where(a => a.Client.Online && a.Model.Roles.Contains(AgentRole.Server)))
@@ -514,8 +517,7 @@ namespace ControlService.Modules.Registry
                 if (build == null)
                     return TalmetiaGameType;
 
-                app.Type = build.Description.LaunchType;
-                return app.Type;
+                return build.Description.LaunchType;
             }
             catch (System.Exception)
             {
@@ -540,6 +542,7 @@ namespace ControlService.Modules.Registry
             Models.Application dbApp = _dataBaseContext.Applications.FirstOrDefault(appl => appl.Id == app.Id);
             if (dbApp == null)
                 return false;
+            _dataBaseContext.Entry(dbApp).CurrentValues.SetValues(app);
             _dataBaseContext.SaveChanges();
             return true;
         }
@@ -608,12 +611,14 @@ namespace ControlService.Modules.Registry
                 }
             }
 
-            if (ManifestList.FirstOrDefault(bld => bld.Description.BuildVersion == build.Description.BuildVersion) !=
+            if (ManifestList.FirstOrDefault(bld => bld.Description.BuildVersion == build.Description.BuildVersion &&
+                                                   bld.Description.Aid == build.Description.Aid) !=
                 null)
                 ManifestList.FirstOrDefault(bld =>
-                    bld.Description.BuildVersion == build.Description.BuildVersion).Description.IsDefault = build.Description.IsDefault;
+                    bld.Description.BuildVersion == build.Description.BuildVersion &&
+                    bld.Description.Aid == build.Description.Aid).Description.IsDefault = build.Description.IsDefault;
 
-            if (!ManifestList.Any(bld => bld.Description.IsDefault))
+            if (!ManifestList.Any(bld => bld.Description.IsDefault && bld.Description.Aid == build.Description.Aid))
             {
                 if (_dataBaseContext.AppBuildBindings.Any(a => a.AppId == build.Description.Aid))
                 {
@@ -629,7 +634,8 @@ namespace ControlService.Modules.Registry
 
         public void DeleteBuild(int id)
         {
-            ManifestList.RemoveAll(x => x.Id == id);
+            lock (ManifestList)
+                ManifestList.RemoveAll(x => x.Id == id);
         }
 
         public bool ResetBuild(ArtifactManifest build, bool useAppArtifacts = false)
