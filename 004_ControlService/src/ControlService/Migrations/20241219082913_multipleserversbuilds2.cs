@@ -11,9 +11,6 @@ namespace ControlService.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropTable(
-                name: "BuildServerInfo");
-
             migrationBuilder.AlterColumn<int>(
                 name: "SettingsID",
                 table: "SettingsItems",
@@ -68,6 +65,14 @@ namespace ControlService.Migrations
                 {
                     table.PrimaryKey("PK_BuildServerInfos", x => x.Id);
                 });
+
+            migrationBuilder.Sql(
+                "INSERT INTO \"BuildServerInfos\" (\"Guid\", \"IsDisabled\", \"IsDefault\", \"BuildsServerDirectory\", \"BuildServerLogin\", \"BuildServerPassword\", \"BuildsServerHost\") " +
+                "SELECT \"Guid\", \"IsDisabled\", \"IsDefault\", \"BuildsServerDirectory\", \"BuildServerLogin\", \"BuildServerPassword\", \"BuildsServerHost\" " +
+                "FROM \"BuildServerInfo\" ORDER BY \"DownloadsSettingsSettingsID\", \"Id\";");
+
+            migrationBuilder.DropTable(
+                name: "BuildServerInfo");
         }
 
         /// <inheritdoc />
