@@ -72,7 +72,7 @@ namespace ControlService.Modules.AMS
         {
             var agentsInSessions = session.Agents.Select(agent => agent.Value.Addr).ToHashSet();
 
-            var machines = _service.Get(session.Playground.Id);
+            var machines = _service.Get(session.Playground.Gid);
 
             // Find comupter of one session and prolongate it
             foreach (var machine in machines)
