@@ -85,6 +85,7 @@ namespace ControlService.Modules.AMS
             {
                 case AMSproto.Tasks.TaskStatus.COMPLETED:
                     OnMachineBooked?.Invoke(result.FinalResult, playgroundGid, sender.Agent);
+                    result.FinalResult?.ForEach(rm => OnMachineBookedAction?.Invoke(rm, playgroundGid));
                     break;
                 case AMSproto.Tasks.TaskStatus.CLOSED:
                     log.Information($"AMS: Task {result.Id} are closed");
@@ -221,7 +222,7 @@ namespace ControlService.Modules.AMS
                     TaskId = task.BookTaskId,
                     Description = task.Description,
                     Status = task.Status,
-                    PlaygroundId = playgroundGid,
+                    PlaygroundId = task.PlaygroundId,
                     Agent = task.Agent,
                     OperationType = OperationType.BOOK_MACHINES,
                     CreationTime = task.CreationTime
