@@ -26,6 +26,7 @@ internal class Registry : IDisposable
     public event EventHandler<Agent> OnMachineUnbooked;
     
     private readonly int MINUTES_TO_RUNNING_OUT = 2;
+    private readonly object _sync = new object();
 
     public Registry(Booker booker)
     {
@@ -46,14 +47,18 @@ internal class Registry : IDisposable
     {
         DateTime runningOut = DateTime.Now + new TimeSpan(0, MINUTES_TO_RUNNING_OUT, 0);
 
-        foreach (int rm in BookedTo.Keys)
+        Dictionary<int, DateTime> snapshot;
+        lock (_sync)
+            snapshot = new Dictionary<int, DateTime>(BookedTo);
+
+        foreach (int rm in snapshot.Keys)
         {
-            if (BookedTo[rm] <= DateTime.Now)
+            if (snapshot[rm] <= DateTime.Now)
             {
                 OnBookTimeElapsed?.Invoke(this, rm);
             }
             else
-                if (BookedTo[rm] < runningOut)
+                if (snapshot[rm] < runningOut)
             {
                 OnBookTimeRunningOut?.Invoke(this, rm);                
             }
@@ -67,11 +72,14 @@ internal class Registry : IDisposable
 
     public void ExtendBooking(int rmId, int minutes)
     {
-        if (!BookedTo.ContainsKey(rmId))
-            return;
-        BookedTo[rmId] = BookedTo[rmId].AddMinutes(minutes);
+        lock (_sync)
+        {
+            if (!BookedTo.ContainsKey(rmId))
+                return;
+            BookedTo[rmId] = BookedTo[rmId].AddMinutes(minutes);
 
-        log.Information($"AMS: Machine {rmId} currently booked until {BookedTo[rmId]}");
+            log.Information($"AMS: Machine {rmId} currently booked until {BookedTo[rmId]}");
+        }
     }
 
     public bool Unbook(int rmId)
@@ -80,10 +88,12 @@ internal class Registry : IDisposable
         _booker.Unbook(rmId);
 
         Machines.RemoveAll(rm => rm.Id == rmId);
-        BookedTo.Remove(rmId);
+        lock (_sync)
+            BookedTo.Remove(rmId);
 
         AgentWrapper ams = LocationService.Agents.Values.Where(a => a.Model.Id == rmId && a.Model.IsAmsAgent).FirstOrDefault();
-        OnMachineUnbooked?.Invoke(this, ams.Model);
+        if (ams != null)
+            OnMachineUnbooked?.Invoke(this, ams.Model);
 
         log.Information($"AMS: Machine {rmId} unbooked");
 
@@ -97,7 +107,8 @@ internal class Registry : IDisposable
             Machines.Add(rm);
         }
 
-        BookedTo[rm.Id] = bookedTo;
+        lock (_sync)
+            BookedTo[rm.Id] = bookedTo;
         log.Information($"AMS: Machine {rm.Id} added to registry");
     }
 
