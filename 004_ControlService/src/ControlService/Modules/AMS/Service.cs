@@ -251,9 +251,12 @@ namespace ControlService.Modules.AMS
                     if (agent != null)
                         OnDisposeAgent?.Invoke(this, agent.Model);
                     _booker.Task_OnUnbook(this, rm.Id);
-                    var rmToRemove = _bookedRemoteMachines.FirstOrDefault(r => r.Key.Id == rm.Id).Key;
-                    if (rmToRemove != null)
-                        _bookedRemoteMachines.Remove(rmToRemove);
+                    lock (_bookedRemoteMachines)
+                    {
+                        var rmToRemove = _bookedRemoteMachines.FirstOrDefault(r => r.Key.Id == rm.Id).Key;
+                        if (rmToRemove != null)
+                            _bookedRemoteMachines.Remove(rmToRemove);
+                    }
                 } 
             }
             
@@ -290,6 +293,7 @@ namespace ControlService.Modules.AMS
             var remoteMachines = locationStatus.RemoteMachines;
 
             var agentsWithRms = LocationService.Agents.Values.Where(ag => ag.Model.IsAmsAgent && ag.Model.RemoteMachine != null);
+            lock (_bookedRemoteMachines)
             foreach (var agent in agentsWithRms)
             {
                 var remoteMachine = agent.Model.RemoteMachine;
@@ -309,6 +313,7 @@ namespace ControlService.Modules.AMS
                 }
            }
 
+            lock (_bookedRemoteMachines)
             if (remoteMachines != null)
             {
                 foreach (var remoteMachine in remoteMachines)
@@ -321,12 +326,14 @@ namespace ControlService.Modules.AMS
                 }
             }
 
+            lock (_bookedRemoteMachines)
             if (remoteMachines == null || remoteMachines.Count == 0)
             {
                 _bookedRemoteMachines.Clear();
             }
             
             var bookedToRemove = new List<RemoteMachine>();
+            lock (_bookedRemoteMachines)
             foreach (var avaliable in _bookedRemoteMachines)
             {
                 var machine = remoteMachines?.FirstOrDefault(rm => rm.Guid == avaliable.Key.Guid);
@@ -335,6 +342,7 @@ namespace ControlService.Modules.AMS
                 bookedToRemove.Add(avaliable.Key);
             }
 
+            lock (_bookedRemoteMachines)
             foreach (var toRemove in bookedToRemove)
             {
                 _bookedRemoteMachines.Remove(toRemove);
@@ -348,18 +356,20 @@ namespace ControlService.Modules.AMS
             int heartBeatIntevalMin = dataContext.SettingsItems.FirstOrDefault().AmsSettings.RmUnbookTimeoutMin;
 
             List<RemoteMachine> remotes = new List<RemoteMachine>();
+            lock (_bookedRemoteMachines)
             foreach (var rmHeart in _bookedRemoteMachines)
             {
                 TimeSpan timeSpan = DateTime.Now - rmHeart.Value;
                 if (timeSpan > TimeSpan.FromMinutes(heartBeatIntevalMin))
                 {
-                    UnbookRM(rmHeart.Key.Id);
                     remotes.Add(rmHeart.Key);
                 }
             }
             foreach (var remote in remotes)
             {
-                _bookedRemoteMachines.Remove(remote);
+                UnbookRM(remote.Id);
+                lock (_bookedRemoteMachines)
+                    _bookedRemoteMachines.Remove(remote);
             }
         }
 
@@ -375,7 +385,7 @@ namespace ControlService.Modules.AMS
         {
             Agent res = new Agent();
 
-            int id = LocationService.Agents.OrderBy(a => a.Value.Model.Id).LastOrDefault().Value.Model.Id + 1;
+            int id = LocationService.Agents.Select(a => a.Value.Model.Id).DefaultIfEmpty(0).Max() + 1;
             res.Id = id;
             res.Name = rm.Name;
             res.Addr = rm.IpAddress;
@@ -430,6 +440,7 @@ namespace ControlService.Modules.AMS
 
             CheckUnusedAmsAgents();
             RemoteMachine availableRM;
+            lock (_bookedRemoteMachines)
             if (_bookedRemoteMachines.Count == 0)
             {
                 string error = BookRMForAgent(agent).Message;
@@ -476,15 +487,18 @@ namespace ControlService.Modules.AMS
             
             var unbooked = new RemoteMachine();
 
-            var avaliableSameRM = _bookedRemoteMachines.Keys.FirstOrDefault(rm => rm.Guid == agent.Model.RemoteMachine?.Guid);
-            if (avaliableSameRM != null)
+            lock (_bookedRemoteMachines)
             {
-                unbooked = avaliableSameRM;
-                _bookedRemoteMachines[avaliableSameRM] = DateTime.Now;
-            }
-            else
-            {
-                if (agent.Model.RemoteMachine != null) _bookedRemoteMachines[agent.Model.RemoteMachine] = DateTime.Now;
+                var avaliableSameRM = _bookedRemoteMachines.Keys.FirstOrDefault(rm => rm.Guid == agent.Model.RemoteMachine?.Guid);
+                if (avaliableSameRM != null)
+                {
+                    unbooked = avaliableSameRM;
+                    _bookedRemoteMachines[avaliableSameRM] = DateTime.Now;
+                }
+                else
+                {
+                    if (agent.Model.RemoteMachine != null) _bookedRemoteMachines[agent.Model.RemoteMachine] = DateTime.Now;
+                }
             }
             
             agent.Model.RemoteMachine = null;
@@ -506,7 +520,8 @@ namespace ControlService.Modules.AMS
 
         public List<RemoteMachine> GetBookedRMs()
         {
-            return _bookedRemoteMachines.Keys.ToList();
+            lock (_bookedRemoteMachines)
+                return _bookedRemoteMachines.Keys.ToList();
         }
         private void UpdateAmsTasks(object sender = null, EventArgs eventArgs = null)
         {
