@@ -101,11 +101,11 @@ namespace ControlService.Modules.BackUpService
                 try { dataContext.Database.CloseConnection(); }
                 catch (Exception ex) { log.Error(ex.Message); }
             }
-            var lastBackupPath = Directory.GetFiles(Path.Combine(BuildConfigRoot(), _backupFolder), "*.db").LastOrDefault();
-            var lastBackupName = RemoveDateStamp(lastBackupPath);
-            var newPathToDataBase = Path.Combine(BuildConfigRoot(), Path.GetFileName(lastBackupName));
             try
             {
+                var lastBackupPath = Directory.GetFiles(Path.Combine(BuildConfigRoot(), _backupFolder), "*.db").OrderBy(f => f).LastOrDefault();
+                var lastBackupName = RemoveDateStamp(lastBackupPath);
+                var newPathToDataBase = Path.Combine(BuildConfigRoot(), Path.GetFileName(lastBackupName));
                 File.Copy(lastBackupPath, newPathToDataBase, true);
                 var message = "Backup " + lastBackupPath + " restored succesfull";
                 log.Information(message);
