@@ -18,6 +18,7 @@ namespace ControlService.Modules.Cache
     {
         private readonly ILogger log = Log.ForContext(typeof(ScheduleCacheService)).ForContext("Location", Startup.CurrentLocationGid, false);
         public Dictionary<int, List<Talmetia.Model.ScheduleItem>> _scheduleItems;
+        private readonly object _cacheLock = new object();
         private static Timer aTimer;
         private readonly LocationService _locationService;
         private List<int> _playgrounds;
@@ -64,6 +65,7 @@ namespace ControlService.Modules.Cache
 
         var playgrounds = dataContext.Playgrounds.Include(p=>p.LocationItem).Where(p => p.LocationItem.Gid == Startup.CurrentLocationGid).ToList();
         if (playgrounds == null) return new Dictionary<int, List<Talmetia.Model.ScheduleItem>>();
+        lock (_cacheLock)
         foreach (var p in playgrounds)
         {
             if (!_scheduleItems.ContainsKey(p.Gid))
@@ -104,19 +106,27 @@ namespace ControlService.Modules.Cache
         public async Task<List<Talmetia.Model.ScheduleItem>> GetScheduleItemsFromCache(int playgroundGid)
         {
 
-            if (_scheduleItems.ContainsKey(playgroundGid)) return _scheduleItems[playgroundGid];
+            lock (_cacheLock)
+            {
+                if (_scheduleItems.ContainsKey(playgroundGid)) return _scheduleItems[playgroundGid];
+            }
 
             if (!_playgrounds.Contains(playgroundGid))
             {
                 _playgrounds.Add(playgroundGid);
             }
 
-            if (!_scheduleItems.ContainsKey(playgroundGid))
+            bool cached;
+            lock (_cacheLock) cached = _scheduleItems.ContainsKey(playgroundGid);
+            if (!cached)
             {
                 await UpdateCache();
             }
 
-            return _scheduleItems[playgroundGid];
+            lock (_cacheLock)
+            {
+                return _scheduleItems.TryGetValue(playgroundGid, out var items) ? items : new List<Talmetia.Model.ScheduleItem>();
+            }
         }
 
         private async Task UpdateCache()
@@ -142,7 +152,7 @@ namespace ControlService.Modules.Cache
                     resultTask.Wait();
 
                     if (resultTask.Result == null) continue;
-                    _scheduleItems[playground.Gid] = resultTask.Result;
+                    lock (_cacheLock) _scheduleItems[playground.Gid] = resultTask.Result;
                 }
                 catch (Exception e)
                 {
