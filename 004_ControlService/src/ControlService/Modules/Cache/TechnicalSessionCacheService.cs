@@ -38,7 +38,10 @@ namespace ControlService.Modules.Cache
         {
             DataContext dataContext = Startup.dataContext;
 
-            aTimer = new Timer(MINUTE_IN_MILLISECONDS * dataContext.SettingsItems.FirstOrDefault().TimeBtwTechAccessUpdate);
+            var settings = dataContext.SettingsItems.FirstOrDefault();
+            if (settings == null) return;
+
+            aTimer = new Timer(MINUTE_IN_MILLISECONDS * settings.TimeBtwTechAccessUpdate);
             // Hook up the Elapsed event for the timer. 
             aTimer.Elapsed += UpdatePermissions;
             aTimer.AutoReset = true;
@@ -53,9 +56,15 @@ namespace ControlService.Modules.Cache
         #region методы
         public async Task<bool> GetScheduleItemsFromCache(int playgroundGid)
         {
-            if (_techPermissions.ContainsKey(playgroundGid)) return _techPermissions[playgroundGid];
+            lock (_techPermissions)
+            {
+                if (_techPermissions.ContainsKey(playgroundGid)) return _techPermissions[playgroundGid];
+            }
 
-            if (!_techPermissions.ContainsKey(playgroundGid))
+            bool missing;
+            lock (_techPermissions) missing = !_techPermissions.ContainsKey(playgroundGid);
+
+            if (missing)
             {
                 await UpdateCache();
             }
@@ -82,7 +91,7 @@ namespace ControlService.Modules.Cache
                     var technicalSessionAllowed = new TechnicalSessionAllowed(playground.Gid);
                     var reply = await technicalSessionAllowed.GetAsync(true, 1);
 
-                    _techPermissions[playground.Gid] = reply?.Access ?? false;
+                    lock (_techPermissions) _techPermissions[playground.Gid] = reply?.Access ?? false;
                 }
                 catch (Exception e)
                 {
