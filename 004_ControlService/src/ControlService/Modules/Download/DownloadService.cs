@@ -156,8 +156,9 @@ namespace ControlService.Modules.Download
 
         public async Task<string> Remove(string appPath, string buildName)
         {
-            var file = Path.Combine(BuildsFolder(), appPath, buildName);
-            if (!File.Exists(file))
+            var root = Path.GetFullPath(BuildsFolder()).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            var file = Path.GetFullPath(Path.Combine(root, appPath, buildName));
+            if (!file.StartsWith(root, StringComparison.Ordinal) || !File.Exists(file))
                 return $"Build {appPath}/{buildName} not found";
             File.Delete(file);
             OnDownloadedBuildsChange();
