@@ -67,14 +67,21 @@ public class MaMaServiceTests
         var server = LocationService.Agents.Values.Single(a => a.Model.Name == "Server").Model;
         server.Port = port;
         server.Roles.AddRange(moreRoles);
+        // The updated server agent's first installed versions reload the registry's builds: the test's build is added after that.
+        var registry = ServiceHost.Get<RegistryService>();
+        var buildsReloaded = new TaskCompletionSource();
+        EventHandler onBuildsInit = (_, _) => buildsReloaded.TrySetResult();
+        registry.BuildsInit += onBuildsInit;
         locations.UpdateAgent(server);
         try
         {
             await Operator.WaitFor(() => LocationService.Agents[server.Guid].Client.Online);
+            await buildsReloaded.Task.WaitAsync(TimeSpan.FromSeconds(30));
             await test(server);
         }
         finally
         {
+            registry.BuildsInit -= onBuildsInit;
             server.Port = 8080;
             server.Roles.RemoveAll(moreRoles.Contains);
             locations.UpdateAgent(server);

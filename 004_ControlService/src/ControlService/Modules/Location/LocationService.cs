@@ -179,6 +179,10 @@ namespace ControlService.Modules.Location
                 {
                     string mess = $"Agent {wrapper.Model.Name} {status} {filename}";
                     log.Information(mess);
+                    if (status.ToLower().Contains("done"))
+                    {
+                        _registryService.RequestInitBuilds();
+                    }
                     return;
                 }
             }
@@ -536,6 +540,7 @@ namespace ControlService.Modules.Location
             }
 
             AgentWrapper wrapper = new AgentWrapper(agent, _configService, _sessionService);
+            wrapper.OnAgentBecomesOnlineChangedUp += Wrapper_AgentOnlineChangedUp;
             if (agent.Roles.Contains(AgentRole.Server))
             {
                 wrapper.InstalledversionsChanged += Wrapper_InstalledversionsChanged;
@@ -573,6 +578,7 @@ namespace ControlService.Modules.Location
 
             agent.Id = oldAgent.Model.Id;
             AgentWrapper wrapper = new(agent, _configService, _sessionService);
+            wrapper.OnAgentBecomesOnlineChangedUp += Wrapper_AgentOnlineChangedUp;
             AgentClient.AgentClient agentClient = wrapper.Client;
             var oldModel = _dataBaseContext.Agents.AsNoTracking().FirstOrDefault(a => a.Guid == agent.Guid);
             var oldPaths = oldModel?.BuildsPaths;
@@ -610,6 +616,10 @@ namespace ControlService.Modules.Location
                 {
                     wrapper.InstalledversionsChanged += Wrapper_InstalledversionsChanged;
                 }
+            }
+            else if (agent.Roles.Contains(AgentRole.Server))
+            {
+                wrapper.InstalledversionsChanged += Wrapper_InstalledversionsChanged;
             }
             
             Agents[agent.Guid] = wrapper;
@@ -650,6 +660,7 @@ namespace ControlService.Modules.Location
                 oldAgent.Dispose();
             }
             AgentWrapper wrapper = new(agent, _configService, _sessionService);
+            wrapper.OnAgentBecomesOnlineChangedUp += Wrapper_AgentOnlineChangedUp;
             Agents[agent.Guid] = wrapper;
             AgentsChanged?.Invoke(this, new WebSocketMessage<List<Web.Model.Agent>>()
             {
