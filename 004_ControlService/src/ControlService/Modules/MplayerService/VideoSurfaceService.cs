@@ -56,7 +56,7 @@ namespace ControlService.Modules.MplayerService
 
         public async Task<string> GetCurrentProfile(Guid guid)
         {
-            return _player.GetDefaultProfile(GetSurface(guid)).Result;
+            return _player.GetCurrentProfile(GetSurface(guid)).Result;
         }
 
         public async Task<string> SetDefaultProfile(string profile, Guid guid)
