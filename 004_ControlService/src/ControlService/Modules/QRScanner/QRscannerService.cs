@@ -59,7 +59,9 @@ namespace ControlService.Modules.QRScanner
             {
                 var settings = new QRSSSettings();
                 dataContext.QRSSList.Add(settings);
-                QRSSClients.Add(new QRSSClient(settings));
+                var client = new QRSSClient(settings);
+                client.Updated += new EventHandler(ClientsUpdated);
+                QRSSClients.Add(client);
                 dataContext.SaveChanges();
                 UpdateQRssInfo();
             }
