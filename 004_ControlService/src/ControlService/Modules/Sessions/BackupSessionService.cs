@@ -131,15 +131,23 @@ namespace ControlService.Modules.Sessions
 			using DataContext dataContext = Startup.dataContext;
 
 			var savedModel = dataContext.SavedSessions.FirstOrDefault(s => s.SessionGuid == session.Guid);
+			var clientProcessDescriptors = session.ClientProcessDescriptors;
 
 			if (savedModel != null)
 			{
 				savedModel.Session = session;
 				savedModel.Session.ClientProcessDescriptors = null;
-				savedModel.SessionState = session.State;
+				savedModel.SessionState = state;
 				dataContext.SavedSessions.UpdateRange(savedModel);
 			}
-			dataContext.SaveChanges();
+			try
+			{
+				dataContext.SaveChanges();
+			}
+			finally
+			{
+				session.ClientProcessDescriptors = clientProcessDescriptors;
+			}
 		}
 	}
 }
