@@ -138,6 +138,32 @@ public class SessionsTests
     }
 
     [Fact]
+    public async Task A_build_whose_manifest_has_no_after_delay_rules_launches_its_server_and_clients()
+    {
+        await Operator.LogIn();
+        var port = RunningService.FreePort();
+        await using var agentProgram = AgentStub.Start(port);
+        var agent = AddAgent(port, 12, AgentRole.Server, AgentRole.Client);
+        var sessions = ServiceHost.Get<SessionService>();
+        try
+        {
+            await Operator.WaitFor(() => LocationService.Agents[agent.Guid].Client.Online);
+            var app = CityZ(9003, AgentRole.Server, AgentRole.Client);
+            RegistryService.ManifestList.Single(m => m.Description.Gid == 9003).Rules.RemoveWhere(r => r.Type == ManifestRuleType.AfterDelay);
+            var prepared = sessions.Prepare(Configuration(12, 9003, app, agent));
+
+            var launched = sessions.Launch(prepared.Session.Guid);
+            Assert.Equal("", launched.Error);
+            Assert.Equal(new[] { "Client", "Server" }, (await LocationService.Agents[agent.Guid].Client.AgentInfo()).GameProcesses.Select(p => p.Name).Order());
+            sessions.Finish(prepared.Session.Guid);
+        }
+        finally
+        {
+            ServiceHost.Get<LocationService>().DeleteAgent(agent.Guid);
+        }
+    }
+
+    [Fact]
     public async Task A_launch_on_an_offline_agent_fails_with_the_behaviours_error()
     {
         await Operator.LogIn();

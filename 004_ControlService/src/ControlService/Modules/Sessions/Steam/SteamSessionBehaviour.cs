@@ -177,7 +177,7 @@ namespace ControlService.Modules.Sessions.Steam
                     var err = error;
                     error = err + await LaunchAgentClient(clientAgent, config);
                     var delay = _conf.Manifest.Rules.Where(r => r.Artifact == AgentRole.Client.ToString()
-                    && r.Type == ManifestRuleType.AfterDelay).FirstOrDefault().Value;
+                    && r.Type == ManifestRuleType.AfterDelay).FirstOrDefault()?.Value ?? 0;
                     await Task.Delay(delay*1000);
                 }
             }

@@ -224,7 +224,7 @@ public class TalmetiaSessionBehaviour : ISessionBehaviour
             {
                 await LaunchAgent(conf);
                 var delay = conf.Manifest.Rules
-                    .FirstOrDefault(r => r.Type == ManifestRuleType.AfterDelay && r.Artifact == agentToStart).Value;
+                    .FirstOrDefault(r => r.Type == ManifestRuleType.AfterDelay && r.Artifact == agentToStart)?.Value ?? 0;
                 await Task.Delay(delay * 1000);
             }
 
@@ -570,7 +570,7 @@ public class TalmetiaSessionBehaviour : ISessionBehaviour
                     await LaunchAgentClient(clientAgent, conf);
                     var delay = conf.Manifest.Rules
                         .Where(r => r.Artifact == AgentRole.Client.ToString() &&
-                                    r.Type == ManifestRuleType.AfterDelay).FirstOrDefault().Value;
+                                    r.Type == ManifestRuleType.AfterDelay).FirstOrDefault()?.Value ?? 0;
                     await Task.Delay(delay * 1000);
                     
                 }
