@@ -75,6 +75,7 @@ public class TalmetiaSessionBehaviour : ISessionBehaviour
 
         var agentWrappers = session.Agents.Values
             .Select(a => LocationService.Agents.ContainsKey(a.Guid) ? LocationService.Agents[a.Guid] : null)
+            .Where(w => w != null)
             .ToList();
 
         Settings settings = dataContext.SettingsItems.FirstOrDefault();
@@ -128,6 +129,7 @@ public class TalmetiaSessionBehaviour : ISessionBehaviour
                 Manifest = launchingManifest,
                 Session = session,
                 Application = application,
+                Applications = applications,
                 Settings = settings,
                 SessionStart = startTime,
                 Error = null,
@@ -260,12 +262,12 @@ public class TalmetiaSessionBehaviour : ISessionBehaviour
         {
             case "Server":
             {
-                if (conf.RunServer && conf.Session.Server == null) return false;
+                if (!conf.RunServer || conf.Session.Server == null) return false;
                 break;
             }
             case "Admin":
             {
-                if (conf.RunAdmin && conf.Session.Admin == null) return false;
+                if (!conf.RunAdmin || conf.Session.Admin == null) return false;
                 break;
             }
 
@@ -771,11 +773,11 @@ public class TalmetiaSessionBehaviour : ISessionBehaviour
 
     private protected void Session_Timeout(object sender, EventArgs e)
     {
-        using DataContext dataContext = Startup.dataContext;
         if (sender is Session session)
         {
             Task.Run(() =>
             {
+                using DataContext dataContext = Startup.dataContext;
                 OnFinish(session,
                     session.LaunchedByHub,
                     session.LaunchedByHub && dataContext.SettingsItems.FirstOrDefault().Agents.PlayAudio);
