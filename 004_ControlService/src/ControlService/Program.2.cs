@@ -117,7 +117,11 @@ namespace ControlService
                 try
                 {
                     InitTray();
-                    Task.Factory.StartNew(() => Run(args));
+                    Task.Factory.StartNew(() => Run(args)).ContinueWith(t =>
+                    {
+                        SentrySdk.CaptureException(t.Exception);
+                        Application.Exit();
+                    }, TaskContinuationOptions.OnlyOnFaulted);
                     Application.Run();
                 }
                 catch (Exception ex)
