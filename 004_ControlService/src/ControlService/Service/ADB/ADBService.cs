@@ -525,6 +525,10 @@ namespace ControlService.Modules.ADB
         public async void InstallApplication(string apkPath)
         {
             DeviceData deviceData = GetDevice();
+            if (deviceData == null)
+            {
+                return;
+            }
 
             if (!ADBOperations.ContainsKey(deviceData.Serial))
                 ADBOperations.Add(deviceData.Serial, "Install app");
@@ -730,7 +734,10 @@ namespace ControlService.Modules.ADB
                 SendMessage(MessageWidgetType.Info, "Prepare to copy " + fileName + " to " + filePath);
                 DeviceUpdated?.Invoke(this, new WebSocketMessage<DeviceInfo>() { Body = this.GetDeviceInfo(), Type = MessageType.ADBDeviceUpdated });
                 string temPath = "/sdcard/" + fileName;
-                UploadFile(filePath, temPath, deviceData);
+                if (!UploadFile(filePath, temPath, deviceData))
+                {
+                    throw new IOException("Copy " + fileName + " to device failed");
+                }
                 string destinationFolder = destinationPath.Replace(fileName, "");
                 string message = string.Empty;
                 ExecuteShellCommand("rm -r " + QuoteShellArgument(destinationFolder));
