@@ -17,11 +17,13 @@ namespace ControlService.Web
                 {
                     if (_server == null)
                     {
-                        return Task.Run(() =>
+                        var task = new Task(() =>
                         {
                             _server = WebApp.Start<WebUIStartup>($"http://+:{port}/");
                             Modules.Log.Info($"Web server started at port {port}");
                         });
+                        task.RunSynchronously();
+                        return task;
                     }
                 }
             }
@@ -37,12 +39,14 @@ namespace ControlService.Web
                 {
                     if (_server != null)
                     {
-                        return Task.Run(() =>
+                        var task = new Task(() =>
                         {
                             _server?.Dispose();
                             _server = null;
                             Modules.Log.Info($"Web server stopped");
                         });
+                        task.RunSynchronously();
+                        return task;
                     }
                 }
             }
