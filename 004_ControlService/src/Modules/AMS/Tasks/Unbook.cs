@@ -51,6 +51,7 @@ public class Unbook : IDisposable
         catch (Exception e)
         {
             log.Error(e, $"Error removing machine {RmId}");
+            OnUnbookFail?.Invoke(this, RmId);
         }
     }
 
