@@ -20,10 +20,15 @@ namespace ControlService.Migrations
                 name: "IsNative",
                 table: "LocalPlaygroundSettings");
 
-            migrationBuilder.RenameColumn(
+            migrationBuilder.DropColumn(
                 name: "PlagroundsIcons",
+                table: "SettingsItems");
+
+            migrationBuilder.AddColumn<string>(
+                name: "MaMaSettings_MMServiceUrl",
                 table: "SettingsItems",
-                newName: "MaMaSettings_MMServiceUrl");
+                type: "TEXT",
+                nullable: true);
 
             migrationBuilder.AlterColumn<int>(
                 name: "SettingsID",
