@@ -60,6 +60,7 @@ namespace ControlService.Modules.HMDDispatch
         {
             using var dataContext = Startup.dataContext;
             var bind = dataContext.HMDBindList.ToList().Where(bind => bind.HMD == hmdGuid).FirstOrDefault();
+            if (bind == null) return;
             dataContext.HMDBindList.Remove(bind);
             dataContext.SaveChanges();
             RemoveLinkFromSettings(hmdGuid, bind.IP);
