@@ -15,6 +15,7 @@ namespace ControlService.Modules.HealthCheck
 
         private readonly LocationService _locationService;
         private Dictionary<Guid, HTTPProtorol.Models.HealthCheck.SystemComponentsViewModel> _hcReports = new Dictionary<Guid, HTTPProtorol.Models.HealthCheck.SystemComponentsViewModel>();
+        private readonly object _hcReportsLock = new object();
         private System.Timers.Timer _reportCheckTimer = new System.Timers.Timer(_reportsCheckTimerTick);
         private System.Timers.Timer _fullstateUpdateTimer = new System.Timers.Timer((_fullstateUpdateTimerTick));
 
@@ -62,12 +63,15 @@ namespace ControlService.Modules.HealthCheck
                 }
                 else
                 {
+                    lock (_hcReportsLock)
+                    {
                     _hcReports[kvp.Key] = new HTTPProtorol.Models.HealthCheck.SystemComponentsViewModel()
                     {
                         RequestTime = DateTime.Now,
 
                         Status = HTTPProtorol.Models.HealthCheck.HealthCheckStatus.Error.ToString()
                     };
+                    }
                     success = false;
                 }
             }
@@ -109,6 +113,8 @@ namespace ControlService.Modules.HealthCheck
 
         private void IsReportReady(Object? source, ElapsedEventArgs e)
         {
+            lock (_hcReportsLock)
+            {
             var pendingHealthCheckReports = _hcReports.
                 Where(_kvp => _kvp.Value?.Status == HTTPProtorol.Models.HealthCheck.HealthCheckStatus.Pending.ToString() && _kvp.Value != null);
 
@@ -140,6 +146,7 @@ namespace ControlService.Modules.HealthCheck
             {
                 _reportCheckTimer.Stop();
             }
+            }
         }
 
         private void InvokeFullstateUpdate(Object? source, ElapsedEventArgs e)
@@ -151,12 +158,15 @@ namespace ControlService.Modules.HealthCheck
 
         private void AddReportToStorage(Guid guid)
         {
+            lock (_hcReportsLock)
+            {
             _hcReports[guid] = new HTTPProtorol.Models.HealthCheck.SystemComponentsViewModel()
             {
                 RequestTime = DateTime.Now,
 
                 Status = HTTPProtorol.Models.HealthCheck.HealthCheckStatus.Pending.ToString()
             };
+            }
 
             StartReportCheckTimer();
         }
