@@ -5,6 +5,7 @@ using ControlService.Models.Settings;
 using ControlService.Modules.Download;
 using ControlService.Modules.WebSocket;
 using Renci.SshNet;
+using Renci.SshNet.Common;
 using Renci.SshNet.Sftp;
 using Serilog;
 using System;
@@ -200,7 +201,7 @@ namespace ControlService.Modules.Sftp
                 if (_downloads.Any(d => d.Filename == download.Filename))
                     return;
 
-                var files = sftp.ListDirectory(remoteDirectory).Where(f => f.Name.Contains(download.Filename));
+                var files = sftp.ListDirectory(remoteDirectory).Where(f => f.Name.Contains(download.Filename)).OrderBy(f => f.Name != download.Filename).Take(1);
                 foreach (var file in files)
                 {
                     var remoteFileName = file.Name;
@@ -264,6 +265,7 @@ namespace ControlService.Modules.Sftp
                     if (localFileSize < remoteSize)
                     {
                         sftp.Disconnect();
+                        fileStream.Close();
                         ContinueDownload(localFileName, fileLength, remoteDirectory, remoteFileName, sftp, appPath, fileName);
                     }
                     sftp.Disconnect();
@@ -281,6 +283,7 @@ namespace ControlService.Modules.Sftp
                     DownloadsChange?.Invoke(this, _downloads);
                     sftp.Disconnect();
                     _clients.Remove(sftp);
+                    fileStream.Close();
                     ContinueDownload(localFileName, fileLength, remoteDirectory, remoteFileName, sftp, appPath, fileName);
                 }
             }
@@ -348,13 +351,26 @@ namespace ControlService.Modules.Sftp
 
                     }
                 }
+                catch (SftpPathNotFoundException)
+                {
+                }
+                catch (ObjectDisposedException)
+                {
+                }
                 catch
                 {
                     retry = true;
+                    await Task.Delay(TimeSpan.FromSeconds(1));
 
                 }
             } while (retry);
-            sftp.Disconnect();
+            try
+            {
+                sftp.Disconnect();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
             _clients.Remove(sftp);
         }
 
