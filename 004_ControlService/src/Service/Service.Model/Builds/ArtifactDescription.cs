@@ -52,7 +52,7 @@ namespace ControlService.Models.Builds
                    Path == other.Path &&
                    Args == other.Args &&
                    Delay == other.Delay &&
-                   Requirements.SequenceEqual(other.Requirements);
+                   (Requirements == other.Requirements || (Requirements != null && other.Requirements != null && Requirements.SequenceEqual(other.Requirements)));
         }
 
         public override int GetHashCode()
