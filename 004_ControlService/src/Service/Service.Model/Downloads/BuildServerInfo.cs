@@ -5,7 +5,7 @@ namespace ControlService.Models.Downloads
 {
     public class BuildServerInfo
     {
-        [AutoIncrement]
+        [PrimaryKey, AutoIncrement]
         public int Id
         { get; set; }
 

@@ -11,7 +11,7 @@ namespace ControlService.Models.QRSS
         /// <summary>
         /// Uniq
         /// </summary>
-        [AutoIncrement]
+        [PrimaryKey, AutoIncrement]
         public int Id
         { get; set; }
 
