@@ -229,10 +229,10 @@ namespace ControlService.Modules.MaMa
 
         private async void _sessionService_OnServerStatus(object? sender, GameState state)
         {
-            var reply = GetCurrentServerGameState();
-            reply.state = state;
             try
             {
+                var reply = GetCurrentServerGameState();
+                reply.state = state;
                 Models.Settings.Settings settings = _dataBaseContext.SettingsItems.FirstOrDefault();
                 PostCommand request = new PostCommand(settings.MaMaSettings.Secret, settings.MaMaSettings.Domain, reply);
                 await request.PostAsync();
@@ -495,7 +495,7 @@ namespace ControlService.Modules.MaMa
                 {
                     Serilog.Log.Warning("Send native sesion result false " + result.Message);
                 }
-                return true;
+                return result.Success;
             }
             catch (Exception ex)
             {
@@ -515,7 +515,7 @@ namespace ControlService.Modules.MaMa
                 {
                     Serilog.Log.Warning("Finish native sesion result false " + result.Message);
                 }
-                return true;
+                return result.Success;
             }
             catch (Exception ex)
             {
