@@ -47,7 +47,7 @@ namespace ControlService.Controllers
         {
             _aDBService.AddADBOperation("InstallApk");
 
-            var filePath = Path.Combine(Environment.CurrentDirectory, file.FileName);
+            var filePath = Path.Combine(Environment.CurrentDirectory, Path.GetFileName(file.FileName));
 
             using (var stream = File.Create(filePath))
                 await file.CopyToAsync(stream);
@@ -68,7 +68,7 @@ namespace ControlService.Controllers
         {
             _aDBService.AddADBOperation("InstallFile");
 
-            var filePath = Path.Combine(Environment.CurrentDirectory, file.FileName);
+            var filePath = Path.Combine(Environment.CurrentDirectory, Path.GetFileName(file.FileName));
 
             using (var stream = File.Create(filePath))
                 await file.CopyToAsync(stream);
