@@ -125,7 +125,7 @@ namespace ControlService.Models
         {
             get
             {
-                if (PlaygroundGidsString == null)
+                if (PlaygroundGidsString == null || _playgroundGids != null)
                 {
                     return _playgroundGids;
                 }
