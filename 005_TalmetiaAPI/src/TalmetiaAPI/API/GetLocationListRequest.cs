@@ -11,9 +11,9 @@ namespace Talmetia.API.Internal
     {
         public GetLocationListRequest(bool isSelectedLocation = true)
         {
-            RequestMethod.ApiVersion = "v2.1";
+            var apiVersion = "v2.1";
             Uri = isSelectedLocation ? "locations/my/?no_fake_pg=true" : "locations";
-            ApiDomain = Domain + "/api/" + RequestMethod.ApiVersion;
+            ApiDomain = Domain + "/api/" + apiVersion;
         }
 
         protected override string Uri { get; }
