@@ -6,6 +6,7 @@ namespace Valve.VR
 {
     public class Utils
     {
+        [ThreadStatic]
         static byte[] buffer = new byte[1024];
 
         public static nint ToUtf8(string managedString)
@@ -15,7 +16,7 @@ namespace Valve.VR
 
             var length = Encoding.UTF8.GetByteCount(managedString) + 1;
 
-            if (buffer.Length < length)
+            if (buffer == null || buffer.Length < length)
                 buffer = new byte[length];
 
             var written = Encoding.UTF8.GetBytes(managedString, 0, managedString.Length, buffer, 0);
