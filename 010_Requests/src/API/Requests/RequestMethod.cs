@@ -49,13 +49,14 @@ namespace RalreLio.API
             _login = login;
             _password = password;
             _auth = Convert.ToBase64String(Encoding.UTF8.GetBytes(_login + ":" + _password));
-            Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", _auth);
         }
 
         static RequestMethod()
         {
-            Client.DefaultRequestHeaders.AcceptLanguage.Add(StringWithQualityHeaderValue.Parse(CultureInfo.CurrentUICulture.Name));
-            Client.DefaultRequestHeaders.AcceptLanguage.Add(StringWithQualityHeaderValue.Parse(CultureInfo.CurrentCulture.Name));
+            if (!string.IsNullOrEmpty(CultureInfo.CurrentUICulture.Name))
+                Client.DefaultRequestHeaders.AcceptLanguage.Add(StringWithQualityHeaderValue.Parse(CultureInfo.CurrentUICulture.Name));
+            if (!string.IsNullOrEmpty(CultureInfo.CurrentCulture.Name))
+                Client.DefaultRequestHeaders.AcceptLanguage.Add(StringWithQualityHeaderValue.Parse(CultureInfo.CurrentCulture.Name));
         }
 
         protected static async Task<string> ProcessRequest(HttpRequestMessage request)
@@ -97,6 +98,7 @@ namespace RalreLio.API
             {
                 Content = content
             };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Basic", _auth);
 
             string responseJson = await ProcessRequest(request);
             return ProcessResponse(responseJson);
@@ -107,6 +109,7 @@ namespace RalreLio.API
             string query = ObjectToQuery();
             string requestUri = RequestUri + query;
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, requestUri);
+            request.Headers.Authorization = new AuthenticationHeaderValue("Basic", _auth);
 
             string responseJson = await ProcessRequest(request);
             if (responseJson == AuthErrorResponse) throw new AuthException(nameof(AuthErrorResponse));
