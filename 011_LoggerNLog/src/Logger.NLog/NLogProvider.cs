@@ -55,7 +55,7 @@ namespace Logger.NLog
             {
                 FileName = String.Format(@"{0}/{1:yyyy-MM-dd}/{2:HH-mm-ss}_{3}.log", LogFolderPath, DateTime, DateTime, level.Name),
                 Layout = @"${longdate} ${message} ${newline}",
-                ArchiveFileName = String.Format(@"{0}/Archive/{1:yyyy-MM-dd}.log", LogFolderPath, DateTime),
+                ArchiveFileName = String.Format(@"{0}/Archive/{1:yyyy-MM-dd}_{2}.log", LogFolderPath, DateTime, level.Name),
                 ArchiveAboveSize = ArchiveAboveSize,
                 ArchiveEvery = FileArchivePeriod.Day,
                 ArchiveNumbering = ArchiveNumberingMode.Rolling,
