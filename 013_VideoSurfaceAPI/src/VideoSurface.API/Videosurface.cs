@@ -52,17 +52,17 @@ namespace VideoSurface.API
 
         public async Task StartVideoOnScreen(int screenNumber, MplayerSettings surface)
         {
-            Get(string.Format("mplayercontrollernew/startvideo?screennum={0}", screenNumber), surface);
+            await Get(string.Format("mplayercontrollernew/startvideo?screennum={0}", screenNumber), surface);
         }
 
         public async Task StartStreamOnScreen(int port, int screenNumber, MplayerSettings surface)
         {
-            Get(string.Format("mplayercontrollernew/startstream?port={0}&screennum={1}", port, screenNumber), surface);
+            await Get(string.Format("mplayercontrollernew/startstream?port={0}&screennum={1}", port, screenNumber), surface);
         }
 
         public async Task ClosePlayerOnScreen(int screenNum, MplayerSettings surface)
         {
-            Get(string.Format("mplayercontrollernew/stopvideo?screennum={0}", screenNum), surface);
+            await Get(string.Format("mplayercontrollernew/stopvideo?screennum={0}", screenNum), surface);
         }
 
         public async Task<string> StartVideoOnAllScreens(MplayerSettings surface)
@@ -99,7 +99,7 @@ namespace VideoSurface.API
 
         public async Task<string> SetDefaultProfile(string profile, MplayerSettings surface)
         {
-            return Post<string, string>("/mplayercontrollernew/profileset", profile, surface).Result;
+            return await Post<string, string>("/mplayercontrollernew/profileset", profile, surface);
         }
 
         public async Task<string> StartExplorer(MplayerSettings surface)

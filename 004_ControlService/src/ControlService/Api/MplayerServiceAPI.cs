@@ -110,7 +110,7 @@ namespace ControlService.Web.Controllers
 
         public async Task<string> SetDefaultProfile(string profile, Guid guid)
         {
-            return Post<string, string>("/mplayercontrollernew/profileset", profile, guid).Result;
+            return await Post<string, string>("/mplayercontrollernew/profileset", profile, guid);
         }
     }
 }
