@@ -1,34 +1,35 @@
-using System;
 using ControlService.DataBaseContext;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+using System;
 
 #nullable disable
 
 namespace ControlService.Migrations
 {
     [DbContext(typeof(DataContext))]
-    [Migration("20230912105245_promoMigration")]
-    partial class promoMigration
+    partial class DataContextModelSnapshot : ModelSnapshot
     {
-        /// <inheritdoc />
-        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        protected override void BuildModel(ModelBuilder modelBuilder)
         {
+#pragma warning disable 612, 618
             modelBuilder.HasAnnotation("ProductVersion", "7.0.2");
 
-            modelBuilder.Entity("Talmetia.Model.OrderGame", b =>
+            modelBuilder.Entity("ControlService.Models.ADB.ADBHMDInfo", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("INTEGER");
 
-                    b.Property<string>("Name")
+                    b.Property<string>("HMDSerial")
                         .HasColumnType("TEXT");
 
                     b.HasKey("Id");
 
-                    b.ToTable("OrderGame");
+                    b.ToTable("ADBHMDsInfo");
                 });
 
             modelBuilder.Entity("ControlService.Models.Agent", b =>
@@ -43,7 +44,13 @@ namespace ControlService.Migrations
                     b.Property<int>("AmsId")
                         .HasColumnType("INTEGER");
 
+                    b.Property<string>("TalmetiaGlobalSettingsPath")
+                        .HasColumnType("TEXT");
+
                     b.Property<string>("BuildsPath")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("BuildsPaths")
                         .HasColumnType("TEXT");
 
                     b.Property<int>("CurrentPlaygroundGid")
@@ -88,6 +95,9 @@ namespace ControlService.Migrations
                     b.Property<string>("ObsPath")
                         .HasColumnType("TEXT");
 
+                    b.Property<int>("PVPTeamId")
+                        .HasColumnType("INTEGER");
+
                     b.Property<int>("PlaygroundGid")
                         .HasColumnType("INTEGER");
 
@@ -109,8 +119,8 @@ namespace ControlService.Migrations
                         .HasColumnType("TEXT")
                         .HasColumnName("SecondOculusTrackersByTrackingType");
 
-                    b.Property<int?>("SessionConfigurationId")
-                        .HasColumnType("INTEGER");
+                    b.Property<string>("SessionConfigsPath")
+                        .HasColumnType("TEXT");
 
                     b.Property<bool>("ShowNameOnStream")
                         .HasColumnType("INTEGER");
@@ -128,6 +138,9 @@ namespace ControlService.Migrations
                     b.Property<bool>("UseHtc")
                         .HasColumnType("INTEGER");
 
+                    b.Property<bool>("UseShellExecute")
+                        .HasColumnType("INTEGER");
+
                     b.Property<string>("WithNameSceneName")
                         .HasColumnType("TEXT");
 
@@ -136,8 +149,6 @@ namespace ControlService.Migrations
 
                     b.HasKey("Id");
 
-                    b.HasIndex("SessionConfigurationId");
-
                     b.ToTable("Agents", t =>
                         {
                             t.Property("TrackersByTrackingType")
@@ -145,11 +156,31 @@ namespace ControlService.Migrations
                         });
                 });
 
+            modelBuilder.Entity("ControlService.Models.Anchor.AnchorPresetBinding", b =>
+                {
+                    b.Property<int>("ID")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("IsActive")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Name")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("ID");
+
+                    b.ToTable("AnchorPresetBindings");
+                });
+
             modelBuilder.Entity("ControlService.Models.Application", b =>
                 {
                     b.Property<int>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("INTEGER");
+
+                    b.Property<string>("DefaultConfigPath")
+                        .HasColumnType("TEXT");
 
                     b.Property<int>("Duration")
                         .HasColumnType("INTEGER");
@@ -162,6 +193,9 @@ namespace ControlService.Migrations
 
                     b.Property<string>("Image")
                         .HasColumnType("TEXT");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("INTEGER");
 
                     b.Property<string>("Logo")
                         .HasColumnType("TEXT");
@@ -183,6 +217,160 @@ namespace ControlService.Migrations
                     b.ToTable("Applications");
                 });
 
+            modelBuilder.Entity("ControlService.Models.Applications.AppDefaultConfigPathBinding", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("AppId")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("DefaultConfigPath")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("PlgGid")
+                        .HasColumnType("INTEGER");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("AppDefaultConfigPathBindings");
+                });
+
+            modelBuilder.Entity("ControlService.Models.DefaultTrackersPresets", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("HD")
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("IsActive")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("LF")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("LH")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("LL")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("PresetName")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("RF")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("RH")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("RL")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("RT")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("DefaultTrackersPresets");
+
+                    b.HasData(
+                        new
+                        {
+                            Id = 1,
+                            HD = "VRLINKHMDQUEST2",
+                            IsActive = true,
+                            LF = "",
+                            LH = "VRLINKQ2_Controller_Left",
+                            LL = "",
+                            PresetName = "Steam Link Quest 2",
+                            RF = "",
+                            RH = "VRLINKQ2_Controller_Right",
+                            RL = "",
+                            RT = ""
+                        },
+                        new
+                        {
+                            Id = 2,
+                            HD = "VRLINKHMDQUEST3",
+                            IsActive = true,
+                            LF = "",
+                            LH = "VRLINKQ3_Controller_Left",
+                            LL = "",
+                            PresetName = "Steam Link Quest 3",
+                            RF = "",
+                            RH = "VRLINKQ3_Controller_Right",
+                            RL = "",
+                            RT = ""
+                        },
+                        new
+                        {
+                            Id = 3,
+                            HD = "PICO_HMD",
+                            IsActive = true,
+                            LF = "",
+                            LH = "PICO_CONTROLLER_LEFT",
+                            LL = "",
+                            PresetName = "Pico",
+                            RF = "",
+                            RH = "PICO_CONTROLLER_RIGHT",
+                            RL = "",
+                            RT = ""
+                        },
+                        new
+                        {
+                            Id = 4,
+                            HD = "1PASH5D1P17365",
+                            IsActive = true,
+                            LF = "",
+                            LH = "1PASH5D1P17365_Controller_Left",
+                            LL = "",
+                            PresetName = "Virtual Desktop Quest 2 / Quest 3",
+                            RF = "",
+                            RH = "1PASH5D1P17365_Controller_Right",
+                            RL = "",
+                            RT = ""
+                        });
+                });
+
+            modelBuilder.Entity("ControlService.Models.Downloads.BuildServerInfo", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("BuildServerLogin")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("BuildServerPassword")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("BuildsServerDirectory")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("BuildsServerHost")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Country")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("Guid")
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("IsDefault")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("IsDisabled")
+                        .HasColumnType("INTEGER");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("BuildServerInfos");
+                });
+
             modelBuilder.Entity("ControlService.Models.HMDtoAgentBind", b =>
                 {
                     b.Property<int>("Id")
@@ -192,10 +380,22 @@ namespace ControlService.Migrations
                     b.Property<string>("HMD")
                         .HasColumnType("TEXT");
 
+                    b.Property<string>("HMDSerial")
+                        .HasColumnType("TEXT");
+
                     b.Property<string>("IP")
                         .HasColumnType("TEXT");
 
+                    b.Property<DateTime>("LastTimeSeen")
+                        .HasColumnType("TEXT");
+
                     b.Property<string>("Name")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("PVPTeamId")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("PlaygroundsGids")
                         .HasColumnType("TEXT");
 
                     b.HasKey("Id");
@@ -209,7 +409,13 @@ namespace ControlService.Migrations
                         .ValueGeneratedOnAdd()
                         .HasColumnType("INTEGER");
 
+                    b.Property<int>("AnchorPresetID")
+                        .HasColumnType("INTEGER");
+
                     b.Property<string>("CustomName")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("DefaultTrackingType")
                         .HasColumnType("TEXT");
 
                     b.Property<bool>("IsChild")
@@ -252,13 +458,22 @@ namespace ControlService.Migrations
                         .ValueGeneratedOnAdd()
                         .HasColumnType("INTEGER");
 
+                    b.Property<int>("AnchorPresetID")
+                        .HasColumnType("INTEGER");
+
                     b.Property<string>("CustomName")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("DefaultTrackingType")
                         .HasColumnType("TEXT");
 
                     b.Property<int>("Gid")
                         .HasColumnType("INTEGER");
 
                     b.Property<bool>("IsChild")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("IsNative")
                         .HasColumnType("INTEGER");
 
                     b.Property<bool>("IsPromoAvaliable")
@@ -272,6 +487,9 @@ namespace ControlService.Migrations
 
                     b.Property<bool>("TechSessionControl")
                         .HasColumnType("INTEGER");
+
+                    b.Property<string>("Token")
+                        .HasColumnType("TEXT");
 
                     b.Property<int>("Type")
                         .HasColumnType("INTEGER");
@@ -307,35 +525,6 @@ namespace ControlService.Migrations
                     b.HasKey("Id");
 
                     b.ToTable("QRSStoPlaygroundBindList");
-                });
-
-            modelBuilder.Entity("ControlService.Models.SessionConfiguration", b =>
-                {
-                    b.Property<int>("Id")
-                        .ValueGeneratedOnAdd()
-                        .HasColumnType("INTEGER");
-
-                    b.Property<int>("AppId")
-                        .HasColumnType("INTEGER");
-
-                    b.Property<int>("BuildId")
-                        .HasColumnType("INTEGER");
-
-                    b.Property<bool>("InitialLaunch")
-                        .HasColumnType("INTEGER");
-
-                    b.Property<int>("PlaygroundId")
-                        .HasColumnType("INTEGER");
-
-                    b.Property<int>("TType")
-                        .HasColumnType("INTEGER");
-
-                    b.Property<int>("Type")
-                        .HasColumnType("INTEGER");
-
-                    b.HasKey("Id");
-
-                    b.ToTable("SavedSessions");
                 });
 
             modelBuilder.Entity("ControlService.Models.SessionLog", b =>
@@ -390,6 +579,49 @@ namespace ControlService.Migrations
                     b.ToTable("SessionHistory");
                 });
 
+            modelBuilder.Entity("ControlService.Models.SessionSaveAgentsModel", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid>("AgentGuid")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("SessionGuid")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("SessionAgentsDescriptors");
+                });
+
+            modelBuilder.Entity("ControlService.Models.SessionSaveModel", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Session")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("SessionGuid")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("SessionStarted")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("SessionState")
+                        .HasColumnType("INTEGER");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("SavedSessions");
+                });
+
             modelBuilder.Entity("ControlService.Models.Settings.Settings", b =>
                 {
                     b.Property<int>("SettingsID")
@@ -404,6 +636,9 @@ namespace ControlService.Migrations
 
                     b.Property<int>("AgentClientSecondsBtwRequestRetry")
                         .HasColumnType("INTEGER");
+
+                    b.Property<string>("AndroidDebugToolPath")
+                        .HasColumnType("TEXT");
 
                     b.Property<string>("BuildsToDownloadPath")
                         .HasColumnType("TEXT");
@@ -426,6 +661,9 @@ namespace ControlService.Migrations
                     b.Property<int>("DaysToCreateBackup")
                         .HasColumnType("INTEGER");
 
+                    b.Property<int>("DaysToRemoveSavedSessions")
+                        .HasColumnType("INTEGER");
+
                     b.Property<string>("DefaultHubServerIp")
                         .HasColumnType("TEXT");
 
@@ -444,13 +682,13 @@ namespace ControlService.Migrations
                     b.Property<bool>("EnableTorrentLoading")
                         .HasColumnType("INTEGER");
 
+                    b.Property<int>("LocalMMSessionsCheckInterval")
+                        .HasColumnType("INTEGER");
+
                     b.Property<int>("LocationType")
                         .HasColumnType("INTEGER");
 
                     b.Property<string>("LoginDate")
-                        .HasColumnType("TEXT");
-
-                    b.Property<string>("PlagroundsIcons")
                         .HasColumnType("TEXT");
 
                     b.Property<uint>("ServicePort")
@@ -531,6 +769,63 @@ namespace ControlService.Migrations
                     b.ToTable("AppBuildBindings");
                 });
 
+            modelBuilder.Entity("MMSessionService.Models.HMDArgsBind", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("Active")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Arguments")
+                        .IsRequired()
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("HMDUID")
+                        .IsRequired()
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("SessionGuid")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("HMDUID");
+
+                    b.ToTable("HMDArgsBinds");
+                });
+
+            modelBuilder.Entity("MMSessionService.Models.MaMaSessionDescription", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("Active")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("HMDs")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("LocationGid")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("PlaygroundToken")
+                        .IsRequired()
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("SessionGuid")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("ValidUntil")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Sessions");
+                });
+
             modelBuilder.Entity("QRSS.API.QRSSSettings", b =>
                 {
                     b.Property<Guid>("Guid")
@@ -576,9 +871,117 @@ namespace ControlService.Migrations
 
             modelBuilder.Entity("ControlService.Models.Agent", b =>
                 {
-                    b.HasOne("ControlService.Models.SessionConfiguration", null)
-                        .WithMany("Agents")
-                        .HasForeignKey("SessionConfigurationId");
+                    b.OwnsOne("AMSproto.RemoteMachine.RemoteMachine", "RemoteMachine", b1 =>
+                        {
+                            b1.Property<int>("AgentId")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<int>("ActivityStatus")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<int>("CurrentLocationUsing")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<Guid>("DataCenter")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<Guid>("Guid")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<int>("Id")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<string>("InstanceName")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<string>("IpAddress")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<DateTime>("LastBookTime")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<int>("LastStopReason")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<DateTime>("LastUnBookTime")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<string>("Name")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<int>("OwningStatus")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<int>("Port")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<int>("Price")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<Guid>("Region")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<int>("State")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<int>("Type")
+                                .HasColumnType("INTEGER");
+
+                            b1.HasKey("AgentId");
+
+                            b1.ToTable("Agents");
+
+                            b1.WithOwner()
+                                .HasForeignKey("AgentId");
+
+                            b1.OwnsOne("AMSproto.RemoteMachine.RemoteMachineCredentials", "RemoteMachineCredentials", b2 =>
+                                {
+                                    b2.Property<int>("RemoteMachineAgentId")
+                                        .HasColumnType("INTEGER");
+
+                                    b2.Property<Guid>("EcsId")
+                                        .HasColumnType("TEXT");
+
+                                    b2.Property<int>("RmId")
+                                        .HasColumnType("INTEGER");
+
+                                    b2.HasKey("RemoteMachineAgentId");
+
+                                    b2.ToTable("Agents");
+
+                                    b2.WithOwner()
+                                        .HasForeignKey("RemoteMachineAgentId");
+
+                                    b2.OwnsOne("AMSproto.RemoteMachine.Credentials", "Credentials", b3 =>
+                                        {
+                                            b3.Property<int>("RemoteMachineCredentialsRemoteMachineAgentId")
+                                                .HasColumnType("INTEGER");
+
+                                            b3.Property<string>("Host")
+                                                .HasColumnType("TEXT");
+
+                                            b3.Property<string>("Password")
+                                                .HasColumnType("TEXT");
+
+                                            b3.Property<string>("User")
+                                                .HasColumnType("TEXT");
+
+                                            b3.Property<string>("VpnHost")
+                                                .HasColumnType("TEXT");
+
+                                            b3.HasKey("RemoteMachineCredentialsRemoteMachineAgentId");
+
+                                            b3.ToTable("Agents");
+
+                                            b3.WithOwner()
+                                                .HasForeignKey("RemoteMachineCredentialsRemoteMachineAgentId");
+                                        });
+
+                                    b2.Navigation("Credentials");
+                                });
+
+                            b1.Navigation("RemoteMachineCredentials");
+                        });
 
                     b.OwnsOne("ControlService.Models.AgentBhapticsSettings", "Bhaptics", b1 =>
                         {
@@ -776,6 +1179,8 @@ namespace ControlService.Migrations
 
                     b.Navigation("Oculus");
 
+                    b.Navigation("RemoteMachine");
+
                     b.Navigation("VNCSettings");
                 });
 
@@ -851,114 +1256,6 @@ namespace ControlService.Migrations
                     b.Navigation("LocationItem");
                 });
 
-            modelBuilder.Entity("ControlService.Models.SessionConfiguration", b =>
-                {
-                    b.OwnsOne("Talmetia.Model.ScheduleItem", "ScheduleItem", b1 =>
-                        {
-                            b1.Property<int>("SessionConfigurationId")
-                                .HasColumnType("INTEGER");
-
-                            b1.Property<long>("AvailablePersons")
-                                .HasColumnType("INTEGER");
-
-                            b1.Property<DateTime>("BookingSessionDate")
-                                .HasColumnType("TEXT");
-
-                            b1.Property<ulong?>("BookingSessionId")
-                                .HasColumnType("INTEGER");
-
-                            b1.Property<string>("BookingSessionTime")
-                                .HasColumnType("TEXT");
-
-                            b1.Property<bool>("IsPartialPaymentAvailable")
-                                .HasColumnType("INTEGER");
-
-                            b1.Property<long>("PlaygroundId")
-                                .HasColumnType("INTEGER");
-
-                            b1.Property<string>("PrepaidAmountPercentage")
-                                .HasColumnType("TEXT");
-
-                            b1.Property<long>("Price")
-                                .HasColumnType("INTEGER");
-
-                            b1.HasKey("SessionConfigurationId");
-
-                            b1.ToTable("SavedSessions");
-
-                            b1.WithOwner()
-                                .HasForeignKey("SessionConfigurationId");
-
-                            b1.OwnsMany("Talmetia.Model.Order", "Orders", b2 =>
-                                {
-                                    b2.Property<int>("ScheduleItemSessionConfigurationId")
-                                        .HasColumnType("INTEGER");
-
-                                    b2.Property<int>("Id")
-                                        .ValueGeneratedOnAdd()
-                                        .HasColumnType("INTEGER");
-
-                                    b2.Property<int?>("GameId")
-                                        .HasColumnType("INTEGER");
-
-                                    b2.Property<string>("Name")
-                                        .HasColumnType("TEXT");
-
-                                    b2.Property<int>("OrderType")
-                                        .HasColumnType("INTEGER");
-
-                                    b2.Property<int>("Persons")
-                                        .HasColumnType("INTEGER");
-
-                                    b2.Property<int>("Status")
-                                        .HasColumnType("INTEGER");
-
-                                    b2.HasKey("ScheduleItemSessionConfigurationId", "Id");
-
-                                    b2.HasIndex("GameId");
-
-                                    b2.ToTable("Order");
-
-                                    b2.HasOne("Talmetia.Model.OrderGame", "Game")
-                                        .WithMany()
-                                        .HasForeignKey("GameId");
-
-                                    b2.WithOwner()
-                                        .HasForeignKey("ScheduleItemSessionConfigurationId");
-
-                                    b2.Navigation("Game");
-                                });
-
-                            b1.Navigation("Orders");
-                        });
-
-                    b.OwnsOne("ControlService.Models.Language", "Language", b1 =>
-                        {
-                            b1.Property<int>("SessionConfigurationId")
-                                .HasColumnType("INTEGER");
-
-                            b1.Property<int>("Id")
-                                .HasColumnType("INTEGER");
-
-                            b1.Property<string>("Name")
-                                .HasColumnType("TEXT");
-
-                            b1.Property<string>("Title")
-                                .HasColumnType("TEXT");
-
-                            b1.HasKey("SessionConfigurationId");
-
-                            b1.ToTable("SavedSessions");
-
-                            b1.WithOwner()
-                                .HasForeignKey("SessionConfigurationId");
-                        });
-
-                    b.Navigation("Language");
-
-                    b.Navigation("ScheduleItem");
-                });
-
             modelBuilder.Entity("ControlService.Models.SessionLog", b =>
                 {
                     b.HasOne("ControlService.Models.Application", "App")
@@ -1013,6 +1310,66 @@ namespace ControlService.Migrations
                     b.Navigation("BookingSession");
                 });
 
+            modelBuilder.Entity("ControlService.Models.SessionSaveAgentsModel", b =>
+                {
+                    b.OwnsOne("Agent.Models.ProcessDescriptor", "ProcessDescriptor", b1 =>
+                        {
+                            b1.Property<int>("SessionSaveAgentsModelId")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<string>("AppName")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<string>("AppVersion")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<string>("Args")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<Guid>("GUID")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<bool>("IsRun")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<bool>("IsSessionInstance")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<string>("Name")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<int>("PID")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<string>("Path")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<int>("PlaygroundId")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<string>("PlaygroundName")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<string>("SessionStarted")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<string>("SessionType")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<bool>("UseShellExecute")
+                                .HasColumnType("INTEGER");
+
+                            b1.HasKey("SessionSaveAgentsModelId");
+
+                            b1.ToTable("SessionAgentsDescriptors");
+
+                            b1.WithOwner()
+                                .HasForeignKey("SessionSaveAgentsModelId");
+                        });
+
+                    b.Navigation("ProcessDescriptor");
+                });
+
             modelBuilder.Entity("ControlService.Models.Settings.Settings", b =>
                 {
                     b.OwnsOne("ControlService.Models.Settings.Agents.AgentsSettings", "Agents", b1 =>
@@ -1060,17 +1417,32 @@ namespace ControlService.Migrations
                             b1.Property<int>("ProlongateAfterSessionMin")
                                 .HasColumnType("INTEGER");
 
+                            b1.Property<int>("RabbitServicePort")
+                                .HasColumnType("INTEGER");
+
                             b1.Property<string>("Region")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<int>("RmUnbookTimeoutMin")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<int>("ServicePort")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<string>("ServiceProtocol")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<string>("ServiceUrl")
                                 .HasColumnType("TEXT");
 
                             b1.Property<string>("Token")
                                 .HasColumnType("TEXT");
 
-                            b1.Property<string>("Url")
-                                .HasColumnType("TEXT");
-
                             b1.Property<bool>("UseAms")
                                 .HasColumnType("INTEGER");
+
+                            b1.Property<string>("VirtualServiceHost")
+                                .HasColumnType("TEXT");
 
                             b1.HasKey("SettingsID");
 
@@ -1101,19 +1473,10 @@ namespace ControlService.Migrations
                             b1.Property<int>("SettingsID")
                                 .HasColumnType("INTEGER");
 
-                            b1.Property<string>("BuildServerLogin")
-                                .HasColumnType("TEXT");
-
-                            b1.Property<string>("BuildServerPassword")
-                                .HasColumnType("TEXT");
-
-                            b1.Property<string>("BuildsServerDirectory")
-                                .HasColumnType("TEXT");
-
-                            b1.Property<string>("BuildsServerHost")
-                                .HasColumnType("TEXT");
-
                             b1.Property<bool>("EnableDownloads")
+                                .HasColumnType("INTEGER");
+
+                            b1.Property<int>("SecondsBtwBuildsStatus")
                                 .HasColumnType("INTEGER");
 
                             b1.Property<int>("SecondsBtwCheckAgentsStatus")
@@ -1184,7 +1547,16 @@ namespace ControlService.Migrations
                             b1.Property<string>("Domain")
                                 .HasColumnType("TEXT");
 
+                            b1.Property<bool>("EnableLocalMM")
+                                .HasColumnType("INTEGER");
+
                             b1.Property<string>("HubServerIp")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<string>("MMLocalUrl")
+                                .HasColumnType("TEXT");
+
+                            b1.Property<string>("MMServiceUrl")
                                 .HasColumnType("TEXT");
 
                             b1.Property<bool>("RabbitMQEnabled")
@@ -1268,6 +1640,9 @@ namespace ControlService.Migrations
 
                             b1.Property<int>("ProlongationTime")
                                 .HasColumnType("INTEGER");
+
+                            b1.Property<string>("SessionConfigsPath")
+                                .HasColumnType("TEXT");
 
                             b1.Property<int>("TimeBeforeSessionEnd")
                                 .HasColumnType("INTEGER");
@@ -1413,11 +1788,7 @@ namespace ControlService.Migrations
                 {
                     b.Navigation("Playgrounds");
                 });
-
-            modelBuilder.Entity("ControlService.Models.SessionConfiguration", b =>
-                {
-                    b.Navigation("Agents");
-                });
+#pragma warning restore 612, 618
         }
     }
 }
