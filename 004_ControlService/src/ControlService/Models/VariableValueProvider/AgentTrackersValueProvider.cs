@@ -21,7 +21,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            if(ary == null)
+            if(source == null)
                 return Task.FromResult("");
             if(_session == null)
                 return Task.FromResult("");
@@ -29,17 +29,17 @@ namespace ControlService.Models.VariableValueProvider
             var trackingType = _session.TrackingType;
             var trackers = new Trackers();
 
-            if(ary.TrackersByTrackingType.ContainsKey(trackingType) &&
-               ary.TrackersByTrackingType[trackingType]?.IsEmpty == false)
-                trackers = ary.TrackersByTrackingType[trackingType];
+            if(source.TrackersByTrackingType.ContainsKey(trackingType) &&
+               source.TrackersByTrackingType[trackingType]?.IsEmpty == false)
+                trackers = source.TrackersByTrackingType[trackingType];
             try
             {
-                if(_session != null && ary.Oculus?.UseOculusQuest == true
-                    && ary.Oculus.UseTwoHelmets
-                    && ary.Oculus.UseSecondOculus
-                    && ary.SecondOculusTrackersByTrackingType.ContainsKey(trackingType)
-                    && ary.SecondOculusTrackersByTrackingType[trackingType]?.IsEmpty == false)
-                    trackers = ary.SecondOculusTrackersByTrackingType[trackingType];
+                if(_session != null && source.Oculus?.UseOculusQuest == true
+                    && source.Oculus.UseTwoHelmets
+                    && source.Oculus.UseSecondOculus
+                    && source.SecondOculusTrackersByTrackingType.ContainsKey(trackingType)
+                    && source.SecondOculusTrackersByTrackingType[trackingType]?.IsEmpty == false)
+                    trackers = source.SecondOculusTrackersByTrackingType[trackingType];
             }
             catch(Exception ex)
             {

@@ -17,7 +17,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            return Task.FromResult(ary.Language?.Name);
+            return Task.FromResult(source.Language?.Name);
         }
     }
 }

@@ -25,9 +25,9 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            if (ary is null || _agent == null)
+            if (source is null || _agent == null)
                 return Task.FromResult("");
-            var agent = ary.Agents?.FirstOrDefault(p => p.Value.Id == _agent.Id);
+            var agent = source.Agents?.FirstOrDefault(p => p.Value.Id == _agent.Id);
             if (agent == null)
                 throw new InvalidOperationException("Cannot find agent in session");
             return Task.FromResult(agent?.Key.ToString());

@@ -15,9 +15,9 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            if (ary is null)
+            if (source is null)
                 return Task.FromResult("");
-            return Task.FromResult(ary.Name);
+            return Task.FromResult(source.Name);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            return Task.FromResult($"http://127.0.0.1:8737/api/sessions/fal/{ary.Guid}/");
+            return Task.FromResult($"http://127.0.0.1:8737/api/sessions/fal/{source.Guid}/");
         }
     }
 }

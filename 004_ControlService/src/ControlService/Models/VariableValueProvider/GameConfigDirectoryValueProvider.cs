@@ -17,9 +17,9 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            if (ary is null)
+            if (source is null)
                 throw new ArgumentNullException();
-            return Task.FromResult(Path.GetDirectoryName(ary?.SessionConfigPath));
+            return Task.FromResult(Path.GetDirectoryName(source?.SessionConfigPath));
         }
     }
 }

@@ -18,9 +18,9 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            if (ary is null)
+            if (source is null)
                 throw new ArgumentNullException();
-            return Task.FromResult(ary.Gid.ToString());
+            return Task.FromResult(source.Gid.ToString());
         }
     }
 }

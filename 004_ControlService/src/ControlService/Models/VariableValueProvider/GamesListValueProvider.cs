@@ -20,7 +20,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            var games = ary?.Where(a => !a.IsDeleted && a.Gid != _session.App?.Gid).Select(a => a.Path) ?? Enumerable.Empty<string>();
+            var games = source?.Where(a => !a.IsDeleted && a.Gid != _session.App?.Gid).Select(a => a.Path) ?? Enumerable.Empty<string>();
             return Task.FromResult(string.Join(",", games));
         }
     }

@@ -16,7 +16,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            var hubServerIp = ary.App.Type == " HubClientOnly" && !string.IsNullOrEmpty(_settings.MaMaSettings.HubServerIp)
+            var hubServerIp = source.App.Type == " HubClientOnly" && !string.IsNullOrEmpty(_settings.MaMaSettings.HubServerIp)
                 ? _settings.MaMaSettings.HubServerIp
                 : _settings.DefaultHubServerIp;
             return Task.FromResult(hubServerIp);

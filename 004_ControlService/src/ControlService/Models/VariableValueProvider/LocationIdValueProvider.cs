@@ -12,7 +12,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            return Task.FromResult(ary.Gid.ToString());
+            return Task.FromResult(source.Gid.ToString());
         }
     }
 }

@@ -25,9 +25,9 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            if (ary == null || _agent == null)
+            if (source == null || _agent == null)
                 return Task.FromResult("");
-            return Task.FromResult(ary.Playground.Gid + _agent.Id.ToString());
+            return Task.FromResult(source.Playground.Gid + _agent.Id.ToString());
         }
     }
 }

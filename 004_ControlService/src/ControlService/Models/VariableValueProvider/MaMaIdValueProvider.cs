@@ -23,7 +23,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            if (ary == null || _agent == null)
+            if (source == null || _agent == null)
                 return Task.FromResult("");
             return Task.FromResult((_agent.CurrentPlaygroundGid * 10 + _agent.Id).ToString());
         }

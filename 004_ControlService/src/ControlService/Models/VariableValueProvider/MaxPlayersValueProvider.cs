@@ -15,7 +15,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            return Task.FromResult(ary.MaxPlayers.ToString());
+            return Task.FromResult(source.MaxPlayers.ToString());
         }
     }
 }

@@ -15,7 +15,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            return Task.FromResult(ary?.InitialLaunch == true ? "-newplayers" : string.Empty);
+            return Task.FromResult(source?.InitialLaunch == true ? "-newplayers" : string.Empty);
         }
     }
 }

@@ -12,8 +12,8 @@ public class PlayersCountValueProvider : VariableValueProviderBase<Session>
 
     public override Task<string> GetValue()
     {
-        int count = ary.Agents.Count;
-        if (ary.ClientServer != null)
+        int count = source.Agents.Count;
+        if (source.ClientServer != null)
             count++;
         return Task.FromResult(count.ToString());
     }

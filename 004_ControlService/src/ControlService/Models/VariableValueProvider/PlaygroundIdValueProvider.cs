@@ -17,7 +17,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            return Task.FromResult(ary.Playground.Gid.ToString());
+            return Task.FromResult(source.Playground.Gid.ToString());
         }
     }
 }

@@ -17,7 +17,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            return Task.FromResult(ary.Type.ToString("G"));
+            return Task.FromResult(source.Type.ToString("G"));
         }
     }
 }

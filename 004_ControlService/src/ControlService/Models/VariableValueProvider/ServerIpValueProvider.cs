@@ -22,8 +22,8 @@ public class ServerIpValueProvider : VariableValueProviderBase<Session>
 
     public override Task<string> GetValue()
     {
-        var serverIp = (ary.IsClientMatchmakingSession == true && !string.IsNullOrEmpty(ary.ServerIp))
-            ? ary.ServerIp
+        var serverIp = (source.IsClientMatchmakingSession == true && !string.IsNullOrEmpty(source.ServerIp))
+            ? source.ServerIp
             : _serverIp;
         return Task.FromResult(serverIp);
     }

@@ -16,7 +16,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            return Task.FromResult(ary.Guid.ToString());
+            return Task.FromResult(source.Guid.ToString());
         }
     }
 }

@@ -15,7 +15,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            return Task.FromResult(ary.Id.ToString());
+            return Task.FromResult(source.Id.ToString());
         }
     }
 }

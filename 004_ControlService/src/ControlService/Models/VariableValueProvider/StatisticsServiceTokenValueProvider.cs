@@ -14,6 +14,6 @@ public class StatisticsServiceTokenValueProvider : VariableValueProviderBase<Gam
 
     public override Task<string> GetValue()
     {
-        return Task.FromResult(ary.Token ?? "");
+        return Task.FromResult(source.Token ?? "");
     }
 }

@@ -14,7 +14,7 @@ namespace ControlService.Models.VariableValueProvider
         public override Task<string> GetValue()
         {
             string trackingType;
-            switch (ary)
+            switch (source)
             {
                 case TrackingType.Hmd_2Controller:
                     trackingType = "VR_0x2";
@@ -36,7 +36,7 @@ namespace ControlService.Models.VariableValueProvider
                     break;
 
                 default:
-                    throw new ArgumentOutOfRangeException("_value", ary, null);
+                    throw new ArgumentOutOfRangeException("_value", source, null);
             }
             return Task.FromResult("-TrackingType=" + trackingType);
         }

@@ -4,7 +4,7 @@ namespace ControlService.Models.VariableValueProvider
 {
     public abstract class VariableValueProviderBase<T> : IVariableValueProvider
     {
-        protected readonly T ary;
+        protected readonly T source;
 
         protected virtual string Prefix { get { return "($"; } }
 
@@ -26,7 +26,7 @@ namespace ControlService.Models.VariableValueProvider
 
         protected VariableValueProviderBase(T value)
         {
-            ary = value;
+            source = value;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace ControlService.Models.VariableValueProvider
 
         public override Task<string> GetValue()
         {
-            var zeroPoseCmd = ary == TrackingType.Hmd_2Controller_1Tracker && _settings.ZeroPose != null
+            var zeroPoseCmd = source == TrackingType.Hmd_2Controller_1Tracker && _settings.ZeroPose != null
                 ? "-ZeroPose=" + _settings.ZeroPose
                 : string.Empty;
             return Task.FromResult(zeroPoseCmd);

@@ -49,13 +49,13 @@ namespace ControlService.Modules.Cache
         {
             UpdateCache();
 
-            var essage = new WebSocketMessage<Dictionary<int, List<Talmetia.Model.ScheduleItem>>>
+            var message = new WebSocketMessage<Dictionary<int, List<Talmetia.Model.ScheduleItem>>>
                 {
                     Body = GetAllSchedule(),
                     Type = MessageType.AllSchedule
                 };
 
-                ScheduleUpdated?.Invoke(this, essage);
+                ScheduleUpdated?.Invoke(this, message);
         }
         public Dictionary<int, List<Talmetia.Model.ScheduleItem>> GetAllSchedule()
         {
