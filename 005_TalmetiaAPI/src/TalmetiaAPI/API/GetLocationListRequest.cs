@@ -11,9 +11,8 @@ namespace Talmetia.API.Internal
     {
         public GetLocationListRequest(bool isSelectedLocation = true)
         {
-            var apiVersion = "v2.1";
             Uri = isSelectedLocation ? "locations/my/?no_fake_pg=true" : "locations";
-            ApiDomain = Domain + "/api/" + apiVersion;
+            ApiDomain = Domain + "/api/v2.1";
         }
 
         protected override string Uri { get; }
