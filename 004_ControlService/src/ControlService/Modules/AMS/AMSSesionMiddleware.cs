@@ -82,7 +82,7 @@ namespace ControlService.Modules.AMS
                     continue;
                 }
 
-                _service.Prolongate(machine.Id, (int)seconds);
+                _service.Prolongate(machine.Id, seconds);
             }
         }
 
