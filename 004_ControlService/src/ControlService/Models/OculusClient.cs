@@ -71,7 +71,7 @@ namespace ControlService.Models
             try
             {
                 _grpcCts = new CancellationTokenSource();
-                _grpcClient = new TalmetiaServiceClientEx(new Grpc.Core.Channel($"{_ip}:{_port}", ChannelCredentials.Insecure), 1000, _grpcCts.Token);
+                _grpcClient = new TalmetiaServiceClientEx(new Grpc.Core.Channel($"{_ip}:{_port}", ChannelCredentials.Insecure), Timeout, _grpcCts.Token);
                 _ = LoopUpdateOculusQuestState(_grpcCts.Token);
             }catch (Exception ex)
             {
