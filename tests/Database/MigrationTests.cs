@@ -99,6 +99,27 @@ public class MigrationTests
         }
     }
 
+    [Fact]
+    public void Migration_1353_applies_again_after_a_rollback()
+    {
+        var file = Path.Combine(Path.GetTempPath(), $"lcs-rollback-{Guid.NewGuid():N}.db");
+        try
+        {
+            using var db = Startup.dataContext;
+            db.Database.SetConnectionString($"Data Source={file}");
+            var migrator = db.GetService<IMigrator>();
+            migrator.Migrate("20230522145853_1353");
+            migrator.Migrate("20230505134119_LIN-1361");
+            migrator.Migrate("20230522145853_1353");
+            Assert.Equal("20230522145853_1353", db.Database.GetAppliedMigrations().Last());
+        }
+        finally
+        {
+            SqliteConnection.ClearAllPools();
+            File.Delete(file);
+        }
+    }
+
     private static Dictionary<string, HashSet<string>> Columns(string connectionString)
     {
         using var connection = new SqliteConnection(connectionString);

@@ -46,9 +46,26 @@ namespace ControlService.Migrations
 
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropColumn(
-                name: "DaysBeforeDeleteBackup",
-                table: "SettingsItems");
+            migrationBuilder.CreateTable(
+                name: "GpuLoadWatcherLogs",
+                columns: table => new
+                {
+                    Id = table.Column<int>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    path = table.Column<string>(type: "TEXT", nullable: true),
+                    name = table.Column<string>(type: "TEXT", nullable: true),
+                    AgentGUID = table.Column<Guid>(type: "TEXT", nullable: false),
+                    ProcessId = table.Column<int>(type: "INTEGER", nullable: false),
+                    AgentIP = table.Column<string>(type: "TEXT", nullable: true),
+                    AgentName = table.Column<string>(type: "TEXT", nullable: true),
+                    firstTimeDetected = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    lastTimeDetected = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    gpuUsage = table.Column<int>(type: "INTEGER", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_GpuLoadWatcherLogs", x => x.Id);
+                });
 
             migrationBuilder.AlterColumn<int>(
                 name: "SettingsID",
