@@ -30,6 +30,8 @@ namespace ControlService.Modules.Sftp
         private List<Download> _downloads = new List<Download>();
         private Dictionary<SftpClient, Download> _clients = new Dictionary<SftpClient, Download>();
         private Dictionary<Stream, Download> _streams = new Dictionary<Stream, Download>();
+        // The downloads' tasks and the timer's check share the three collections above.
+        private readonly object _collectionsLock = new object();
         private const long _bytesInGb = 1073741824; //1024 * 1024 * 1024
         private const long _diskSpaceSafetyMarginInGb = 10;
 
@@ -198,8 +200,9 @@ namespace ControlService.Modules.Sftp
                     return;
 
                 //Если не идет закачка такого билда - начинаем
-                if (_downloads.Any(d => d.Filename == download.Filename))
-                    return;
+                lock (_collectionsLock)
+                    if (_downloads.Any(d => d.Filename == download.Filename))
+                        return;
 
                 var files = sftp.ListDirectory(remoteDirectory).Where(f => f.Name.Contains(download.Filename)).OrderBy(f => f.Name != download.Filename).Take(1);
                 foreach (var file in files)
@@ -213,7 +216,8 @@ namespace ControlService.Modules.Sftp
                     {
                         await Task.Run(() => DownloadNewFile(localFileName, GetRemoteBuildSize(download.AppPath, remoteFileName).Result, remoteDirectory, remoteFileName, sftp, download.AppPath, download.Filename));
                         sftp.Disconnect();
-                        _clients.Remove(sftp);
+                        lock (_collectionsLock)
+                            _clients.Remove(sftp);
                     }
                 }
             }
@@ -227,13 +231,14 @@ namespace ControlService.Modules.Sftp
         private async void DownloadNewFile(string localFileName, long fileLength, string remoteDirectory, string remoteFileName, SftpClient sftp, string appPath, string fileName)
         {
             //Если не идет закачка такого билда - начинаем
-            foreach (var d in _downloads)
-            {
-                if (d.Filename == fileName)
+            lock (_collectionsLock)
+                foreach (var d in _downloads)
                 {
-                    return;
+                    if (d.Filename == fileName)
+                    {
+                        return;
+                    }
                 }
-            }
             string dir = System.IO.Path.GetDirectoryName(localFileName);
             if (!System.IO.Directory.Exists(dir))
             {
@@ -250,9 +255,12 @@ namespace ControlService.Modules.Sftp
                     FilePath = localFileName,
                     Downloader = "Sftp"
                 };
-                _streams.Add(fileStream, load);
-                _clients.Add(sftp, load);
-                _downloads.Add(load);
+                lock (_collectionsLock)
+                {
+                    _streams.Add(fileStream, load);
+                    _clients.Add(sftp, load);
+                    _downloads.Add(load);
+                }
                 if (!sftp.IsConnected)
                     return;
                 try
@@ -269,7 +277,8 @@ namespace ControlService.Modules.Sftp
                         ContinueDownload(localFileName, fileLength, remoteDirectory, remoteFileName, sftp, appPath, fileName);
                     }
                     sftp.Disconnect();
-                    _clients.Remove(sftp);
+                    lock (_collectionsLock)
+                        _clients.Remove(sftp);
                 }
                 catch (Exception e)
                 {
@@ -282,7 +291,8 @@ namespace ControlService.Modules.Sftp
                     });
                     DownloadsChange?.Invoke(this, _downloads);
                     sftp.Disconnect();
-                    _clients.Remove(sftp);
+                    lock (_collectionsLock)
+                        _clients.Remove(sftp);
                     fileStream.Close();
                     ContinueDownload(localFileName, fileLength, remoteDirectory, remoteFileName, sftp, appPath, fileName);
                 }
@@ -329,13 +339,16 @@ namespace ControlService.Modules.Sftp
 
                             var size = new System.IO.FileInfo(destinationFile).Length;
                             var loaded = (double)size / load.Size;
-                            if (loaded < 1)
+                            lock (_collectionsLock)
                             {
-                                _downloads.Add(load);
-                            }
+                                if (loaded < 1)
+                                {
+                                    _downloads.Add(load);
+                                }
 
-                            _clients[sftp] = load;
-                            _streams.Add(destinationStream, load);
+                                _clients[sftp] = load;
+                                _streams.Add(destinationStream, load);
+                            }
                             sourceStream.Seek(destinationStream.Length, SeekOrigin.Begin);
                             sourceStream.CopyTo(destinationStream);
                             byte[] buffer = new byte[80 * 1024];
@@ -371,7 +384,8 @@ namespace ControlService.Modules.Sftp
             catch (ObjectDisposedException)
             {
             }
-            _clients.Remove(sftp);
+            lock (_collectionsLock)
+                _clients.Remove(sftp);
         }
 
         private async void CheckDownloads()
@@ -380,6 +394,7 @@ namespace ControlService.Modules.Sftp
                 return;
 
             List<Download> downloadsToRemove = new List<Download>();
+            lock (_collectionsLock)
             using (var dataContext = Startup.dataContext)
             {
                 string path = dataContext.SettingsItems.FirstOrDefault().BuildsToDownloadPath;
