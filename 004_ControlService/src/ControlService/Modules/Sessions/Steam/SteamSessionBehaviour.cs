@@ -138,7 +138,12 @@ namespace ControlService.Modules.Sessions.Steam
                     {
                         var agentWrapper = LocationService.Agents[agent.Guid];
 
-                        var startingTask = agentWrapper.Client.RestartProcessByName(session.ExecutedSteamGameProcess,session.ExecutedSteamGamePath);
+                        var startProcessResult = agentWrapper.Client.RestartProcessByName(session.ExecutedSteamGameProcess,session.ExecutedSteamGamePath).Result;
+                        if (startProcessResult.Error != Agent.Models.StartProcessResult.Errors.None)
+                        {
+                            log.Information("error restarting client process, " + startProcessResult.ErrorText);
+                            error = error + ("error restarting client process, " + startProcessResult.ErrorText + " \r\n");
+                        }
                     }
                     catch (Exception e)
                     {
