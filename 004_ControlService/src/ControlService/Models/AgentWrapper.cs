@@ -54,6 +54,7 @@ namespace ControlService.Models
             Client = new AgentClient.AgentClient(new Uri(agent.Url),
                 _configService.GetCurrentAgentSettings(agent),
                 dataContext.SettingsItems.FirstOrDefault().AgentClientRequestTimeoutInSeconds);
+            _waitProcessTimeout = dataContext.SettingsItems.FirstOrDefault().TimeBetweenSteamVDALVRLaunch * 1000;
             Client.InstalledversionsChanged += Client_InstalledversionsChanged;
             Client.AgentOnlineChangedUp += Client_AgentOnlineChangedUp;
 
