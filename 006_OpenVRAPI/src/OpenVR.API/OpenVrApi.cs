@@ -221,7 +221,7 @@ namespace Valve.VR
         public bool EnableGrid()
         {
             var error = EVRSettingsError.None;
-            OpenVR.Settings.SetString("steamvr", "gridColor", "#FF00000", ref error);
+            OpenVR.Settings.SetString("steamvr", "gridColor", "#FF0000FF", ref error);
             return error == EVRSettingsError.None;
         }
 
